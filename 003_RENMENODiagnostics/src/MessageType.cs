@@ -1,0 +1,12 @@
+namespace RENMENO.Diagnostics {
+    /// <summary>
+    /// Raw writes the message without the product code and severity prefix.
+    /// </summary>
+    public enum MessageType {
+        Debug,
+        Information,
+        Warning,
+        Error,
+        Raw
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using nHardware;
+
+namespace nWbSUSy {
+
+	public class InstallHistory {
+		private const string HistoryLogFile = @"\IPSM\Install.log";
+		private const string HistoryTempLogFile = @"\Temp\Install.log";
+
+		private InstallHistory() {
+		}
+
+		public static bool IsInstalled(string path) {
+			try {
+				if (File.Exists(HistoryLogFile)) {
+					using (StreamReader sr = File.OpenText(HistoryLogFile)) {
+						String name = path.Substring(path.LastIndexOf('\\') + 1);
+						name = Path.GetFileNameWithoutExtension(name);
+						String input = sr.ReadToEnd();
+						if (-1 != input.IndexOf(name)) {
+							return true;
+						}
+						sr.Close();
+					}
+				}
+			} catch {
+				// ignore this error
+			}
+			return false;
+		}
+
+		public static int AddInstallation(string path) {
+			try {
+				if (!File.Exists(InstallHistory.HistoryTempLogFile) && File.Exists(InstallHistory.HistoryLogFile)) {
+					File.Copy(InstallHistory.HistoryLogFile, InstallHistory.HistoryTempLogFile);
+				}
+				StreamWriter sw = File.AppendText(InstallHistory.HistoryTempLogFile);
+				String name = path.Substring(path.LastIndexOf('\\') + 1);
+				sw.WriteLine("{0,-25} {1}", name, System.DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"));
+				sw.Close();
+				return 0;
+			} catch {
+				return -1;
+			}
+		}
+
+		public static void Store() {
+			if (File.Exists(HistoryTempLogFile)) {
+				File.Copy(HistoryTempLogFile, HistoryLogFile, true);
+			}
+		}
+
+		public static bool IsOsInstalled(string version) {
+			try {
+				string installedOsVersion = cHardware.OSVersion;
+				var instVersion = new nWbHardware.Configuration.RENMENOVersion(installedOsVersion);
+				var compVersion = new nWbHardware.Configuration.RENMENOVersion(version);
+				if (instVersion == compVersion)
+					return true;
+				else
+					return false;
+			} catch {
+				return false;
+			}
+		}
+	}
+}

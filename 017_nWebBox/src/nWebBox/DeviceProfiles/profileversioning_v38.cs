@@ -1,0 +1,5 @@
+namespace nWebBox.DeviceProfiles
+{
+  /// <summary> XML reader handler </summary>
+  public delegate void XmlHandler(System.Xml.XmlReader reader);
+}
