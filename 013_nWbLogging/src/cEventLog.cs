@@ -157,6 +157,31 @@ namespace nWbLogging
 
 		BINLOG_ERRRequest_Failed				=  23001,
 		BINLOG_EVTRequest_Failed				=  23002,
+
+		// Names other parts use for the codes above.
+		DebugMsg								= DEBUGMSG,
+		Generic_MSG								= FREE_MESSAGE,
+		RasDialIn								= RAS_Start_Dialing_1,
+		RasConnected							= RAS_Connection_established,
+		RasDialFailed							= RAS_Dial_failed_1,
+		Ras_CallFailed							= RAS_Dial_failed_1,
+		RasTimeOut								= RAS_Connection_closed_by_Watchdog,
+		RasDisconnected							= RAS_Connection_closed_1,
+		RasEntryFailed							= RAS_Create_Phonebookentry_failed_1,
+		RasOpenFailed							= RAS_Open_Connection_Error_1,
+		RasNoPhoneNumber						= RAS_Missing_phonenumber,
+		RasDailyStatistics						= RAS_Daily_Connection_Summary_2,
+		Ras_Wrong_Release						= RAS_SIM_card_error,
+		Ras_PIN_Required						= RAS_SIM_pin_invalid,
+		Ras_GPRS_Error							= RAS_Net_access_denied,
+		Ras_APN_Required						= RAS_APN_invalid_1,
+		Ras_PIN_Handling						= RAS_PUK_required,
+		Running_SDMMC_Unlocked					= FILEIO_MemoryCard_inserted_2,
+		Running_SDMMC_Unmounted					= FILEIO_MemoryCard_removed_0,
+		Running_SDMMC_Locked					= FILEIO_MemoryCard_write_protected,
+		Running_SDMMC_Not_Present				= FILEIO_MemoryCard_not_usable,
+		D_DEV_NOT_ACCESSIBLE_ERR				= BINLOG_ERRRequest_Failed,
+		D_DEV_NOT_ACCESSIBLE_EVT				= BINLOG_EVTRequest_Failed,
 	}
 
 	/**********************************************************************************/
@@ -169,7 +194,14 @@ namespace nWbLogging
 			USER					= 1,
 			INSTALLER				= 2,
 			SERVICE					= 3,
-			DEVELOPER				= 4
+			DEVELOPER				= 4,
+
+			// Names other parts use for the levels above.
+			Free = LOCKED, All = LOCKED,
+			User = USER, AdvancedUser = USER, USER_PLUS_3 = USER,
+			Installer = INSTALLER,
+			Service = SERVICE, Partner = SERVICE, Expert = SERVICE, Administrator = SERVICE, ADMIN_PLUS = SERVICE,
+			Developer = DEVELOPER, Manufacturer = DEVELOPER, Debug = DEVELOPER
 		}
 
 		public enum EvType : byte
@@ -179,7 +211,12 @@ namespace nWbLogging
 			Error					= 2,
 			Debug					= 3,
 			Exception				= 4,
-			Disturbance				= 5
+			Disturbance				= 5,
+
+			// Names other parts use for the types above.
+			Information = Info, INFORMATION = Info, INFO = Info, Event = Info,
+			Technical = Debug, DEBUG_EV = Debug,
+			SecurityViolation = Warning
 		}
 
 		public delegate void EventItem(Event evt);

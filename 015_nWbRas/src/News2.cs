@@ -1,6 +1,5 @@
 using System;
 using OpenNETCF.Win32;
-using nWbIPC;
 using nWbRas.MelroBex.BaseService;
 
 namespace nWbRas

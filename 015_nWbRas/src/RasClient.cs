@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.Threading;
 using System.Net;
 using nWbLogging;
-using nWbIPC.Pipes;
 using nHardware;
 using System.Net.Sockets;
 

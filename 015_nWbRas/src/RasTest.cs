@@ -5,6 +5,7 @@ using System.Threading;
 using nHardware;
 using nWbLogging;
 using nWbRas.MelroBex.BaseService;
+using nWebBox.MelroBex.RegisterI2;
 
 namespace nWbRas
 {

@@ -1,11 +1,9 @@
-using System;
-
-namespace nWbHardware.ComDevice
+namespace nHardware
 {
     /// <summary>
     /// Interface to communication devices like FTDI USB chips or other IO adapater hardware.
     /// </summary>
-    internal class ComDevice : nHardware.IComDevice
+    public class ComDevice : nHardware.IComDevice
     {
         /// <summary>
         /// Registry driver keys under which the USB adapters are listed; the suffix tells the

@@ -154,7 +154,7 @@ namespace nWbHardware.ComDevice
 								{
 									// Raised for both attach and detach; fAttached is not passed
 									// on.
-									g(new ComDevice(nHardware.ComDeviceId.UNKNOWN, "USB_COM", string.Empty, devDetail.szName));
+									g(new nHardware.ComDevice(nHardware.ComDeviceId.UNKNOWN, "USB_COM", string.Empty, devDetail.szName));
 								}
 							}
 						}

@@ -190,6 +190,7 @@ namespace nWbHardware.Flash
                     // bits can go from 0 back to 1.
                     _fs.Seek(uiBlockNo * block_size + uiAddress + _headerSize, SeekOrigin.Begin);
                     _fs.Write(pData, 0, (int)uiNumBytes);
+                    _fs.Flush();
                 }
                 retVal = 0;
             }
@@ -248,6 +249,7 @@ namespace nWbHardware.Flash
                 {
                     _fs.Write(_buffer, 0, _buffer.Length);
                 }
+                _fs.Flush();
             }
             return 0;
         }

@@ -27,7 +27,9 @@ namespace nWbHardware.Led
             Led9 = 7, // NETCOM_Run
             Led10 = 9,// NETCOM_Error
             Led11 = 10,// USBCOM_Run (BluetoothConnect)
-            Led12 = 11// USBCOM_Error (BluetoothConnect)
+            Led12 = 11,// USBCOM_Error (BluetoothConnect)
+            Led13 = 12, Led14 = 13, Led15 = 14, Led16 = 15, Led17 = 16, // SD card, GPRS, SMANET,
+            Led18 = 17, Led19 = 18, Led20 = 19, Led21 = 20, Led22 = 21  // Blue and Right: no port lines
         };
 
         LptLed LptLedOk, LptLedErr;

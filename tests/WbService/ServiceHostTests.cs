@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Threading;
+using nWbLogging;
+using nWebBoxIPC;
+using Xunit;
+
+namespace Tests.WbService
+{
+    public class ServiceHostTests
+    {
+        [Fact]
+        public void WithoutArgumentPrintsUsageAndServiceNames()
+        {
+            string output = Program.Run(Program.NewRoot(), "WbService.exe", "");
+            Assert.Contains("Usage: service [service-name]", output);
+            Assert.Equal(new[] { "ras", "log" }, output.Substring(output.IndexOf("service-names:") + 15).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        [Fact]
+        public void LogServiceStoresEventsOfOtherProcessesInFlash()
+        {
+            string root = Program.NewRoot();
+            var service = Program.Start(root, "WbService.exe", "log");
+            try {
+                Thread.Sleep(3000);
+                Transceiver transceiver = new Transceiver(WebBoxService.WebBoxMain);
+                LoggingIPC.Register(new MessageEncoder(transceiver));
+                transceiver.Connect();
+                LoggingIPC.Instance.Add(cEventLog.EvType.Info, cEventLog.AccessLevel.USER, "SYSTEM", "WebBox", "Test", EventCode.SYSTEM_Startup, "first event");
+                LoggingIPC.Instance.Add(cEventLog.EvType.Warning, cEventLog.AccessLevel.INSTALLER, "SYSTEM", "WebBox", "Test", EventCode.SYSTEM_Shutdown, "second event", 7);
+                Thread.Sleep(2000);
+                transceiver.Disconnect();
+            }
+            finally {
+                Program.Stop(service);
+            }
+            string xml = (string)Program.OnDevice(root, ReadPublicEvents);
+            Assert.Contains("first event", xml);
+            Assert.Contains("second event", xml);
+            Assert.Contains("10002", xml);
+        }
+
+        static void ReadPublicEvents()
+        {
+            MemoryStream xml = new MemoryStream();
+            cEventLog.PublicEventsGetNewXml(xml);
+            AppDomain.CurrentDomain.SetData("result", System.Text.Encoding.UTF8.GetString(xml.ToArray()));
+        }
+    }
+}
