@@ -13,7 +13,7 @@ namespace Tests
     /// </summary>
     static class Program
     {
-        public static readonly string Bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin"));
+        public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
 
         public static string NewRoot()
         {
