@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using RENMENO.Globalization.Syscovery.OdbDatasource.Types;
 
 namespace RENMENO.Data.Odb.Types
 {

@@ -1,5 +1,4 @@
 using System;
-using RENMENO.Globalization.Syscovery.OdbDatasource.Types;
 
 namespace RENMENO.Data.Odb.Types
 {

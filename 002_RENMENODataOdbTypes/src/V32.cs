@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using RENMENO.Globalization.Syscovery.OdbDatasource.Types;
 
 namespace RENMENO.Data.Odb.Types
 {

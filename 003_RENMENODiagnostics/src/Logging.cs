@@ -80,5 +80,9 @@ namespace RENMENO.Diagnostics
                 Debug.WriteLine(ProductCode + "_" + _prefixes[messageType] + " " + message);
             }
         }
+
+        public static void WriteMessage(LogMessage logMessage) {
+            WriteLine(logMessage.MessageType, logMessage.Function + ": " + logMessage.Message);
+        }
     }
 }

@@ -7,6 +7,10 @@ namespace RENMENO.Diagnostics {
         Information,
         Warning,
         Error,
-        Raw
+        Raw,
+        // Names some callers use; they mean Information and share its prefix.
+        Info = Information,
+        Informational = Information,
+        Notification = Information
     }
 }

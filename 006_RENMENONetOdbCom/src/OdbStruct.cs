@@ -96,6 +96,7 @@ namespace RENMENO.Net.OdbCom
         Expert = 0x0D,
         DataUsr = 0x0E,
         DataSys = 0x0F,
+        ADMIN_ALL = DataSys,
     }
 
     #endregion

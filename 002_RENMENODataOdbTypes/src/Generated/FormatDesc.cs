@@ -1,6 +1,5 @@
 using System;
 using RENMENO.Data.Odb.Types;
-using RENMENO.Globalization.Syscovery.OdbDatasource.Types;
 
 namespace RENMENO.Data.Odb.Types.Generated
 {

@@ -1,5 +1,4 @@
 using RENMENO.Data.Odb.Types;
-using RENMENO.Globalization.Syscovery.OdbDatasource.Types;
 
 namespace RENMENO.Data.Odb.Types.Generated
 {

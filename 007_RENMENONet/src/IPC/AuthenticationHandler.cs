@@ -99,7 +99,7 @@ namespace RENMENO.Net.IPC
 
             public AuthenticationParam()
             {
-                _methodId = (uint)AuthenticationHandler.Methods.AuthenticationId;
+                _methodId = (byte)AuthenticationHandler.Methods.AuthenticationId;
             }
             public override void Deserialize(Message message)
             {
@@ -126,7 +126,7 @@ namespace RENMENO.Net.IPC
 
             public AuthenticationRes()
             {
-                _methodId = (uint)AuthenticationHandler.Methods.AuthenticationId;
+                _methodId = (byte)AuthenticationHandler.Methods.AuthenticationId;
             }
             public override void Deserialize(Message message)
             {

@@ -31,6 +31,14 @@ namespace RENMENO.Net.IPC
 		protected ListDictionary _methodParameter = new ListDictionary();
 
 		/// <summary>
+		/// Protocol ids of the handlers the framework registers itself (0 is the internal protocol)
+		/// </summary>
+		public enum Protocols : ushort
+		{
+			Authentication = 1
+		}
+
+		/// <summary>
 		/// Creates a new protocollhandler. 
 		/// </summary>
 		/// <param name="protoclId">the identifier for the protocolhandler</param>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using RENMENO.Data.Odb.Types;
-using RENMENO.Data.Odb.Types.Basic;
 using RENMENO.Data.Odb.Types.Generated;
 
 namespace RENMENO.Update.Packager

@@ -26,7 +26,7 @@ namespace RENMENO.Update.Packager
       UInt32 hiBount,
       Byte noObj,
       Byte datValid)
-    : base(RENMENO.Update.ModuleType.CondChkMt, dstSusy)
+    : base(RENMENO.Update.Packager.ModuleType.CondChkMt, dstSusy)
     {
       //-------------------------------
       // Serialize and build the package

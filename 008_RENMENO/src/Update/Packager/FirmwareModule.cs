@@ -24,7 +24,7 @@ namespace RENMENO.Update.Packager
       Byte[] firmwareBinary,
       UInt32 blkFirst,
       UInt32 blkLast)
-    : base(RENMENO.Update.ModuleType.FirmwareMt, dstSusy)
+    : base(RENMENO.Update.Packager.ModuleType.FirmwareMt, dstSusy)
     {
       //-------------------------------
       // Serialize and build the package

@@ -23,7 +23,7 @@ namespace RENMENO.Update.Packager
       UInt16 condCnt,
       UInt16 crc16,
       UInt32 adler32)
-    : base(RENMENO.Update.ModuleType.FwChkMt, dstSusy)
+    : base(RENMENO.Update.Packager.ModuleType.FwChkMt, dstSusy)
     {
       //-------------------------------
       // Serialize and build the package
@@ -166,7 +166,7 @@ namespace RENMENO.Update.Packager
     {
       errorElement = this;
       // Access class - not applied or not in range
-      if ((BlkFirst == 0x7fffffff) || (BlkLast == 0x7fffffff) || (Device == 0xff) || (Delay == 0x7fffffff)) 
+      if ((BlkFirst == 0xffffffff) || (BlkLast == 0xffffffff) || (Device == 0xff) || (Delay == 0xffffffff)) 
         return -1;  // Parsing error
       if ((BlkFirst < 0) || (BlkLast < 0) || (Device < 0) || (Delay < 0))
         return -2;  // Validation error

@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using RENMENO.Diagnostics;
+using RENMENO.Data.Odb.Types.Generated;
 
 
 namespace RENMENO.Update.Packager
@@ -47,11 +48,19 @@ namespace RENMENO.Update.Packager
             returnVal = _updatePackage.CheckIsValid(ref _errorElement);
             if (returnVal < 0)
             {
+                // An item error is reported in place of the package error; when all items pass,
+                // the package error stands.
                 foreach (Object elem in _updatePackage.Items)
                 {
                     UpdateElement updatePackageElem = (UpdateElement)elem;
-                    returnVal = updatePackageElem.CheckIsValid(ref _errorElement);
-                    if (returnVal < 0) break;
+                    UpdateElement itemErrorElement = null;
+                    int itemReturnVal = updatePackageElem.CheckIsValid(ref itemErrorElement);
+                    if (itemReturnVal < 0)
+                    {
+                        returnVal = itemReturnVal;
+                        _errorElement = itemErrorElement;
+                        break;
+                    }
                 }
             }
             if (EnableDebug && (_errorElement != null) && (returnVal < 0))

@@ -3,8 +3,6 @@ using System;
 using System.Xml;
 using System.Xml.Serialization;
 using RENMENO.Diagnostics;
-using RENMENO.Utilities.Extensions;
-using RENMENO.Utilities.IO;
 using System.Collections.Generic;
 using System.Collections;
 using RENMENO.Data.Odb.Types.Generated;

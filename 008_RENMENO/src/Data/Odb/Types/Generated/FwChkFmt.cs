@@ -2,7 +2,6 @@ namespace RENMENO.Data.Odb.Types.Generated
 {
     using System;
     using System.Text;
-    using RENMENO.Data.Odb.Types.Converter;
 
     /// <summary>
     /// Payload of a firmware check module. It shares the first 28 bytes of its layout with

@@ -2,7 +2,6 @@ namespace RENMENO.Data.Odb.Types.Generated
 {
 	using System;
 	using System.Text;
-	using RENMENO.Data.Odb.Types.Converter;
 
 	/// <summary>
 	/// Payload of a loop start module, holding one U32 label.

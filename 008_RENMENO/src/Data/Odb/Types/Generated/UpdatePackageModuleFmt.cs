@@ -2,7 +2,6 @@ namespace RENMENO.Data.Odb.Types.Generated
 {
     using System;
     using System.Text;
-    using RENMENO.Data.Odb.Types.Converter;
 
 	/// <summary>
 	/// Header in front of each module. There are four U32 fields, so the size is 4 x 4 = 16 bytes.
