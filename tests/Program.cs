@@ -26,6 +26,7 @@ namespace Tests
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(Bin, program) + " " + args);
             info.UseShellExecute = false;
+            info.RedirectStandardInput = true;
             info.RedirectStandardOutput = true;
             info.WorkingDirectory = root;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
@@ -57,7 +58,9 @@ namespace Tests
         public static object OnDevice(string root, CrossAppDomainDelegate work)
         {
             Environment.SetEnvironmentVariable("WEBBOX_ROOT", root);
-            AppDomain domain = AppDomain.CreateDomain("device", null, AppDomain.CurrentDomain.SetupInformation);
+            AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+            setup.ShadowCopyFiles = "false";
+            AppDomain domain = AppDomain.CreateDomain("device", null, setup);
             try {
                 domain.DoCallBack(work);
                 return domain.GetData("result");
@@ -65,6 +68,21 @@ namespace Tests
             finally {
                 AppDomain.Unload(domain);
             }
+        }
+    
+        /// <summary>
+        /// The public events of the flash event log under the root, as the portal upload gets them.
+        /// </summary>
+        public static string PublicEvents(string root)
+        {
+            return (string)OnDevice(root, ReadPublicEvents);
+        }
+
+        static void ReadPublicEvents()
+        {
+            MemoryStream xml = new MemoryStream();
+            nWbLogging.cEventLog.PublicEventsGetNewXml(xml);
+            AppDomain.CurrentDomain.SetData("result", System.Text.Encoding.UTF8.GetString(xml.ToArray()));
         }
     }
 }

@@ -62,9 +62,6 @@ namespace nWbRas
 			}
 		}
 
-		/// <summary>
-		/// Pads to 129 although the field is declared with SizeConst 49.
-		/// </summary>
 		public string CallBackNumber
 		{
 			get { return this.szCallbackNumber; }
@@ -73,7 +70,7 @@ namespace nWbRas
 				this.szCallbackNumber = value;
 
 				if(value != null)
-					szCallbackNumber += new string('\0',129-value.Length);
+					szCallbackNumber += new string('\0',49-value.Length);
 			}
 		}
 

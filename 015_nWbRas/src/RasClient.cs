@@ -27,6 +27,11 @@ namespace nWbRas
 		const string GPRS_NUMBER = "*99***1#";
 		const string EDGE_NUMBER = "*98#";
 
+		/// <summary>
+		/// Host name resolved over the new connection as link test; setting WEBBOX_DIALCHECK.
+		/// </summary>
+		static readonly string DIALCHECK_HOST = Environment.GetEnvironmentVariable("WEBBOX_DIALCHECK") ?? "www.dialcheck.example";
+
 		private static RasClient _self = null;
 
 		/// <summary>
@@ -445,7 +450,7 @@ namespace nWbRas
 						}
 						else
 						{
-							string mesg = Enum.IsDefined(typeof(RasError), ret_CreatePhoneBookEntry) 
+							string mesg = Enum.IsDefined(typeof(RasError), (uint)ret_CreatePhoneBookEntry) 
 											? ((RasError)ret_CreatePhoneBookEntry).ToString() 
 											: ret_CreatePhoneBookEntry.ToString();
 
@@ -654,7 +659,7 @@ namespace nWbRas
 			{
 				try
 				{
-					IPHostEntry entry = System.Net.Dns.GetHostByName("www.dialcheck.example");
+					IPHostEntry entry = System.Net.Dns.GetHostByName(DIALCHECK_HOST);
 					if(entry != null && entry.AddressList.Length > 0)
 					{
 						return true;
@@ -670,7 +675,7 @@ namespace nWbRas
 				}
 				catch(Exception ex)
 				{
-					RasManager.DebugMsg("RasClient.IsConnected", "Can not resolve 'www.dialcheck.example'! " + ex.Message);
+					RasManager.DebugMsg("RasClient.IsConnected", "Can not resolve '" + DIALCHECK_HOST + "'! " + ex.Message);
 				}
 			}
 			return false;

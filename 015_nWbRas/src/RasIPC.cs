@@ -735,6 +735,8 @@ namespace nWbRas
 		public string GetOperatorName()
 		{
 			GetOperatorNameParam parameter = new GetOperatorNameParam();
+			// The request writes __result too, and a null string cannot be written.
+			parameter.__result = "";
 			GetOperatorNameParam result = Send(serviceId, parameter.MethodId, parameter) as GetOperatorNameParam;
 			return result.__result;
 		}

@@ -430,9 +430,9 @@ namespace nWbRas
 			{
 				string s = msgCode.ToString();
 				// The log category is the text before the first underscore in the event name, for
-				// example "Ras" from Ras_PIN_Required. A name with no underscore makes Substring
-				// throw.
-				string module1 = s.Substring(0, s.IndexOf('_', 0));
+				// example "Ras" from Ras_PIN_Required. A name with no underscore, such as
+				// RasConnected, gets the category RAS.
+				string module1 = (s.IndexOf('_') < 0) ? "RAS" : s.Substring(0, s.IndexOf('_', 0));
 				_addLog(cEventLog.EvType.Event, cEventLog.AccessLevel.User, module1, "WebBox", module, msgCode, s, msgArgs);
 			}
 			finally
@@ -447,7 +447,7 @@ namespace nWbRas
 			try
 			{
 				string s = msgCode.ToString();
-				string module1 = s.Substring(0, s.IndexOf('_', 0));
+				string module1 = (s.IndexOf('_') < 0) ? "RAS" : s.Substring(0, s.IndexOf('_', 0));
 				_addLog(cEventLog.EvType.Warning, cEventLog.AccessLevel.User, module1, "WebBox", module, msgCode, s, msgArgs);
 			}
 			finally
@@ -462,7 +462,7 @@ namespace nWbRas
 			try
 			{
 				string s = msgCode.ToString();
-				string module1 = s.Substring(0, s.IndexOf('_', 0));
+				string module1 = (s.IndexOf('_') < 0) ? "RAS" : s.Substring(0, s.IndexOf('_', 0));
 				// Errors always go through the IPC logger, whatever IPCLogging is set to.
 				LoggingIPC.Instance.Add(cEventLog.EvType.Error, cEventLog.AccessLevel.User, module1, "WebBox", module, msgCode, s, msgArgs);
 			}

@@ -53,7 +53,7 @@ namespace nWbRas
 
 			RasManager.SetError(ModemError.NoError);
 			IModem modem = RasManager.Modem;
-			if (modem.State == ModemState.Connected)
+			if (modem != null && modem.State == ModemState.Connected)
 			{
 				// A live data connection is dropped so the SMS can use the modem; notConnected
 				// records that it is to be redialled afterwards.

@@ -164,10 +164,10 @@ namespace nWbRas
                 if (mdmSettings.Contains(RASDT_Modem))
                 {
                     _mdm = (IModem)mdmSettings[RASDT_Modem];
-                    RasManager.DebugMsg("RasServer.Init", string.Format("Starting RasServer initialization ...  {0}", _mdm.State.ToString()));
 
                     if (_mdm != null)
                     {
+                        RasManager.DebugMsg("RasServer.Init", string.Format("Starting RasServer initialization ...  {0}", _mdm.State.ToString()));
                         lock (_mdm)
                         {
                             if (_mdm.State == ModemState.Error)

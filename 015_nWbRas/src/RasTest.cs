@@ -247,11 +247,10 @@ namespace nWbRas
 
 				if (null == modem)
 				{
-					// NoModem is only a provisional value; the switch below always overwrites it
-					// with a code from RasManager.Error.
+					// Without a modem the status is NoModem; otherwise it comes from RasManager.Error.
 					if (null == RasManager.Modem)
 						_status = Status.NoModem;
-
+					else
 					switch(RasManager.Error)
 					{
 						case ModemError.SimCradInvalid: _status = Status.SimCardError; break;

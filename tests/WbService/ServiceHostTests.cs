@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Threading;
 using nWbLogging;
 using nWebBoxIPC;
@@ -35,17 +34,10 @@ namespace Tests.WbService
             finally {
                 Program.Stop(service);
             }
-            string xml = (string)Program.OnDevice(root, ReadPublicEvents);
+            string xml = Program.PublicEvents(root);
             Assert.Contains("first event", xml);
             Assert.Contains("second event", xml);
             Assert.Contains("10002", xml);
-        }
-
-        static void ReadPublicEvents()
-        {
-            MemoryStream xml = new MemoryStream();
-            cEventLog.PublicEventsGetNewXml(xml);
-            AppDomain.CurrentDomain.SetData("result", System.Text.Encoding.UTF8.GetString(xml.ToArray()));
         }
     }
 }

@@ -64,17 +64,15 @@ namespace nHardware
         public static IWatchdog CreateWatchdog(string name) { return new WatchdogTask(name); }
 
         /// <summary>
-        /// The modem the device settings name (WEBBOX_MODEM), or null when none is fitted.
+        /// The modem the device settings name (WEBBOX_MODEM: a modem class of this part, e.g.
+        /// MdmMTSmcGF1, or an assembly-qualified type name), or null when none is fitted.
         /// </summary>
         public static IModem GetModem()
         {
             lock (typeof(cHardware)) {
-                if (modem == null) {
-                    switch (Setting("MODEM", "")) {
-                        case "MdmMTSmcGF1": modem = new MdmMTSmcGF1(); break;
-                        case "MdmMT5600SMI": modem = new MdmMT5600SMI(); break;
-                    }
-                }
+                string name = Setting("MODEM", "");
+                if (modem == null && name != "")
+                    modem = (IModem)Activator.CreateInstance(Type.GetType("nWbHardware.Modems." + name) ?? Type.GetType(name, true), true);
                 return modem;
             }
         }

@@ -112,17 +112,19 @@ namespace nHardware
     public enum ComDeviceId { UNKNOWN, MODEM, AUX, RENMENO, USB, SbeamComDev }
 
     /// <summary>
-    /// Sent over IPC as one byte.
+    /// Sent over IPC as one byte. 015 holds the modem in Connecting for the whole dial-out
+    /// connection, which RasManager.Connected and RasSMS call InSession and Connected; RasSMS
+    /// holds it in QueryingGsmNetwork to send, which the modems of 011 accept as SignalTest.
     /// </summary>
     public enum ModemState : byte
     {
         Undefined, Uninit = Undefined,
         Idle, ModemIdle = Idle,
-        SignalTest,
-        InSession, ClientConnected = InSession, Busy = InSession,
+        SignalTest, QueryingGsmNetwork = SignalTest,
+        InSession, ClientConnected = InSession, Busy = InSession, Connecting = InSession, Connected = InSession,
         RasSession,
         ServerInUse, ServerConnected = ServerInUse,
-        QueryingGsmNetwork, Connecting, Connected, Dialing, Ppp, Disabled, Error
+        Dialing, Ppp, Disabled, Error
     }
 
     /// <summary>
