@@ -16,7 +16,7 @@ namespace RENMENO.Net.IPC
     public class MessageHandler
     {
         #region defines
-        const int SelectTimeout = 200;      
+        const int SelectTimeout = 200000;   // microseconds: 200 ms
         const int HandleTimeout = 20;       
         const int ResponseTimeout = 20;     
         const int IdleTimeout = 20;         

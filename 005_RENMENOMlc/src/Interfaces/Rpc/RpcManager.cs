@@ -7,8 +7,8 @@ using System.Xml.Serialization;
 using RENMENO.Data.Odb.AccessLayer;
 using RENMENO.Data.Odb.Types;
 using RENMENO.Data.Odb.Types.Generated;
-using RENMENO.Data.Xml.Transformation.ContentGenerator;
-using RENMENO.Mlc.Interfaces.Rpc.LitJson;
+using static RENMENO.Data.Xml.Transformation.ContentGenerator;
+using LitJson;
 using RENMENO.Net.RemoteOdb2;
 
 namespace RENMENO.Mlc.Interfaces.Rpc
