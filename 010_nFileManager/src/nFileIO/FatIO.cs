@@ -417,8 +417,8 @@ namespace nFileIO
 				string[] filenames=Directory.GetFiles(fullPath);
 				for (int i=0;i<filenames.Length;i++)
 				{
-					// Only the file name after the last backslash is kept.
-					filenames[i]=filenames[i].Substring(filenames[i].LastIndexOf("\\")+1);
+					// Only the file name is kept.
+					filenames[i]=Path.GetFileName(filenames[i]);
 				}
 				return filenames;
 			}
@@ -432,7 +432,7 @@ namespace nFileIO
 				string[] filenames=Directory.GetFiles(fullPath,searchPattern);
 				for (int i=0;i<filenames.Length;i++)
 				{
-					filenames[i]=filenames[i].Substring(filenames[i].LastIndexOf("\\")+1);
+					filenames[i]=Path.GetFileName(filenames[i]);
 				}
 				return filenames;
 			}

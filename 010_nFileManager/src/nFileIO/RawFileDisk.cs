@@ -330,7 +330,6 @@ namespace nFileIO
 					uint block = ((RawFileInfo)FileList[fileName]).DataAddress;
 					data = new byte[length];
 					cHardware.GetFlash().Read(_RawBlockNo, DISK_DAT_START + block, length, ref data);
-					ret = 0;
 
 					ushort crc = ((RawFileInfo)FileList[fileName]).Crc;
 					ushort ucrc = 0xFFFF;

@@ -26,7 +26,7 @@ namespace nFileIO
 
             // The working folder is limited to the size of copy 1, so its contents should fit when
             // they are saved back.
-            BackupTemp = new cFAT(@"\TEMP\BACKUP\" + Name, BackupCopy1.MemTotal);
+            BackupTemp = new cFAT(@"\Temp\BACKUP\" + Name, BackupCopy1.MemTotal);
 
             // The working folder is refilled from flash at start-up. Files already in the folder
             // are overwritten by the copy-1 versions.

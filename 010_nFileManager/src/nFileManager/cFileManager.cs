@@ -5,7 +5,6 @@ using OpenNETCF.IO;
 using OpenNETCF.WindowsCE;
 using nFileIO;
 using nHardware;
-using nLocalize;
 using nWbLogging;
 using nWbZipLib;
 using nXmlEncoder;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Threading;
 using nWbLogging;
-using nWbProtocolStack.RenmenoNetStack;
+using static nWbProtocolStack.RenmenoNetStack;
 using nHardware;
 
 namespace nRenmenoData

@@ -10,7 +10,7 @@ namespace nRenmenoData
         {
             public const int BILOOPCNT = 3;
             public enum textState : int { NOTHING, NOTAVAILABLE, RECEIVED };
-            public enum manState : int { IDLE, WAITING, ACTIVE };
+            public enum manState : int { IDLE, NONE = IDLE, WAITING, ACTIVE };
 
             public uint uiDevSn;            // Geraetenummer
             public ushort usNetAdr;

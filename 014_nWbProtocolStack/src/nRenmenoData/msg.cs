@@ -54,6 +54,23 @@ namespace nRenmenoData
 		
 		Master_Collision_Occured_2,
 		Master_Collision_Expired_1,
-		Master_Paused_2
+		Master_Paused_2,
+
+		// Messages of the master and of the data layer
+		msgEXCEPTION, msgDEVICE_ONLINE, msgDEVICE_OFFLINE,
+		CollisionDetection, MasterCollisionTimeout, CollisionFinished,
+		Detection_Device, Download_block,
+		Device_detection_started_for_maximal__devices, Detection_test_found__devices_Found, Detection_Search_for__more,
+		Verify_device__failed_types_are_ne, GetCInfo__Reading_CInfo_format__,
+		SetParameter_for_device___, SetParameter_reading_values_from, SetParameter_failed_because_is_not_in_database,
+		SetParameter_failed_because_it_is_not_acce, SetParameter_channel_to_set_is___status, SetParameter_failed__Valid_range_is______,
+
+		// Messages the host (017 cComManager) handles
+		DataOut, LineTuningStart, LineTuningEnd, SetChannel, SetTimer, DataRecorded, DataRecordedEnd,
+		Detect, DetectDeviceAdd, DetectDone, BinStart, BinDone, BinFail, BinAbortBegin,
+
+		// Names of the host's plant interface (017 DBIF_RenmenoData) for the messages above
+		MSG_ERROR = msgEXCEPTION, MSG_DEVICE_COMES_ONLINE = msgDEVICE_ONLINE, MSG_DEVICE_GOES_OFFLINE = msgDEVICE_OFFLINE,
+		MSG_NEW_DEVICE_IN_PLANT, MSG_DEVICE_MISSING, MSG_DEVICE_WITH_WRONG_SN
 	}
 }

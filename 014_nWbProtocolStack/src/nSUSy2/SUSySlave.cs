@@ -548,7 +548,7 @@ namespace nSUSy2
         {
             foreach( byte b in data )
             {
-                crc = nWbProtocolStack.cCrc.Update( crc, b );
+                crc = nWbHardware.Tools.cCrc.Update( crc, b );
             }
             return crc;
         }

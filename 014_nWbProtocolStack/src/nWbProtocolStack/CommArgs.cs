@@ -143,7 +143,9 @@ namespace nWbProtocolStack
 		
 		public enum AdapterList
 		{
-			UNKNOWN, SERIAL, ETHERNET
+			UNKNOWN, SERIAL, ETHERNET,
+			// Names the adapters give: the serial line, the USB serial line, UDP over Ethernet
+			SERCOM1 = SERIAL, USB, udp = ETHERNET
 		}
 		
 		

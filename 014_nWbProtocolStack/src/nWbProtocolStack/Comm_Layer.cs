@@ -1,6 +1,5 @@
 namespace nWbProtocolStack {
     using System;
-    using WbLogging;
     using System.Collections;
 
     /// <summary>

@@ -394,7 +394,7 @@ namespace nWbProtocolStack
             // starts with a space. An empty buffer gives an empty string.
             foreach (byte bByte in Data)
             {
-                str += " " + Tools.IntToHex8((uint)bByte);
+                str += " " + Tools.IntToHex8(bByte);
             }
             return str;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using nRenmenoData;
+using nWbHardware.Tools;
 
 namespace nWbProtocolStack
 {	public class RenmenoNet: CommLayer	{		public const ushort PROTOCOL_ID   = 0x4041;		public const string PROTOCOL_NAME = "RENMENO-NET";

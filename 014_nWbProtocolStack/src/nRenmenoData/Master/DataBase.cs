@@ -1,8 +1,7 @@
 using System;
 using System.Collections;
 
-using RenmenoData;
-using nRenmenoData;
+using static nRenmenoData.RenmenoData;
 using nWbProtocolStack;
 
 namespace nRenmenoData.Master

@@ -27,7 +27,7 @@ namespace nRenmenoData.Master
 
     public delegate bool UploadBinDataComplete(DateTime timeStamp, string devKey, byte index, int size);
     public event UploadBinDataComplete EvNewBinDataValuesComplete;
-    internal delegate void UploadRawData(nRenmenoData.Master.RenmenoData.cDevInfo DevInfo, byte[] buf);
+    internal delegate void UploadRawData(nRenmenoData.RenmenoData.cDevInfo DevInfo, byte[] buf);
     internal event UploadRawData EvNewRawData;
     bool bSetLimits = false;
 
@@ -1023,7 +1023,7 @@ namespace nRenmenoData.Master
       }
       catch
       {
-        return true;
+        return false;
       }
       return bRetval;
     }

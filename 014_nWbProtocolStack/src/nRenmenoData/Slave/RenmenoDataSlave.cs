@@ -3,9 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using WbHardware.WbComDriver;
 using nWbProtocolStack;
-using nWbProtocolStack.Tools;
+using static nWbProtocolStack.Tools;
 
 namespace nRenmenoData.Slave
 {

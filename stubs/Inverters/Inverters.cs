@@ -1,0 +1,108 @@
+// Stand-in for the inverters of a plant (a device stand-in): runs the tree's own RenmenoDataSlave
+// over the tree's UdpSock (RENMENO-NET over UDP, port 24272) as one inverter of type SIMINV01 per
+// serial number given. Channels: Pac and E-Total, which grow with time, the status text Status and
+// the parameter Plimit (0..5000 W), which keeps the value written to it.
+//   mono Inverters.exe 2001 2002
+// Mode "master" runs the tree's RenmenoDataMaster over UdpSock as the WebBox does with interface
+// ETHERNET, bound to the given address of a /24 network, and prints what it gets; once every
+// device has sent spot values twice it writes the value and then the bad value into Plimit of
+// every device and ends:
+//   mono Inverters.exe master 10.77.0.1 2 4000 6000
+// Both broadcast: run them only inside network namespaces of their own.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using nRenmenoData.Master;
+using nRenmenoData.Slave;
+using nWbProtocolStack;
+using nWebBox.Communication;
+using static nRenmenoData.RenmenoData;
+
+static class Inverters
+{
+    static readonly DateTime start = DateTime.Now;
+    static readonly Dictionary<uint, ushort> plimit = new Dictionary<uint, ushort>();
+    static RenmenoDataSlave slave;
+
+    static void Main(string[] args)
+    {
+        if (args[0] == "master") {
+            Master(args[1], byte.Parse(args[2]), decimal.Parse(args[3]), decimal.Parse(args[4]));
+            return;
+        }
+        UdpSock adapter = new UdpSock("RENMENO-NEToUDP", 24272);
+        slave = new RenmenoNetStack(adapter).NewSlave().StartRenmenoDataSlave();
+        adapter.Open();
+        cChInfo[] channels = {
+            new cChInfo { bNo = 0, usType = 0x0901, usFormat = 0x0101, usLevel = 15, Name = "Pac", Unit = "W", fGain = 1 },
+            new cChInfo { bNo = 1, usType = 0x0904, usFormat = 0x0102, usLevel = 15, Name = "E-Total", Unit = "kWh", fGain = 0.001f },
+            new cChInfo { bNo = 2, usType = 0x0908, usFormat = 0x0100, usLevel = 15, Name = "Status", StatTxt = "Mpp|Stop|Error" },
+            new cChInfo { bNo = 3, usType = 0x0401, usFormat = 0x0101, usLevel = 15, Name = "Plimit", Unit = "W", fParaLo = 0, fParaHi = 5000 } };
+        slave.GetChannelList += (s, e) => slave.AddChannelList(e.DevInfo, channels);
+        slave.GetChannelData += GetChannelData;
+        slave.SetChannelData += (s, e) => { plimit[e.DevInfo.uiDevSn] = ushort.Parse(e.ChValue); slave.AddAcknowledge(e.DevInfo); };
+        foreach (string serialNumber in args) {
+            cDevInfo device = new cDevInfo { DevType = "SIMINV01", CInfoType = "SIMINV01", uiDevSn = uint.Parse(serialNumber) };
+            plimit[device.uiDevSn] = 5000;
+            slave.AddDevice(device);
+        }
+        slave.SlaveStart();
+    }
+
+    static void GetChannelData(object sender, SlaveEventArgs e)
+    {
+        MemoryStream data = new MemoryStream();
+        BinaryWriter values = new BinaryWriter(data);
+        int seconds = (int)(DateTime.Now - start).TotalSeconds;
+        if (e.ChType == RenmenoDataSlave.ChType.ParaData)
+            values.Write(plimit[e.DevInfo.uiDevSn]);
+        else {
+            values.Write((ushort)(1000 + seconds));            // Pac in W
+            values.Write((uint)(5000000 + 300 * seconds));     // E-Total in Wh
+            values.Write((byte)0);                             // Status Mpp
+        }
+        slave.AddChannelData(e.DevInfo, data);
+    }
+
+    static void Master(string address, byte devices, decimal value, decimal badValue)
+    {
+        UdpSock adapter = new UdpSock("RENMENO-NEToUDP", address + ";24272");
+        adapter.SubnetMask = "255.255.255.0";
+        RenmenoNetMaster net = new RenmenoNetStack(adapter).StartMaster();
+        adapter.Open();
+        RenmenoDataMaster master = net.StartRenmenoData();
+        master.Devices = devices;
+        Dictionary<string, int> spots = new Dictionary<string, int>();
+        master.EvComMessage += (m, a) => Console.WriteLine("msg " + m + " " + string.Join(" ", a));
+        master.EvNewParameterValues += (t, key, values) => Print("parameter " + key, values);
+        master.EvNewSpotValues += (t, key, values) => { lock (spots) spots[key] = spots.ContainsKey(key) ? spots[key] + 1 : 1; return Print("spot " + key, values); };
+        master.SetDownloadParameterHandler((string key, ref ArrayList changes) => {
+            changes.Add(new RenmenoDataMaster.ChannelDataArray { ChName = "Plimit", decArr = new[] { value } });
+            changes.Add(new RenmenoDataMaster.ChannelDataArray { ChName = "Plimit", decArr = new[] { badValue } });
+            return true;
+        });
+        master.EvComMessage += (m, a) => { if (m == nRenmenoData.msg.SetParameter_Finished) Environment.Exit(0); };
+        net.Start();
+        for (int i = 0; i < 240 && (spots.Count < devices || new List<int>(spots.Values).Exists(n => n < 2)); i++)
+            Thread.Sleep(500);
+        foreach (string type in master.DevTypeList) {
+            cChInfo[] channels;
+            master.GetDeviceType(type, out channels);
+            Console.WriteLine("channels " + type + string.Join("", Array.ConvertAll(channels, c => " " + c.Name + "[" + c.Unit + c.StatTxt + "]")));
+        }
+        Console.WriteLine("devices " + string.Join(" ", master.DeviceList));
+        master.ForceSetParameter();
+        Thread.Sleep(120000);
+        Environment.Exit(1);
+    }
+
+    static bool Print(string what, ArrayList values)
+    {
+        foreach (RenmenoDataMaster.ChannelDataArray channel in values)
+            what += " " + channel.ChName + "=" + string.Join(",", channel.decArr);
+        Console.WriteLine(what);
+        return true;
+    }
+}

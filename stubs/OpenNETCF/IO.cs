@@ -1,0 +1,39 @@
+// Stand-in for OpenNETCF.IO.FileEx (file times) and OpenNETCF.WindowsCE.StorageCard (free space
+// of a memory card): hands on to System.IO.File and System.IO.DriveInfo.
+using System;
+using System.IO;
+
+namespace OpenNETCF.IO
+{
+    public static class FileEx
+    {
+        public static DateTime GetCreationTime(string fileName) { return File.GetCreationTime(fileName); }
+        public static void SetCreationTime(string fileName, DateTime time) { File.SetCreationTime(fileName, time); }
+    }
+}
+
+namespace OpenNETCF.WindowsCE
+{
+    public static class StorageCard
+    {
+        public struct DiskFreeSpace
+        {
+            public long FreeBytesAvailable, TotalBytes, TotalFreeBytes;
+        }
+
+        /// <summary>
+        /// The space of the file system that holds the folder; throws if the folder is missing.
+        /// </summary>
+        public static DiskFreeSpace GetDiskFreeSpace(string directoryName)
+        {
+            if (!Directory.Exists(directoryName))
+                throw new DirectoryNotFoundException(directoryName);
+            string path = Path.GetFullPath(directoryName);
+            DriveInfo drive = null;
+            foreach (DriveInfo d in DriveInfo.GetDrives())
+                if (path.StartsWith(d.RootDirectory.FullName) && (drive == null || d.RootDirectory.FullName.Length > drive.RootDirectory.FullName.Length))
+                    drive = d;
+            return new DiskFreeSpace { FreeBytesAvailable = drive.AvailableFreeSpace, TotalBytes = drive.TotalSize, TotalFreeBytes = drive.TotalFreeSpace };
+        }
+    }
+}
