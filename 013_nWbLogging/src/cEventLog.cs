@@ -182,6 +182,10 @@ namespace nWbLogging
 		Running_SDMMC_Not_Present				= FILEIO_MemoryCard_not_usable,
 		D_DEV_NOT_ACCESSIBLE_ERR				= BINLOG_ERRRequest_Failed,
 		D_DEV_NOT_ACCESSIBLE_EVT				= BINLOG_EVTRequest_Failed,
+		UnknownError							= FREE_MESSAGE,
+		Undefined								= FREE_MESSAGE,
+		Success									= FREE_MESSAGE,
+		UpdateRequiredSWInstalled				= SYSTEM_Update_missing_requirement,
 	}
 
 	/**********************************************************************************/

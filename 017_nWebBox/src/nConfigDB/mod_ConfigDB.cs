@@ -130,7 +130,7 @@ namespace nConfigDB
             return false;
         }
 
-        internal bool HasChanged(string[] keys)
+        internal bool HasChanged(params string[] keys)
         {
             foreach (string k in keys)
             {

@@ -12,6 +12,9 @@ namespace nSecurity
     USER      = 2,
     INSTALLER = 3,
     SERVICE   = 4,
-    DEVELOPER = 5
+    DEVELOPER = 5,
+
+    // Names other code uses for the levels above.
+    ADMIN = SERVICE
   }
 }

@@ -8,13 +8,8 @@ using nWbHardware;
 using nWbHardware.Configuration;
 using nHardware;
 using nWbLogging;
-using nWbJson;
-using nWebBox.Webserver;
-using nWebBox.Webserver.CompactListener;
-using nWebBox.Webserver.Culture;
-using nWebBox.Webserver.Json;
 using nWebBox.Webserver.Session;
-using Event = nWbProtocolStack.Event;
+using LOGINLEVEL = nSecurity.AccessLevels;
 
 namespace nWebBox
 {

@@ -7,7 +7,7 @@ using System.Collections;
 
 using OpenNETCF.Win32;
 
-using nWebBox.Info;
+using static nWebBox.Info;
 using nWbLogging;
 using nHardware;
 using nWebBox.Export;
@@ -239,7 +239,7 @@ namespace nWebBox.Config
 			Set(CfgKey.ExportCsv_FileNameFormat, ExportCSV.FileNameFormatDefault);
 			Set(CfgKey.ExportCsv_WriteColumnHeader, "true");
 			Set(CfgKey.ExportCsv_ColumnSorting, "Device,Channel");
-			Set(CfgKey.ExportCsv_EndOfLineTag, CsvWriter.EndOfLineStyle.CRLF.ToString());
+			Set(CfgKey.ExportCsv_EndOfLineTag, CsvWriter.EndOfLineStyle.Windows.ToString());
 			Set(CfgKey.ExportCsv_TimestampFormat, "hh:mm");
 			Set(CfgKey.ExportCsv_NumberFormat, "#.##");
 			Set(CfgKey.ExportCsv_ColumnSeparator, "Semicolon");

@@ -6,9 +6,6 @@ using System.Text.RegularExpressions;
 using System.Xml;
 
 using nFileManager;
-using nRas;
-using nSystem;
-using RENMENO.Update.Packager;
 
 namespace nWebBox.DeviceProfiles
 {

@@ -4,13 +4,7 @@ using nWbLogging;
 using nHardware;
 using nWbHardware.Configuration;
 
-using nWebExchange;
 using nWebExchange.DataLogging;
-using nWebExchange.RENMENOData;
-
-using WebBox;
-using WebBox.Protocol;
-using WebBox.Protocol.Extension.STP;
 
 
 namespace nWebBox.Update
