@@ -88,9 +88,11 @@ namespace nHardware
         }
 
         /// <summary>
-        /// Restarts the device; here the program ends.
+        /// Restarts the device; here the program ends, after the handlers of Resetting have run
+        /// (the event log notes the reset there).
         /// </summary>
-        public static void Reset() { Environment.Exit(0); }
+        public static void Reset() { if (Resetting != null) Resetting(); Environment.Exit(0); }
+        public static event Action Resetting;
     }
 
     /// <summary>

@@ -649,7 +649,8 @@ namespace nSSP
                 PLAIN_TEXT		= 0x01,
                 BASE64			= 0x02,
                 CHALLANGE_REPONSE = 0x03,
-                RENMENO_DEFINED		= 0x04
+                RENMENO_DEFINED		= 0x04,
+                Aes128C = RENMENO_DEFINED, // name 016's update slave uses; the AES work is issue [F3]
             }
 
             public enum SocketState

@@ -103,7 +103,8 @@ namespace nSUSy2
             {
                 RO=0,
                 WO=1,
-                RW=2
+                RW=2,
+                AllowUpdate=RW // name 016's update slave uses
             }
 
             public ushort Size

@@ -5,8 +5,8 @@ using nHardware;
 namespace nWbSUSy {
 
 	public class InstallHistory {
-		private const string HistoryLogFile = @"\IPSM\Install.log";
-		private const string HistoryTempLogFile = @"\Temp\Install.log";
+		private static readonly string HistoryLogFile = cHardware.RootPath + @"\IPSM\Install.log";
+		private static readonly string HistoryTempLogFile = cHardware.RootPath + @"\Temp\Install.log";
 
 		private InstallHistory() {
 		}
@@ -36,7 +36,7 @@ namespace nWbSUSy {
 					File.Copy(InstallHistory.HistoryLogFile, InstallHistory.HistoryTempLogFile);
 				}
 				StreamWriter sw = File.AppendText(InstallHistory.HistoryTempLogFile);
-				String name = path.Substring(path.LastIndexOf('\\') + 1);
+				String name = path.Substring(path.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
 				sw.WriteLine("{0,-25} {1}", name, System.DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"));
 				sw.Close();
 				return 0;

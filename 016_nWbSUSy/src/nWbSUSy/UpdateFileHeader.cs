@@ -149,7 +149,7 @@ namespace nWbSUSy
       ArrayList data = new ArrayList();
       ASCIIEncoding e = new ASCIIEncoding();
 
-      data.AddRange(e.GetBytes(UpdateFileHeader.Id));
+      data.AddRange(e.GetBytes(UpdateFileHeader.Id.PadRight(UpdateFileHeader.IdLen, '\0'))); // the id field is IdLen bytes
       data.Add(UpdateFileHeader.Version);
       data.AddRange(BCDConverter.ToBCD((ulong)this.firmwareVersion));
       if(this.devices != null)
@@ -170,6 +170,7 @@ namespace nWbSUSy
       {
         this.crc = cCrc.Update(this.crc, temp);
       }
+      data.AddRange(BitConverter.GetBytes(this.crc));
 
       return (byte[])data.ToArray(typeof(byte));
     }

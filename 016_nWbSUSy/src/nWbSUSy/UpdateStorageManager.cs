@@ -5,7 +5,6 @@ using OpenNETCF.Diagnostics;
 using nHardware;
 using nWbSUSy;
 using nWbLogging;
-using nWbConfigurator;
 using nFileIO;
 using System.Collections.Generic;
 using nWbZipLib;
@@ -23,6 +22,7 @@ namespace nWbSUSy {
 		private string requireFile;
 		private string installedVersion;
 		private string tempDir = cHardware.RootPath + @"/Temp";
+		private string stageDir = cHardware.RootPath + @"/IPSM/Update";
 		private string hwRevision;
 
 		public UpdateStorageManager(string downloadPath, string installedVersion, string hwRevision) {
@@ -79,8 +79,8 @@ namespace nWbSUSy {
 					}
 				}
 			} catch (Exception ex) {
-				if (Directory.Exists(@"IPSM/Update")) {
-					Directory.Delete(@"IPSM/Update");
+				if (Directory.Exists(stageDir)) {
+					Directory.Delete(stageDir);
 				}
 				throw new ApplicationException("RemoveWrapper failed! " + ex.Message, ex);
 			}
@@ -125,7 +125,7 @@ namespace nWbSUSy {
 
 		public void InstallFromDir(string dir) {
 			if (null == dir || 0 == dir.Length) {
-				dir = @"IPSM/Update";
+				dir = stageDir;
 			}
 			int res = 0;
 			String errMsg = String.Empty;
@@ -309,10 +309,10 @@ namespace nWbSUSy {
 								File.Delete(appFile);
 							} catch { }
 						} else {
-							if (!System.IO.Directory.Exists(@"IPSM/Update")) {
-								System.IO.Directory.CreateDirectory(@"IPSM/Update");
+							if (!System.IO.Directory.Exists(stageDir)) {
+								System.IO.Directory.CreateDirectory(stageDir);
 							}
-							String target = @"IPSM/Update/" + name;
+							String target = stageDir + "/" + name;
 							if (File.Exists(target)) {
 								File.Delete(target);
 							}

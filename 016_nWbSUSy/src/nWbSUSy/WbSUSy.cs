@@ -11,12 +11,11 @@ using nWbLogging;
 using nWbSUSy;
 using nSUSy2;
 using nWbProtocolStack;
-using nWbConfigurator;
 
 namespace nWbSUSy {
 	class WbSUSy { 
 		private static IntPtr[] eventArray = new IntPtr[2];
-		private const string DownloadPath = @"\Temp";
+		private static readonly string DownloadPath = cHardware.RootPath + @"\Temp";
 		private static OpenNETCF.Threading.EventWaitHandle evtEnd = new OpenNETCF.Threading.EventWaitHandle(false, OpenNETCF.Threading.EventResetMode.AutoReset, "__evtAbortWaiting__");
 		private static OpenNETCF.Threading.EventWaitHandle evtWatchdog = new OpenNETCF.Threading.EventWaitHandle(false, OpenNETCF.Threading.EventResetMode.AutoReset, "EVENT_WATCHDOG");
 		private static IWatchdog wdTask = cHardware.CreateWatchdog("WbSusy");
@@ -130,7 +129,7 @@ namespace nWbSUSy {
 					susyUpdate.StartListening();
 				} else if ("EXTERNAL_MEMORY" == updateMode) {
 					string externalPath = GetAppSetting("externalPath", false);
-					if (false == System.IO.Directory.Exists(externalPath)) {
+					if (false == System.IO.Directory.Exists(cHardware.RootPath + externalPath)) {
 						throw new ApplicationException("External path not found: " + externalPath);
 					}
 
@@ -141,7 +140,7 @@ namespace nWbSUSy {
 							string fileExt = System.IO.Path.GetExtension(name);
 							if (0 == String.Compare(".UPD", fileExt, true)) {
 								System.Console.WriteLine("copy file {0} to temp", file);
-								nFileManager.cFileManager.cFile.Copy(nFileManager.Drive.SDCARD, "\\UPDATE", file, nFileManager.Drive.TEMP, "\\", file);
+								nFileManager.cFileManager.cFile.Copy(nFileManager.Drive.SDCARD, "\\UPDATE", file, nFileManager.Drive.TEMP, "\\", System.IO.Path.ChangeExtension(file, ".upd")); // RemoveWrapper looks for *.upd; file systems other than FAT keep the case
 								break;
 							}
 						}
@@ -309,10 +308,10 @@ namespace nWbSUSy {
 			} else if (1 == (int)waitInt) {
 				cEventLog.Service.Warning((evt)10005);
 
-				if (System.IO.Directory.Exists(@"IPSM/Update")) {
+				if (System.IO.Directory.Exists(cHardware.RootPath + @"/IPSM/Update")) {
 					try {
 						nFileManager.cFileManager.cFile.Delete(nFileManager.Drive.IPSM, "Update", @"*.*");
-						System.IO.Directory.Delete(@"IPSM/Update");
+						System.IO.Directory.Delete(cHardware.RootPath + @"/IPSM/Update");
 					} catch { }
 				}
 			}

@@ -1,7 +1,5 @@
 using System.Xml.Serialization;
-using WbProtocolStack;
 
-using WbHardware;
 
 namespace nWbSUSy
 {		

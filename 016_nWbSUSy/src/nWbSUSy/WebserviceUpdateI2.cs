@@ -4,7 +4,7 @@ using System.IO;
 
 using nWbHardware;
 using nWbLogging;
-using nWbSUSy.sunny_portalV2;
+using nWebBox.MelroBex.RegisterI2;
 
 namespace nWbSUSy
 {
@@ -77,6 +77,41 @@ namespace nWbSUSy
           portal.Url = value;
         }
       }
+    }
+    /// <summary>
+    /// Downloads the latest packet the portal offers for this device.
+    /// </summary>
+    /// <returns>Returns 0 if it succeeds (or nothing is new) or -1 otherwise.</returns>
+    public int DownloadUpdate()
+    {
+      BinaryI2[] bvs = new BinaryI2[1];
+      bvs[0] = new BinaryI2();
+      bvs[0].Identifier = "PACKET";
+      bvs[0].Version = this.installedPacket;
+
+      UpdateListResultI2 ret = new UpdateListResultI2();
+      ret.ReturnCode = -1;
+      for(int i = 0; i < 5 && ret.ReturnCode != 0; i++)
+      {
+        try
+        {
+          ret = deviceClass != null
+            ? portal.RequestUpdateListBySerial(plantId, userId, macAddress, serialNumber, deviceClass, bvs)
+            : portal.RequestUpdateListBySusy(plantId, userId, macAddress, serialNumber, susyId, bvs);
+        }
+        catch{}
+      }
+      if(ret.ReturnCode != 0)
+      {
+        return -1;
+      }
+      if(ret.BinaryI2VersionList.Length == 0)
+      {
+        cEventLog.Add(cEventLog.EvType.Information, cEventLog.AccessLevel.All, "SYSUPD", "WebBox", "Update", (evt)0, "No new updates available!");
+        return 0;
+      }
+      this.fileName = ret.BinaryI2VersionList[0].Identifier;
+      return this.DownloadUpdate(ret.BinaryI2VersionList[0].BinaryVersion, ret.BinaryI2VersionList[0].Length);
     }
     private int DownloadUpdate(string version)
     {

@@ -1,0 +1,52 @@
+using System.CodeDom.Compiler;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Microsoft.CSharp;
+using nWbSUSy;
+using nWbZipLib;
+using Xunit;
+
+namespace Tests.WbSUSy
+{
+    public class UpdateTests
+    {
+        [Fact]
+        public void PacketFromSdCardInstalledOnlyWhenTheDeviceMeetsItsRequirements()
+        {
+            string ok = Update("<RequiredSW>1.00.0</RequiredSW>"), unmet = Update("<RequiredHWMin>A1</RequiredHWMin>"), empty = Update(null);
+
+            Assert.True(File.Exists(ok + "/Temp/APP_test.zip/installed"));     // Update.exe ran in its unzipped package
+            Assert.Equal("NK-IMAGE", Encoding.ASCII.GetString(File.ReadAllBytes(ok + "/flash.bin"), 16 + 8 * 128 * 1024, 8));   // OS image from flash block 8
+            Assert.Equal(new[] { "OS_2.00.0.zip", "PACKET.zip", "APP_test.zip" }, File.ReadAllLines(ok + "/IPSM/Install.log").Select(l => l.Split(' ')[0]));
+            string events = Program.PublicEvents(ok);
+            Assert.True(events.Contains("Update done.") && events.Contains("<MessageCode>10002</MessageCode>"));   // and the reset
+
+            Assert.False(File.Exists(unmet + "/IPSM/Install.log") || File.Exists(empty + "/IPSM/Install.log"));   // nothing installed
+            Assert.Contains("<MessageCode>10008</MessageCode>", Program.PublicEvents(unmet));
+        }
+
+        /// <summary>
+        /// Runs WbSUSy (its shipped config: EXTERNAL_MEMORY) on a new root whose SD card holds in
+        /// \UPDATE a packet with the given requirement, or nothing (null).
+        /// </summary>
+        static string Update(string requirement)
+        {
+            string root = Program.NewRoot(), dir = Directory.CreateDirectory(root + "/packet").FullName + "/";
+            Directory.CreateDirectory(root + "/SDMMC/UPDATE");
+            if (requirement != null) {
+                File.WriteAllText(dir + "nk.bin", "NK-IMAGE");
+                File.WriteAllText(dir + "Requirements.xml", "<Requirements>" + requirement + "</Requirements>");
+                new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { GenerateExecutable = true, OutputAssembly = dir + "Update.exe" },
+                    "class U { static void Main(string[] a) { System.IO.File.WriteAllText(a[0] + \"/installed\", \"\"); } }");
+                cFileZip.PutFilesToZip(new[] { dir + "nk.bin" }, dir + "OS_2.00.0.zip");
+                cFileZip.PutFilesToZip(new[] { dir + "Update.exe" }, dir + "APP_test.zip");
+                cFileZip.PutFilesToZip(new[] { dir + "Requirements.xml", dir + "OS_2.00.0.zip", dir + "APP_test.zip" }, dir + "packet.zip");
+                // .upd: header, length of the (empty) packet name, the zip
+                File.WriteAllBytes(root + "/SDMMC/UPDATE/PACKET.UPD", new UpdateFileHeader(10000000).ToByteArray().Concat(new byte[2]).Concat(File.ReadAllBytes(dir + "packet.zip")).ToArray());
+            }
+            Program.Run(root, "WbSUSy.exe", "");
+            return root;
+        }
+    }
+}
