@@ -537,7 +537,7 @@ namespace nWbLogging
 
 			writer.WriteStartElement("AccessLevel");
 			// The numeric level is written by name, for example 2 as "INSTALLER".
-			writer.WriteString(((AccessLevel)evt.AccLevel).ToString());
+			writer.WriteString(Name((AccessLevel)evt.AccLevel));
 			writer.WriteEndElement();
 
 			writer.WriteStartElement("Category");
@@ -696,7 +696,7 @@ namespace nWbLogging
 			{
 				Event evt = new Event();
 				evt.TimeStamp		= ts;
-				evt.EventType		= type.ToString();
+				evt.EventType		= Name(type);
 				evt.AccLevel		= (byte)level;
 				evt.Category		= category;
 				evt.Device			= device;
@@ -752,6 +752,18 @@ namespace nWbLogging
 			}
 		}
 
+		/// <summary>
+		/// The name a value is declared with first, so that the other names of the same value (the
+		/// names other parts use) never change what is logged.
+		/// </summary>
+		static string Name(Enum value)
+		{
+			foreach (System.Reflection.FieldInfo field in value.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+				if (field.GetValue(null).Equals(value))
+					return field.Name;
+			return value.ToString();
+		}
+
 		static void NewDebugMessage(Event evt)
 		{
 			if (EvNewDebugMsg != null)
@@ -774,7 +786,7 @@ namespace nWbLogging
 			/// </summary>
 			protected static string GetCategory(EventCode msgCode)
 			{
-				string code = msgCode.ToString();
+				string code = Name(msgCode);
 				string category = code.Substring(0, code.IndexOf('_', 0));
 			
 				return category;
@@ -795,7 +807,7 @@ namespace nWbLogging
 
 			public static void Information(string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Info, Level, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Info, Level, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 
 			public static void Warning(EventCode msgCode, params object[] msgArgs)
@@ -805,7 +817,7 @@ namespace nWbLogging
 
 			public static void Warning(string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Warning, Level, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Warning, Level, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 
 			public static void Error(EventCode msgCode, params object[] msgArgs)
@@ -815,7 +827,7 @@ namespace nWbLogging
 			
 			public static void Error(string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Error, Level, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Error, Level, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 		}
 
@@ -834,7 +846,7 @@ namespace nWbLogging
 
 			public static void Information(string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Info, Level, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Info, Level, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 
 			public static void Warning(EventCode msgCode, params object[] msgArgs)
@@ -844,7 +856,7 @@ namespace nWbLogging
 
 			public static void Warning(string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Warning, Level, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Warning, Level, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 
 			public static void Error(EventCode msgCode, params object[] msgArgs)
@@ -854,22 +866,22 @@ namespace nWbLogging
 			
 			public static void Error(string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Error, Level, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Error, Level, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 
 			public static void Information(DateTime tmstamp, string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Info, Level, tmstamp, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Info, Level, tmstamp, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 
 			public static void Warning(DateTime tmstamp, string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Warning, Level, tmstamp, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Warning, Level, tmstamp, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 
 			public static void Disturbance(DateTime tmstamp, string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Disturbance, Level, tmstamp, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Disturbance, Level, tmstamp, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 
 			/// <summary>
@@ -909,7 +921,7 @@ namespace nWbLogging
 				
 				}
 
-				string msg = msgCode.ToString();
+				string msg = Name(msgCode);
 
 				// For the fallback code, the raw reply text is logged as the only argument in
 				// place of msgArgs, so the unknown reply is kept.
@@ -926,7 +938,7 @@ namespace nWbLogging
 
 			public static void Error(DateTime tmstamp, string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Error, Level, tmstamp, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Error, Level, tmstamp, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 
 
@@ -947,7 +959,7 @@ namespace nWbLogging
 
 			public static void Information(string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Info, Level, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Info, Level, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 
 			public static void Warning(EventCode msgCode, params object[] msgArgs)
@@ -957,7 +969,7 @@ namespace nWbLogging
 
 			public static void Warning(string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Warning, Level, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Warning, Level, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 
 			public static void Error(EventCode msgCode, params object[] msgArgs)
@@ -967,7 +979,7 @@ namespace nWbLogging
 			
 			public static void Error(string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Error, Level, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Error, Level, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 		}
 
@@ -986,7 +998,7 @@ namespace nWbLogging
 
 			public static void Information(string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Info, Level, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Info, Level, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 
 			public static void Warning(EventCode msgCode, params object[] msgArgs)
@@ -996,7 +1008,7 @@ namespace nWbLogging
 
 			public static void Warning(string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Warning, Level, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Warning, Level, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 
 			public static void Error(EventCode msgCode, params object[] msgArgs)
@@ -1006,7 +1018,7 @@ namespace nWbLogging
 			
 			public static void Error(string device, string category, string module, EventCode msgCode, params object[] msgArgs)
 			{
-				Add(EvType.Error, Level, category, device, module, msgCode, msgCode.ToString(), msgArgs);
+				Add(EvType.Error, Level, category, device, module, msgCode, Name(msgCode), msgArgs);
 			}
 		}
 

@@ -38,6 +38,9 @@ namespace Tests.WbService
             Assert.Contains("first event", xml);
             Assert.Contains("second event", xml);
             Assert.Contains("10002", xml);
+            // Stored under the names the types and levels are declared with, not another name of the same value.
+            Assert.Contains("<EventType>Warning</EventType>", xml);
+            Assert.Contains("<AccessLevel>INSTALLER</AccessLevel>", xml);
         }
     }
 }
