@@ -186,6 +186,42 @@ namespace nWbLogging
 		Undefined								= FREE_MESSAGE,
 		Success									= FREE_MESSAGE,
 		UpdateRequiredSWInstalled				= SYSTEM_Update_missing_requirement,
+
+		// Names of the WebBox program (017) for the codes above.
+		FreeString								= FREE_MESSAGE,
+		WebBox_NotLocalized_99999				= FREE_MESSAGE,
+		UNKNOWN_EVENT							= FREE_MESSAGE,
+		SetTime									= SYSTEM_MESSAGE,
+		LOG_SERADAPTER_NEW_ADAPTER				= COM_Startup_Interface_3,
+		LOG_SERADAPTER_WARNING					= COM_Adapter_Error_3,
+		WBAdapterOverrun						= COM_Adapter_Error_3,
+		WBUISConnected							= USBCOM_Adapter_detected_1,
+		MSG_DEVICE_ONLINE						= COM_Device_comes_online_2,
+		MSG_DEVICE_OFFLINE						= COM_Device_goes_offline_2,
+		FullExtSDCard							= FILEIO_MemoryCard_full_2,
+		LowFreeSpaceExtSDCard					= FILEIO_MemoryCard_low_memory_2,
+		PowerControl_PLimit						= PLANT_PLimit_is_active,
+		PowerControl_ReactivePower				= PLANT_QPreset_is_active,
+		PowerControl_Powerfactor				= PLANT_cosphi_is_active,
+		PowerControl_PLimit_Conflict			= PLANT_PLimit_duplicate_hwaddress,
+		PowerControl_ReactivePower_Conflict		= PLANT_QPreset_duplicate_hwaddress,
+		PowerControl_Powerfactor_Conflict		= PLANT_CosPhi_duplicate_hwaddress,
+		// Messages of the device master about the plant file (device, serial number).
+		MSG_NEW_DEVICE_IN_PLANT					=  12011,
+		MSG_DEVICE_MISSING						=  12012,
+		MSG_DEVICE_WITH_WRONG_SN				=  12013,
+		// Free texts of the broadcast update, portal updates, Modbus and the web server.
+		DebugString								= FREE_MESSAGE,
+		DEBUG_LOGGING_TRACE						= DEBUGMSG,
+		INVALID_UPDGETFILE						= FREE_MESSAGE,
+		MSG_NODE								= FREE_MESSAGE,
+		MODBUS									= FREE_MESSAGE,
+		TestEvent								= DEBUGMSG,
+		MsgBuStart								= BU_Update_Started_By_User,
+		MsgBuFreeze								= BU_Update_Freezed_By_User,
+		MsgBuResume								= BU_Update_Resumed_By_User,
+		MsgBuStop								= BU_Update_Canceled_By_User,
+		WarnBuFile								= BU_Update_File_Parse_Error,
 	}
 
 	/**********************************************************************************/
@@ -330,9 +366,9 @@ namespace nWbLogging
 
 		static readonly RawEventLog _publicActive = new RawEventLog((uint)0, (uint)1);
 		static readonly RawEventLog _privateActive = new RawEventLog((uint)2, (uint)3);
+
 		// The reset of the device stand-in (cHardware.Reset) is noted in the log.
 		static cEventLog() { nHardware.cHardware.Resetting += delegate { User.Information(EventCode.SYSTEM_Shutdown); }; }
-
 
 		class ReverseSort : IComparer
 		{

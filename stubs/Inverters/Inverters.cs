@@ -1,7 +1,8 @@
 // Stand-in for the inverters of a plant (a device stand-in): runs the tree's own RenmenoDataSlave
 // over the tree's UdpSock (RENMENO-NET over UDP, port 24272) as one inverter of type SIMINV01 per
 // serial number given. Channels: Pac and E-Total, which grow with time, the status text Status and
-// the parameter Plimit (0..5000 W), which keeps the value written to it.
+// the parameter Plimit (0..5000 W), which keeps the value written to it. The inverters (SUSy id 128)
+// keep the firmware of broadcast updates in bu_<serial>.bin (BroadcastUpdate.cs).
 //   mono Inverters.exe 2001 2002
 // Mode "master" runs the tree's RenmenoDataMaster over UdpSock as the WebBox does with interface
 // ETHERNET, bound to the given address of a /24 network, and prints what it gets; once every
@@ -39,7 +40,7 @@ static class Inverters
             new cChInfo { bNo = 0, usType = 0x0901, usFormat = 0x0101, usLevel = 15, Name = "Pac", Unit = "W", fGain = 1 },
             new cChInfo { bNo = 1, usType = 0x0904, usFormat = 0x0102, usLevel = 15, Name = "E-Total", Unit = "kWh", fGain = 0.001f },
             new cChInfo { bNo = 2, usType = 0x0908, usFormat = 0x0100, usLevel = 15, Name = "Status", StatTxt = "Mpp|Stop|Error" },
-            new cChInfo { bNo = 3, usType = 0x0401, usFormat = 0x0101, usLevel = 15, Name = "Plimit", Unit = "W", fParaLo = 0, fParaHi = 5000 } };
+            new cChInfo { bNo = 3, usType = 0x0401, usFormat = 0x0101, usLevel = 0x01, Name = "Plimit", Unit = "W", fParaLo = 0, fParaHi = 5000 } };
         slave.GetChannelList += (s, e) => slave.AddChannelList(e.DevInfo, channels);
         slave.GetChannelData += GetChannelData;
         slave.SetChannelData += (s, e) => { plimit[e.DevInfo.uiDevSn] = ushort.Parse(e.ChValue); slave.AddAcknowledge(e.DevInfo); };
@@ -48,6 +49,7 @@ static class Inverters
             plimit[device.uiDevSn] = 5000;
             slave.AddDevice(device);
         }
+        new BroadcastUpdateReceiver(adapter, Array.ConvertAll(args, uint.Parse));
         slave.SlaveStart();
     }
 

@@ -21,7 +21,19 @@ namespace OpenNETCF.Win32
         public RegistryKey CreateSubKey(string name) { return new RegistryKey(key.CreateSubKey(name.TrimStart('\\'))); }
         public void SetValue(string name, object value) { key.SetValue(name, value); }
         public object GetValue(string name) { return key.GetValue(name); }
+        public object GetValue(string name, object defaultValue) { return key.GetValue(name, defaultValue); }
+        public RegistryKey OpenSubKey(string name) { Microsoft.Win32.RegistryKey sub = key.OpenSubKey(name.TrimStart('\\')); return sub == null ? null : new RegistryKey(sub); }
+        public string[] GetSubKeyNames() { return key.GetSubKeyNames(); }
         public void Close() { key.Close(); }
+    }
+
+    /// <summary>
+    /// The device's clock. On this machine the program must not set the machine's clock: the new
+    /// time is not applied (the caller logs it).
+    /// </summary>
+    public static class DateTimeEx
+    {
+        public static bool SetLocalTime(DateTime time) { return false; }
     }
 
     public static class Core

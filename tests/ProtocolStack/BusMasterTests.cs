@@ -14,12 +14,9 @@ namespace Tests.ProtocolStack
         [Fact]
         public void MasterOverUdpDetectsTwoInvertersPollsThemAndWritesTheParameter()
         {
-            string master = "wb" + Process.GetCurrentProcess().Id + "m", plant = "wb" + Process.GetCurrentProcess().Id + "i";
-            try {
-                Ip("netns add " + master, "netns add " + plant, "-n " + master + " link add wbm type veth peer name wbi netns " + plant,
-                   "-n " + master + " addr add 10.77.0.1/24 dev wbm", "-n " + master + " link set wbm up", "-n " + master + " link set lo up",
-                   "-n " + plant + " addr add 10.77.0.2/24 dev wbi", "-n " + plant + " link set wbi up", "-n " + plant + " link set lo up");
-                Process inverters = InNamespace(plant, "2001 2002"), webBox = InNamespace(master, "master 10.77.0.1 2 4000 6000");
+            using (NetworkPair net = new NetworkPair()) {
+                Process inverters = net.Start(net.Plant, Program.NewRoot(), "mono " + Path.Combine(Program.Bin, "Inverters.exe") + " 2001 2002"),
+                    webBox = net.Start(net.WebBox, Program.NewRoot(), "mono " + Path.Combine(Program.Bin, "Inverters.exe") + " master 10.77.0.1 2 4000 6000");
                 string output;
                 try {
                     output = webBox.StandardOutput.ReadToEnd();
@@ -36,28 +33,6 @@ namespace Tests.ProtocolStack
                 Assert.Contains("parameter SIMINV01:2001 Plimit=4000", output);
                 Assert.Contains("parameter SIMINV01:2002 Plimit=4000", output);
             }
-            finally {
-                Ip("netns del " + master, "netns del " + plant);
-            }
-        }
-
-        static void Ip(params string[] commands)
-        {
-            foreach (string command in commands)
-                using (Process ip = Process.Start("ip", command))
-                    ip.WaitForExit();
-        }
-
-        static Process InNamespace(string ns, string args)
-        {
-            string root = Program.NewRoot();
-            ProcessStartInfo info = new ProcessStartInfo("ip", "netns exec " + ns + " mono " + Path.Combine(Program.Bin, "Inverters.exe") + " " + args);
-            info.UseShellExecute = false;
-            info.RedirectStandardOutput = true;
-            info.WorkingDirectory = root;
-            info.EnvironmentVariables["MONO_IOMAP"] = "all";
-            info.EnvironmentVariables["WEBBOX_ROOT"] = root;
-            return Process.Start(info);
         }
     }
 }

@@ -3,8 +3,8 @@ namespace nRenmenoData
     public partial class RenmenoData : nWbProtocolStack.CommLayer
     {
         /// <summary>
-        /// The numeric values are read from the low 7 bits of usFormat. A 3 is not defined, so any
-        /// code that switches on this type treats 3 as unknown.
+        /// The numeric values are read from the low 7 bits of usFormat. A 3 (Double) is only named
+        /// by 017's plant database; any code here that switches on this type treats 3 as unknown.
         /// </summary>
         public enum DataType : byte
         {
@@ -12,6 +12,7 @@ namespace nRenmenoData
             WORD = 1,
             DWORD = 2,
             FLOAT = 4,
+            Double = 3, // name 017's plant database tests (channel gain scaled by 1e-5); no device code handles it
         }
         /// <summary>
         /// The low byte holds the data group (analog, digital, counter, status). The high byte

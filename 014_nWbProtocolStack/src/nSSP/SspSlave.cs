@@ -651,6 +651,7 @@ namespace nSSP
                 CHALLANGE_REPONSE = 0x03,
                 RENMENO_DEFINED		= 0x04,
                 Aes128C = RENMENO_DEFINED, // name 016's update slave uses; the AES work is issue [F3]
+                MD5 = CHALLANGE_REPONSE // name of 017's SUSy port (installer password)
             }
 
             public enum SocketState

@@ -9,6 +9,15 @@ namespace XMLModbusProfile
   [System.Serializable, XmlRoot("channel")]
   public class ModbusProfileChannel
   {
+    /// <summary> Register formats of the built-in channels, as their size in registers. </summary>
+    public enum Format : ushort
+    {
+      DateTime = 2,
+      TagID = 2,
+      U32 = 2,
+      U64 = 4
+    }
+
     public ModbusProfileChannel()
       : this(0, null)
     {

@@ -11,7 +11,13 @@ namespace nDataBase
     /// <summary> dat type test </summary>
     TEST,
     /// <summary> dat type unknown </summary>
-    UNKNOWN
+    UNKNOWN,
+    /// <summary> the spot channels that go into the public mean archive (\public\Mean) </summary>
+    MEAN,
+    /// <summary> names the callers use: PARAM the parameters, ANALOG and Prv the spot (process) values </summary>
+    PARAM = PARAMETER,
+    ANALOG = SPOT,
+    Prv = SPOT
   }
 
   /// <summary> type of values </summary>

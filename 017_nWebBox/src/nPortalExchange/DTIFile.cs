@@ -152,7 +152,7 @@ namespace nPortalExchange
       catch (Exception ex)
       {
         nWbLogging.cEventLog.Add(nWbLogging.cEventLog.EvType.Error, nWbLogging.cEventLog.AccessLevel.Installer,
-              LogCategory, LogDevice, "DTIFile::BuildStream", nWbLogging.evt.DEBUG_LOGGING_TRACE,
+              LogCategory, LogDevice, "DTIFile::BuildStream", evt.DEBUG_LOGGING_TRACE,
               "Error building dti file: " + ex.Message);
         throw new ApplicationException("Error building dti file", ex);
       }
@@ -488,15 +488,15 @@ namespace nPortalExchange
             // Sets the default range from the data type. An unknown type aborts the whole list.
             switch (chInfo.DataType)
             {
-              case nRenmenoData.RenmenoData.DataType.INT8U:
+              case nRenmenoData.RenmenoData.DataType.BYTE:
                 chInfo.fParaLo = 0;
                 chInfo.fParaHi = 255;
                 break;
-              case nRenmenoData.RenmenoData.DataType.INT16U:
+              case nRenmenoData.RenmenoData.DataType.WORD:
                 chInfo.fParaLo = 0;
                 chInfo.fParaHi = 65535;
                 break;
-              case nRenmenoData.RenmenoData.DataType.INT32U:
+              case nRenmenoData.RenmenoData.DataType.DWORD:
                 chInfo.fParaLo = 0;
                 // The cast keeps the largest 32-bit unsigned value as 4294967295 and not -1.
                 chInfo.fParaHi = (uint)0xFFFFFFFF;
@@ -513,7 +513,7 @@ namespace nPortalExchange
             // reads no tail, so the next record starts right after the pad byte.
             switch ((nRenmenoData.RenmenoData.DataGroup)(ushort)(chInfo.usType & 0x000Fu))
             {
-              case nRenmenoData.RenmenoData.DataGroup.ASCII:
+              case nRenmenoData.RenmenoData.DataGroup.ANALOG:
                 chInfo.Unit = ToString(binRd.ReadBytes(7), 0, 7);
                 chInfo.Unit = chInfo.Unit.Trim();
                 binRd.ReadBytes(1);		// unused byte
@@ -538,7 +538,7 @@ namespace nPortalExchange
                 }
                 break;
 
-              case nRenmenoData.RenmenoData.DataGroup.Status:
+              case nRenmenoData.RenmenoData.DataGroup.DIGITAL:
                 // Two fixed 15-byte state names joined with '|', e.g. "Off|On", so StatTxt gets
                 // two states with range 0..1.
                 sb.Append(ToString(binRd.ReadBytes(15), 0, 15));
@@ -556,7 +556,7 @@ namespace nPortalExchange
                 chInfo.fParaHi = 1;
                 break;
 
-              case nRenmenoData.RenmenoData.DataGroup.Analog:
+              case nRenmenoData.RenmenoData.DataGroup.COUNTER:
                 chInfo.Unit = ToString(binRd.ReadBytes(7), 0, 7);
                 chInfo.Unit = chInfo.Unit.Trim();
                 binRd.ReadBytes(1);		// unused byte
@@ -569,7 +569,7 @@ namespace nPortalExchange
                 chInfo.fParaHi *= chInfo.fGain;
                 break;
 
-              case nRenmenoData.RenmenoData.DataGroup.Text:
+              case nRenmenoData.RenmenoData.DataGroup.STATUS:
 
                 // A length-prefixed block of zero-terminated texts. Bytes after the last zero are
                 // ignored.

@@ -6,7 +6,7 @@ using nWbHardware;
 using nWbHardware.Configuration;
 using nWbLogging;
 using nWebBox;
-using nWebBox.Info;
+using static nWebBox.Info;
 using nWebBox.MelroBex.RegisterI2;
 using nWebBox.DeviceProfiles;
 using nFileManager;

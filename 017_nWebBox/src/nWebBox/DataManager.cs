@@ -93,7 +93,7 @@ namespace nWebBox {
                         "DataManager",
                         "WebBox",
                         "UpdateFileList",
-                        nWbLogging.evt.FreeString,
+                        evt.FreeString,
                         "Update file list finished after {0}ms.",
                         Environment.TickCount - start);
                 }   // if (UpdateFileList)
@@ -133,7 +133,7 @@ namespace nWebBox {
                                     "DataManager",
                                     "WebBox",
                                     "UpdateFileList",
-                                    nWbLogging.evt.FreeString,
+                                    evt.FreeString,
                                     "Export config changed: rescan file list");
                             }
 
@@ -179,7 +179,7 @@ namespace nWebBox {
                     "DataManager",
                     "WebBox",
                     "SyncFiles",
-                    nWbLogging.evt.FreeString,
+                    evt.FreeString,
                     "SyncFiles to {0} needs {1}ms.",
                     diskType,
                     Environment.TickCount - start);
@@ -188,7 +188,7 @@ namespace nWebBox {
                     "DataManager",
                     "WebBox",
                     "SyncFiles",
-                    nWbLogging.evt.FreeString,
+                    evt.FreeString,
                     "Drive {0} contains {1}Bytes.",
                     diskType,
                     diskSize);
@@ -267,7 +267,7 @@ namespace nWebBox {
 
                 // Generate event on transition
                 if (DataManager._extMemUsedPercent < 99) {
-                    nWbLogging.cEventLog.User.Warning(nWbLogging.evt.FullExtSDCard,
+                    nWbLogging.cEventLog.User.Warning(evt.FullExtSDCard,
                         cvi.TotalMem / 1024 / 1024,
                         cvi.FreeMem / 1024 / 1024);
                 }
@@ -279,7 +279,7 @@ namespace nWebBox {
 
                 // Generate event on transition
                 if (DataManager._extMemUsedPercent < 90) {
-                    nWbLogging.cEventLog.User.Information(nWbLogging.evt.LowFreeSpaceExtSDCard,
+                    nWbLogging.cEventLog.User.Information(evt.LowFreeSpaceExtSDCard,
                         cvi.TotalMem / 1024 / 1024,
                         cvi.FreeMem / 1024 / 1024);
                 }

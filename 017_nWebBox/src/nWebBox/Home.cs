@@ -4,9 +4,9 @@ using nWebBox.Webserver.CompactListener;
 using nWebBox.Webserver.HtmlModule;
 using nWebBox.Webserver.Session;
 using nWebExchange;
+using LOGINLEVEL = nSecurity.AccessLevels;
 
 using Json = nWebBox.Webserver.Json;
-using Xml = nWebBox.Webserver.Xml;
 using nWebBox.Webserver.Culture;
 
 namespace nWebBox

@@ -5,11 +5,9 @@ using nWebBox.Webserver.Culture;
 using nWebBox.Webserver.HtmlModule;
 using nWebBox.Webserver.Json;
 using nWebBox.Webserver.Session;
-using nWebBox.Webserver.Template;
 using nWebBox.Webserver.Html;
 using nWebBox.Webserver.Html.Menue;
 using nWebExchange;
-using nWebBox.Webserver.Xml;
 
 namespace nWebBox
 {
@@ -36,19 +34,19 @@ namespace nWebBox
                                                       "mainFrame",
                                                       cLanguage.t("Menue.Home")).ToHtmlString());
                             // On this page WebBox is the entry drawn gray, and Plant is marked
-                            // invalid.
+                            // selected.
                             menue[0, menue.HomeCol + 1] = new DynMenue.MenueItem(
                                         new cHtmlLink(string.Empty,
                                                       "wb_settings_fs.htm",
                                                       "mainFrame",
                                                       cLanguage.t("Menue.WebBox")).ToHtmlString(),
-                                                      active: "gray");
+                                                      cssClass: "gray");
                             menue[0, menue.HomeCol + 2] = new DynMenue.MenueItem(
                                         new cHtmlLink(string.Empty,
                                                       string.Format("plant_devices_frameset.htm?DevKey={0}", PlantControl.WebBoxDevKey),
                                                       "mainFrame",
                                                       cLanguage.t("Menue.Plant")).ToHtmlString(),
-                                                      invalid: true);
+                                                      selected: true);
                             // Row 1 starts at HomeCol + 1, so the cell at HomeCol stays empty on
                             // this page.
                             menue[1, menue.HomeCol + 1] = new DynMenue.MenueItem(
@@ -61,13 +59,13 @@ namespace nWebBox
                                                  "plant_detection_frameset.htm",
                                                  "mainFrame",
                                                  cLanguage.t("Menue.Plant.Detection")).ToHtmlString());
-                            // Settings is the row 1 entry built with invalid: true.
+                            // Settings is the row 1 entry built with selected: true.
                             menue[1, menue.HomeCol + 3] = new DynMenue.MenueItem(
                                         new cHtmlLink(string.Empty,
                                                       "plant_settings_fs.htm",
                                                       "mainFrame",
                                                       cLanguage.t("Menue.Plant.Settings")).ToHtmlString(),
-                                                      invalid: true);
+                                                      selected: true);
                             return menue.MenueTable;
                         }
                     }

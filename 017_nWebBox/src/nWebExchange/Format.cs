@@ -65,13 +65,13 @@ namespace nWebExchange
       AUTO,
     }
 
-    public static bool UnifyUnit(multiples mtSelection, decimal Value, string Unit, ref decimal resValue)
+    public static bool UnifyUnit(multiples mtSelection, decimal Value, string Unit, out decimal resValue)
     {
       String tmp = string.Empty;
-      return UnifyUnit(mtSelection, Value, Unit, ref resValue, ref tmp);
+      return UnifyUnit(mtSelection, Value, Unit, out resValue, out tmp);
     }
 
-    public static bool UnifyUnit(multiples mtSelection, decimal Value, string Unit, ref decimal resValue, ref string resUnit)
+    public static bool UnifyUnit(multiples mtSelection, decimal Value, string Unit, out decimal resValue, out string resUnit)
     {
       bool ok = false;
 
@@ -200,7 +200,7 @@ namespace nWebExchange
         if (Stati.Length > 0)
         {
           string[] stati = Stati.Split('|');
-          for (int i = 0; i < Stati.Length; i++)
+          for (int i = 0; i < stati.Length; i++)
           {
             if (stati[i] == strValue)
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using RenmenoUtils;
 using nDataBase;
 using nDataBase.Interface.RenmenoData;
 
@@ -186,7 +185,7 @@ namespace nWebExchange
 							td.IsOnline = nDataBase.cDataBase.IsDeviceOnline(td.Key);
 
 							DateTime acDt = DateTime.MinValue;
-							nDataBase.cDataBase.HasSpotValues(td.Key, out acDt);
+							nDataBase.cDataBase.HasSpotValues(td.Key, ref acDt);
 							td.LastAccess = Format.DateTimeToLongTimeString(acDt);
 
 							string unit = "W";
@@ -341,7 +340,7 @@ namespace nWebExchange
 			oItem.Profile			= df.Profile;
 
 			DateTime acDt = DateTime.MinValue;
-			nDataBase.Interface.WebServer.DBIF_WebServer.HasSpotValues( devKey, out acDt );
+			nDataBase.Interface.WebServer.DBIF_WebServer.HasSpotValues( devKey, ref acDt );
 			oItem.LastContact       = Format.DateTimeToString(acDt);
 		
 			oItem.OverViewList		= GetDataItems( devKey, "Overview" );
@@ -437,7 +436,7 @@ namespace nWebExchange
 					ArrayList allValues = new ArrayList();
 			
 					DateTime acDt = DateTime.MinValue;
-					bool hsv = nDataBase.Interface.WebServer.DBIF_WebServer.HasSpotValues( devKey, out acDt );
+					bool hsv = nDataBase.Interface.WebServer.DBIF_WebServer.HasSpotValues( devKey, ref acDt );
 					string[] chNames = nDataBase.Interface.WebServer.DBIF_WebServer.ChannelNames(devKey, nDataBase.DatType.SPOT, cWebExchange.AccessLevel);
 					nDataBase.Interface.WebServer.NormedItem[] nbItems = nDataBase.Interface.WebServer.DBIF_WebServer.GetNormedItems(devKey, chNames, cWebExchange.AccessLevel);
 
@@ -532,7 +531,7 @@ namespace nWebExchange
 					ArrayList allValues = new ArrayList();
 			
 					DateTime acDt = DateTime.MinValue;
-					bool htv = nDataBase.Interface.WebServer.DBIF_WebServer.HasTestValues(devKey, out acDt);
+					bool htv = nDataBase.Interface.WebServer.DBIF_WebServer.HasTestValues(devKey, ref acDt);
 					string[] chNames = nDataBase.Interface.WebServer.DBIF_WebServer.ChannelNames(devKey, nDataBase.DatType.TEST, cWebExchange.AccessLevel);
 					nDataBase.Interface.WebServer.NormedItem[] nbItems = nDataBase.Interface.WebServer.DBIF_WebServer.GetNormedItems(devKey, chNames, cWebExchange.AccessLevel);
 
@@ -624,7 +623,7 @@ namespace nWebExchange
 					_setParamState = ProcessStates.IDLE;
 			
 					DateTime acDt = DateTime.MinValue;
-					bool hpv = nDataBase.Interface.WebServer.DBIF_WebServer.HasParameterValues(devKey, out acDt);
+					bool hpv = nDataBase.Interface.WebServer.DBIF_WebServer.HasParameterValues(devKey, ref acDt);
 					string[] chNames = nDataBase.Interface.WebServer.DBIF_WebServer.ChannelNames(devKey, nDataBase.DatType.PARAMETER, cWebExchange.AccessLevel);
 
 					foreach(string name in chNames)
@@ -657,19 +656,19 @@ namespace nWebExchange
 							switch (item.ValType)		// fix text values
 							{
 								case nDataBase.ValType.TEXT:
-									cDataBase.GetValue(nDataBase.DatType.PARAMETER, devKey, item.Name, out val);
+									cDataBase.GetValue(nDataBase.DatType.PARAMETER, devKey, item.Name, ref val);
 									// Text parameters never show a state list, even if the channel
 									// defines one.
 									pi.States = new string[] {};
 									break;
 								case nDataBase.ValType.STATUS:
-									if (!cDataBase.GetValue(nDataBase.DatType.PARAMETER, devKey, item.Name, out pi.ValueDec))
+									if (!cDataBase.GetValue(nDataBase.DatType.PARAMETER, devKey, item.Name, ref pi.ValueDec))
 										break;
 
 									val = Translation.TChannelStati(Format.DecValueToHumanReadable(pi.ValueDec, item.Stati));
 									break;
 								default:
-									if (!cDataBase.GetValue(nDataBase.DatType.PARAMETER, devKey, item.Name, out pi.ValueDec))
+									if (!cDataBase.GetValue(nDataBase.DatType.PARAMETER, devKey, item.Name, ref pi.ValueDec))
 										break;
 
 									val = Format.DecValueToHumanReadableLong(pi.ValueDec);

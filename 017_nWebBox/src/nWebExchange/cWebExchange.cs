@@ -1,6 +1,6 @@
 using System;
 using nWebBox;
-using nWebBox.Info;
+using static nWebBox.Info;
 using nWebBox.Config;
 
 namespace nWebExchange
@@ -317,7 +317,7 @@ namespace nWebExchange
 		{
 			get 
 			{ 
-				return Export.ExportCSV.FileNameFormats;
+				return nWebBox.Export.ExportCSV.FileNameFormats;
 			}
 		}
 
@@ -326,7 +326,7 @@ namespace nWebExchange
 			get 
 			{ 
 				// unfortunately we have to call translation here
-				string[] stringArray = Export.ExportCSV.ColumnSeparators;
+				string[] stringArray = nWebBox.Export.ExportCSV.ColumnSeparators;
 				string[] translatedStringArray = new string[stringArray.Length];
 				for ( int i=0 ; i<stringArray.Length ; i++ )
 				{
@@ -340,7 +340,7 @@ namespace nWebExchange
 		{
 			get 
 			{ 
-				return Export.ExportCSV.NumericFormats;
+				return nWebBox.Export.ExportCSV.NumericFormats;
 			}
 		}
 
@@ -348,7 +348,7 @@ namespace nWebExchange
 		{
 			get 
 			{ 
-				return Export.ExportCSV.TimeStampFormats;
+				return nWebBox.Export.ExportCSV.TimeStampFormats;
 			}
 		}
 
@@ -509,10 +509,8 @@ namespace nWebExchange
 			}
 			set
 			{
-				// Nothing happens when the language is already set. Comparison is against the
-				// lower-cased stored value, so a mixed-case request for the current language still
-				// goes on to re-store and re-unzip.
-				if ( Language != value )
+				// Nothing happens when the language is already set.
+				if ( Language != value.ToLower() )
 				{
 					string oldLang = Language;
 					MainClass.Config.Set(CfgKey.NativeSettings_Language, value.ToLower());
@@ -1248,7 +1246,7 @@ namespace nWebExchange
 			set 
 			{
 				// Invalid addresses are dropped without notice and the previous value stays.
-				if ( Webserver.Tools.IsValidIpAddr(value) )
+				if ( nWebBox.Webserver.Tools.IsValidIpAddr(value) )
 				{
 					MainClass.Config.Set(CfgKey.Modem_StaticIPAddressStart, value);
 				}
@@ -1585,7 +1583,7 @@ namespace nWebExchange
 		{
 			get 
 			{
-				return Webserver.Session.cSession.PeerManager.LoginLevel;
+				return nWebBox.Webserver.Session.cSession.PeerManager.LoginLevel;
 			}
 		}
 
@@ -2097,9 +2095,7 @@ namespace nWebExchange
 		{
 			get 
 			{ 
-				// The same property is tested twice, so an empty installed profile version still
-				// reaches the "installed/available" format.
-				if ( !string.IsNullOrEmpty(cWebBox.Profile_VersionUpdate) && !string.IsNullOrEmpty(cWebBox.Profile_VersionUpdate) )
+				if ( !string.IsNullOrEmpty(cWebBox.Profile_Version) && !string.IsNullOrEmpty(cWebBox.Profile_VersionUpdate) )
 				{
 					return string.Format(Translation.TLowLevelMsg(PlantControl.msg.Update_xy_installed_ab_available), cWebBox.Profile_Version, cWebBox.Profile_VersionUpdate);
 				}

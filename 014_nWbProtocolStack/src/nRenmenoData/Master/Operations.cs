@@ -1196,7 +1196,8 @@ namespace nRenmenoData.Master
 
       public enum Cmd
       {
-        NOTHING, GET_BINFO, GET_BIN, SET_BIN, GET_BIN_STATUS
+        NOTHING, GET_BINFO, GET_BIN, SET_BIN, GET_BIN_STATUS,
+        CmdRenmenoRead = GET_BIN // name of 017's JSON-RPC GetBin
       }
 
       public enum Client

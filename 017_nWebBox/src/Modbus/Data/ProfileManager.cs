@@ -6,7 +6,7 @@ namespace Modbus.Data
     using System.IO;
     using System.Xml;
     using System.Xml.Serialization;
-    using Modbus.XMLModbusProfile;
+    using XMLModbusProfile;
 
     internal class ProfileManager
     {

@@ -173,6 +173,9 @@ namespace Modbus.Data
 
         private void WriteData(XMLModbusProfile.ModbusProfileChannel Channel, ushort[] Data, ushort Position)
         {
+            // The data type is fetched on the first read; a write may come first.
+            if (Channel.valType == string.Empty)
+                Channel.GetChannelInformation(DeviceData.key);
             if (Channel.datType != nDataBase.DatType.PARAMETER)
                 return;
 

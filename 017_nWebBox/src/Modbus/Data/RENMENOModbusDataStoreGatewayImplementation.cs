@@ -5,6 +5,8 @@ using Modbus.Message;
 
 namespace Modbus.Data
 {
+    using Device = nWebBox.Interfaces.ModBus.Device;
+
     internal class RENMENOModbusDataStoreGatewayImplementation : RENMENOModbusDataStoreBase
     {
         #region Intern

@@ -9,10 +9,11 @@ using nTools;
 using XMLModbusProfile;
 using Modbus.Message;
 using Modbus.Data;
-using Modbus.Utility;
 
 namespace Modbus.Data
 {
+    using Device = nWebBox.Interfaces.ModBus.Device;
+
     public class RENMENOModbusDataStoreWebBox : RENMENOModbusDataStoreBase
     {
         

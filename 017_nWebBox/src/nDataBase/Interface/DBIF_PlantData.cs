@@ -4,8 +4,7 @@ using System.Collections;
 using nDataBase;
 using nDataBase.Interface.WebServer;
 using nSecurity;
-using nNetMaster = nWebBox.MainClass.ComManager.MngMaster;
-using nRenmenoData.Master.Operations;
+using static nRenmenoData.Master.Operations;
 
 namespace nDataBase.Interface
 {
@@ -148,6 +147,9 @@ namespace nDataBase.Interface
       public string[] Options { get; set; }
     } // class ChParamItem
   
+
+    // The master of the plant (it was named by a using alias, which cannot name a member).
+    static nWebBox.Communication.cComManager.cMngMaster nNetMaster => nWebBox.MainClass.ComManager.MngMaster;
 
     // access level of the actual user
     private AccessLevels _UserLevel;

@@ -1,5 +1,4 @@
 using System;
-using RENMENO.Data.OdbEx.Types.Basic;
 using nWbLogging;
 
 namespace nDataBase.PowerLimitsDB

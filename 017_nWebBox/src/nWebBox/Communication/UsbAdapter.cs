@@ -1,9 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Net.Sockets;
-using nWebBox.Core;
-using nWbRAS;
-using nWbStateMachine.Support;
 using nWbLogging;
 using nWbProtocolStack;
 using nWbHardware.Comm;

@@ -5,7 +5,7 @@ using nWbProtocolStack;
 using nRenmenoData;
 using nRenmenoData.Slave;
 using nRenmenoData.Master;
-using nRenmenoData.Master.Operations;
+using static nRenmenoData.Master.Operations;
 using nHardware;
 using nWbLogging;
 using nSSP;
@@ -202,8 +202,8 @@ namespace nWebBox.Communication
 							// 10:01), and only when the hourly figure is positive.
 							if (now % 60 == 1 && _frameErrLast1H > 0)
 							{
-								// The event id is an explicit cast of 99999 to nWbLogging.evt.
-								cEventLog.Service.Warning ((nWbLogging.evt)99999, string.Format ("{0} frame errors occured", _frameErrLast1H));
+								// The event id is an explicit cast of 99999 to evt.
+								cEventLog.Service.Warning ((evt)99999, string.Format ("{0} frame errors occured", _frameErrLast1H));
 							}
 
 							// A failed adapter state check resets the whole system instead of

@@ -238,7 +238,7 @@ namespace nWebBox.Config
 			Set(CfgKey.ExportCsv_Usage, "true");
 			Set(CfgKey.ExportCsv_FileNameFormat, ExportCSV.FileNameFormatDefault);
 			Set(CfgKey.ExportCsv_WriteColumnHeader, "true");
-			Set(CfgKey.ExportCsv_ColumnSorting, "Device,Channel");
+			Set(CfgKey.ExportCsv_ColumnSorting, "Device:Channel");
 			Set(CfgKey.ExportCsv_EndOfLineTag, CsvWriter.EndOfLineStyle.Windows.ToString());
 			Set(CfgKey.ExportCsv_TimestampFormat, "hh:mm");
 			Set(CfgKey.ExportCsv_NumberFormat, "#.##");

@@ -9,8 +9,7 @@ using System.IO;
 using System.Xml;
 using nWbRas;
 using nWebBox.Webserver.Culture;
-using Info;
-using nWebBox.Channel;
+using static nWebBox.Info;
 
 namespace nWebBox.Diagnostic
 {
@@ -155,8 +154,8 @@ namespace nWebBox.Diagnostic
 
 		private static Dictionary<string, AlarmingData> _devList = new Dictionary<string, AlarmingData>();
 
-		private static ArchivesDB.cMeanDT _dtMeanLast    = new ArchivesDB.cMeanDT("MeanPublic");
-		private static ArchivesDB.cMeanDT _dtMeanB4Last  = new ArchivesDB.cMeanDT("MeanPublic");
+		private static nDataBase.ArchivesDB.cMeanDT _dtMeanLast    = new nDataBase.ArchivesDB.cMeanDT("MeanPublic");
+		private static nDataBase.ArchivesDB.cMeanDT _dtMeanB4Last  = new nDataBase.ArchivesDB.cMeanDT("MeanPublic");
 
 		private static string[] _lastDeviceAlarmLogs = null;
 
@@ -346,7 +345,7 @@ namespace nWebBox.Diagnostic
 	  
 
 		// **** cyclic
-		public static void ReadAllValues( ref ArchivesDB.cMeanDT meanDT)
+		public static void ReadAllValues( ref nDataBase.ArchivesDB.cMeanDT meanDT)
 		{
 			foreach (string devKey in _devList.Keys)
 			{
@@ -359,7 +358,7 @@ namespace nWebBox.Diagnostic
 		/// reading deep. A channel with no value keeps its old reading, and the state is recomputed
 		/// anyway.
 		/// </summary>
-		private static void ReadValues( string device, ref ArchivesDB.cMeanDT meanDT, bool onlineMode)
+		private static void ReadValues( string device, ref nDataBase.ArchivesDB.cMeanDT meanDT, bool onlineMode)
 		{
 			DateTime datVal = DateTime.Now;
 			uint dataValue = 0;

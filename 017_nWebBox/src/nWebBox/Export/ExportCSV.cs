@@ -40,7 +40,7 @@ namespace nWebBox.Export
         private static string _timeStampFormat = CsvWriter.TimeStampStyles[0];
         private static string _fileNameFormat = FileNameFormats[2];
         private static string _columnSorting = ColumnSortings[0];
-        private static CsvWriter.EndOfLineStyle _endOfLineStyle = CsvWriter.EndOfLineStyle.LF;
+        private static CsvWriter.EndOfLineStyle _endOfLineStyle = CsvWriter.EndOfLineStyle.Unix;
         private static CsvWriter.SeparatorStyle _columnSeparator = CsvWriter.SeparatorStyle.Comma;
         private static bool _writeColumnHeader = true;
         private static bool _writeStatChanNumeric = true;
@@ -261,7 +261,7 @@ namespace nWebBox.Export
                 DateTime recordDateTime = new DateTime();
                 bool timeStampDefined = false;
 
-                ImportXml.ParseXml(xmlDataStream, parentNodeFilter, childNodeFilter, out xmlParseList);
+                ImportXml.ParseXml(xmlDataStream, parentNodeFilter, childNodeFilter, ref xmlParseList);
 
                 Hashtable htXmlKeys = new Hashtable();
 
@@ -554,7 +554,7 @@ namespace nWebBox.Export
             {
                 MemoryStream xmlDataStream = new MemoryStream();
 
-                if (cFileManager.ReadXmlFromZip(drive, path, zipFileName, out xmlDataStream) == 0)
+                if (cFileManager.ReadXmlFromZip(drive, path, zipFileName, ref xmlDataStream) == 0)
                 {
                     int iRet = WriteMean2Csv(expDrive, fileExportPath, UsedCsvFilename, MeanChannelSelection, xmlDataStream);
 

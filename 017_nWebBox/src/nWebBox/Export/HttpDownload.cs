@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 
 using nFileManager;
-using nWebBox.Monitor;
 
 namespace nWebBox.Export
 {
@@ -207,7 +206,7 @@ namespace nWebBox.Export
             catch (Exception exc)
             {
                 nWbLogging.cEventLog.Developer.Information("WebBox", "SYSTEM",
-                    String.Format("cWebExchange:ExportGetHttpDownloadFile() from {0}", bufferDrive), nWbLogging.evt.WebBox_NotLocalized_99999, exc.Message);
+                    String.Format("cWebExchange:ExportGetHttpDownloadFile() from {0}", bufferDrive), evt.WebBox_NotLocalized_99999, exc.Message);
             }
 
             return filename;

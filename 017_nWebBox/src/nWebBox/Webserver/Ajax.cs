@@ -1,11 +1,8 @@
 using System.Text;
 using nWebBox.Webserver;
 using nWebBox.DeviceProfiles;
-using nWebBox.DeviceProfiles.cInterfaces;
-using nWebExchange.PlantControl;
+using static nWebExchange.PlantControl;
 using nWebBox.Webserver.Culture;
-using nWebBox.Webserver.Archive.Channel;
-using RenmenoUtils;
 namespace nWebBox.Webserver
 {
 	/// <summary>

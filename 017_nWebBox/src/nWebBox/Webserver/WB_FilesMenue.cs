@@ -6,11 +6,9 @@ using nWebBox.Webserver.Culture;
 using nWebBox.Webserver.HtmlModule;
 using nWebBox.Webserver.Json;
 using nWebBox.Webserver.Session;
-using nWebBox.Webserver.Template;
 using nWebBox.Webserver.Html;
 using nWebBox.Webserver.Html.Menue;
 using nWebExchange;
-using nWebBox.Webserver.Xml;
 
 namespace nWebBox.Webserver
 {
@@ -34,34 +32,34 @@ namespace nWebBox.Webserver
                                               "home_frameset.htm",
                                               "mainFrame",
                                               cLanguage.t("Menue.Home")).ToHtmlString());
-                        // This WebBox entry is built with invalid: true, unlike the Home link
+                        // This WebBox entry is built with selected: true, unlike the Home link
                         // beside it.
                         menue[0, menue.HomeCol + 1] = new DynMenue.MenueItem(
                                 new cHtmlLink(string.Empty,
                                               "wb_settings_fs.htm",
                                               "mainFrame",
                                               cLanguage.t("Menue.WebBox")).ToHtmlString(),
-                                              invalid: true);
+                                              selected: true);
                         // The link carries the WebBox device key in its query string, so the plant
-                        // devices frameset opens for that device. The entry is marked active:
-                        // "gray".
+                        // devices frameset opens for that device. The entry is drawn with the
+                        // CSS class "gray".
                         menue[0, menue.HomeCol + 2] = new DynMenue.MenueItem(
                                 new cHtmlLink(string.Empty,
                                               string.Format("plant_devices_frameset.htm?DevKey={0}", PlantControl.WebBoxDevKey),
                                               "mainFrame",
-                                              cLanguage.t("Menue.Plant")).ToHtmlString(), active: "gray");
+                                              cLanguage.t("Menue.Plant")).ToHtmlString(), cssClass: "gray");
                         menue[1, menue.HomeCol] = new DynMenue.MenueItem(
                                 new cHtmlLink(string.Empty,
                                               "wb_settings_fs.htm",
                                               "mainFrame",
                                               cLanguage.t("Menue.WebBox.Settings")).ToHtmlString());
-                        // Of the row 1 entries, only Recording is built with invalid: true.
+                        // Of the row 1 entries, only Recording is built with selected: true.
                         menue[1, menue.HomeCol + 1] = new DynMenue.MenueItem(
                                 new cHtmlLink(string.Empty,
                                               "wb_recording_fs.htm",
                                               "mainFrame",
                                               cLanguage.t("Menue.WebBox.Recording")).ToHtmlString(),
-                                              invalid: true);
+                                              selected: true);
                         menue[1, menue.HomeCol + 2] = new DynMenue.MenueItem(
                                 new cHtmlLink(string.Empty,
                                               "wb_eventlog_fs.htm",

@@ -5,17 +5,11 @@ using nWebBox.Webserver.Html;
 using nWebBox.Webserver.Html.Menue;
 using nWebBox.Webserver.Culture;
 using nWebBox.Webserver.Session;
-using nWebBox.Webserver.Mail;
 using nWebBox.Webserver.TreeView;
 using nWebBox.Webserver.TreeView.Net;
 using nWebExchange;
 using nWebExchange.DataLogging;
-using nWebExchange.Portal;
-using nWebExchange.RENMENOData;
 using nWebBox.DeviceProfiles;
-using ProtocolStack;
-using WebBox.Protocol;
-using WebBox.Protocol.Extension.STP;
 using nWbLogging;
 
 namespace nWebBox.Webserver

@@ -28,7 +28,7 @@ namespace nWbProtocolStack.Protocols.BroadcastUpdate {
         /// </summary>
         private const int   HEADER_SIZE     = 14;
 
-        public enum SortCriteria {PRIORITY, START_TIME, VERSION};
+        public enum SortCriteria {PRIORITY, START_TIME, VERSION, TargetSusyID, Version = VERSION};
         /// <summary>
         /// One scheduled update for a target device. CompareTo sorts through a static delegate
         /// shared by all instances, so changing SortCriterion changes the order of every later sort
@@ -251,6 +251,9 @@ namespace nWbProtocolStack.Protocols.BroadcastUpdate {
                         case SortCriteria.VERSION:
                             compare_method = new Update.CompareMethodDelegate (Update.compareVersion);
                             break;
+                        case SortCriteria.TargetSusyID:
+                            compare_method = new Update.CompareMethodDelegate (Update.compareTargetSusyID);
+                            break;
                         }
                     }
                 }
@@ -264,6 +267,12 @@ namespace nWbProtocolStack.Protocols.BroadcastUpdate {
             private static int compareStartTime (Update a, Update b) {
                 if (a.startTime.Ticks > b.startTime.Ticks) return 1;
                 if (a.startTime.Ticks < b.startTime.Ticks) return -1;
+                return 0;
+            }
+
+            private static int compareTargetSusyID (Update a, Update b) {
+                if (a.targetSusyID > b.targetSusyID) return 1;
+                if (a.targetSusyID < b.targetSusyID) return -1;
                 return 0;
             }
 

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Xml;
 using System.Threading;
 using System.Globalization;
-using nWbProtocolStack.Protocols.BroadcastUpdate.BU;
+using static nWbProtocolStack.Protocols.BroadcastUpdate.BU;
 
 namespace WebBox.PlantControl.BroadcastUpdate
 {
@@ -157,7 +157,7 @@ namespace WebBox.PlantControl.BroadcastUpdate
     private void processSpreadQueue()
     {
       string text = "BuManager: Entered spread queue processor.";
-      nWbLogging.cEventLog.Add(nWbLogging.cEventLog.EvType.Information, nWbLogging.cEventLog.AccessLevel.Partner, "DEBUG", "WebBox", "EventLOG", nWbLogging.evt.DebugString, text);
+      nWbLogging.cEventLog.Add(nWbLogging.cEventLog.EvType.Information, nWbLogging.cEventLog.AccessLevel.Partner, "DEBUG", "WebBox", "EventLOG", evt.DebugString, text);
       eventLog.WriteLine(text);
       while (this.spreadQueueProcessingOn)
       {
@@ -194,7 +194,7 @@ namespace WebBox.PlantControl.BroadcastUpdate
         }
       }
       text = "BuManager: Left spread queue processor";
-      nWbLogging.cEventLog.Add(nWbLogging.cEventLog.EvType.Information, nWbLogging.cEventLog.AccessLevel.Partner, "DEBUG", "WebBox", "EventLOG", nWbLogging.evt.DebugString, text);
+      nWbLogging.cEventLog.Add(nWbLogging.cEventLog.EvType.Information, nWbLogging.cEventLog.AccessLevel.Partner, "DEBUG", "WebBox", "EventLOG", evt.DebugString, text);
       eventLog.WriteLine(text);
       // Clearing the reference lets Start create a new processor thread later.
       this.queueProcessor = null;
@@ -271,7 +271,7 @@ namespace WebBox.PlantControl.BroadcastUpdate
       if (flag)
       {
         string text = string.Format("Skipped SoltTrk update {0}. Last spreaded version was {1}", TestUpd.Version, nWebExchange.cWebExchange.BU_LastSpreadedSolTrkVersion);
-        nWbLogging.cEventLog.Add(nWbLogging.cEventLog.EvType.Information, nWbLogging.cEventLog.AccessLevel.Partner, "DEBUG", "WebBox", "EventLOG", nWbLogging.evt.DebugString, text);
+        nWbLogging.cEventLog.Add(nWbLogging.cEventLog.EvType.Information, nWbLogging.cEventLog.AccessLevel.Partner, "DEBUG", "WebBox", "EventLOG", evt.DebugString, text);
       }
       // Any check consumes the repeat request, even one for a non-SolTrk update.
       this.repeatSolTrkUpdate = false;
@@ -368,6 +368,40 @@ namespace WebBox.PlantControl.BroadcastUpdate
       return true;
     }
 
+    /// <summary>
+    /// Asks the portal for periphery updates (identifier PERIPHERY, any version) and downloads every
+    /// one offered into the download directory as &lt;identifier&gt;.upd, then unpacks them into the
+    /// first update directory as manual updates are. The caller rescans with CheckForUpdates.
+    /// </summary>
+    public void CheckForUpdatesOnline()
+    {
+      cPathInfo downloadDirectory = this.DownloadDirectory;
+      nPortalExchange.cPortalExchange portal = nWebBox.MainClass.PortalExchange;
+      if (downloadDirectory == null || portal == null)
+      {
+        return;
+      }
+      nWebBox.MelroBex.RegisterI2.BinaryI2 request = new nWebBox.MelroBex.RegisterI2.BinaryI2();
+      request.Version = nWebBox.Info.cWebBox.APP_Version;
+      request.Device = portal.DeviceClass;
+      request.BinaryVersion = new nWebBox.MelroBex.RegisterI2.BinaryVersion();
+      request.BinaryVersion.Revision = nWebBox.MelroBex.RegisterI2.BINARYREVISION.RELEASE;
+      request.Identifier = "PERIPHERY";
+      nWebBox.MelroBex.RegisterI2.BinaryI2[] offered = new nWebBox.MelroBex.RegisterI2.BinaryI2[1];
+      if (portal.CheckForUpdates(nWebBox.Info.cWebBox.SUSyId, new nWebBox.MelroBex.RegisterI2.BinaryI2[] { request }, ref offered))
+      {
+        foreach (nWebBox.MelroBex.RegisterI2.BinaryI2 binary in offered)
+        {
+          if (binary != null && binary.Identifier.StartsWith(request.Identifier))
+          {
+            portal.DownloadFile(downloadDirectory.Drive, downloadDirectory.Path, binary.Identifier + ".upd", nWebBox.Info.cWebBox.SUSyId,
+                                binary.Identifier, binary.BinaryVersion, binary.Length);
+          }
+        }
+      }
+      this.prepareDownloadedUpdates();
+    }
+
     public void Start()
     {
       this.Start(false);
@@ -399,7 +433,7 @@ namespace WebBox.PlantControl.BroadcastUpdate
 
         if (ManualStart)
         {
-          nWbLogging.cEventLog.Installer.Information(nWbLogging.evt.MsgBuStart);
+          nWbLogging.cEventLog.Installer.Information(evt.MsgBuStart);
         }
         this.spreadQueueProcessingOn = this.setCurrentMaster();
         this.queueProcessor = new Thread(new ThreadStart(this.processSpreadQueue));
@@ -413,7 +447,7 @@ namespace WebBox.PlantControl.BroadcastUpdate
       {
         this.currentMaster.State = UpdateStates.FREEZED;
         this.currentMaster.IsFreezed = true;
-        nWbLogging.cEventLog.Installer.Information(nWbLogging.evt.MsgBuFreeze);
+        nWbLogging.cEventLog.Installer.Information(evt.MsgBuFreeze);
         this.eventLog.WriteLine("Running Update freezed by user.");
       }
     }
@@ -425,7 +459,7 @@ namespace WebBox.PlantControl.BroadcastUpdate
         this.currentMaster.IsFreezed = false;
         // Restores the state from before the freeze. PreviousState is kept by BuMaster.
         this.currentMaster.State = this.currentMaster.PreviousState;
-        nWbLogging.cEventLog.Installer.Information(nWbLogging.evt.MsgBuResume);
+        nWbLogging.cEventLog.Installer.Information(evt.MsgBuResume);
         this.eventLog.WriteLine("Running Update resumed by user.");
       }
     }
@@ -452,7 +486,7 @@ namespace WebBox.PlantControl.BroadcastUpdate
         // The processor loop ends after the current iteration. A running master is marked CANCELED
         // and still ends up in the history once it signals.
         this.spreadQueueProcessingOn = false;
-        nWbLogging.cEventLog.Installer.Information(nWbLogging.evt.MsgBuStop);
+        nWbLogging.cEventLog.Installer.Information(evt.MsgBuStop);
         this.eventLog.WriteLine("Running Update canceled by user.");
       }
     }
@@ -491,14 +525,14 @@ namespace WebBox.PlantControl.BroadcastUpdate
         if (cFileInfo.Name.EndsWith(".upd"))
         {
           this.removeUpdHeader(cFileInfo);
-          cFileManager.UnzipFiles(cFileInfo.Drive, cFileInfo.Path, cFileInfo.Name.Replace(".upd", ".zip"), cFileInfo.Drive, updateDirectories[0].Path);
+          cFileManager.UnzipFiles(cFileInfo.Drive, cFileInfo.Path, cFileInfo.Name.Replace(".upd", ".zip"), updateDirectories[0].Drive, updateDirectories[0].Path);
           cFileManager.cFile.Delete(cFileInfo.Drive, cFileInfo.Path, cFileInfo.Name);
           cFileManager.cFile.Delete(cFileInfo.Drive, cFileInfo.Path, cFileInfo.Name.Replace(".upd", ".zip"));
         }
         else if (cFileInfo.Name.EndsWith(".zip"))
         {
           cFileManager.UnzipFiles(cFileInfo.Drive, cFileInfo.Path,
-                                  cFileInfo.Name, cFileInfo.Drive, updateDirectories[0].Path);
+                                  cFileInfo.Name, updateDirectories[0].Drive, updateDirectories[0].Path);
           cFileManager.cFile.Delete(cFileInfo.Drive, cFileInfo.Path, cFileInfo.Name);
         }
       }
@@ -563,7 +597,7 @@ namespace WebBox.PlantControl.BroadcastUpdate
                 catch
                 {
                   result = null;
-                  nWbLogging.cEventLog.Installer.Warning(nWbLogging.evt.WarnBuFile, new object[]
+                  nWbLogging.cEventLog.Installer.Warning(evt.WarnBuFile, new object[]
                   {
                     cFileInfo.FullName
                   });
@@ -894,12 +928,12 @@ namespace WebBox.PlantControl.BroadcastUpdate
 
         switch ((RENMENO.Update.Packager.ModuleType)moduleHeader.Type.Value)
         {
-          case RENMENO.Update.Packager.ModuleType.MOD_LOOP_END:
+          case RENMENO.Update.Packager.ModuleType.LoopEndMt:
             RENMENO.Data.Odb.Types.Generated.LoopEndFmt endloop = new RENMENO.Data.Odb.Types.Generated.LoopEndFmt();
             endloop.Deserialize(updatePackage, ref offset);
             upd.MaxCycles = (int)endloop.Loops.Value;
             break;
-          case RENMENO.Update.Packager.ModuleType.MOD_FW_CHK_PLAIN:
+          case RENMENO.Update.Packager.ModuleType.FwChkMt:
             RENMENO.Data.Odb.Types.Generated.FwChkFmt fwChk = new RENMENO.Data.Odb.Types.Generated.FwChkFmt();
             fwChk.Deserialize(updatePackage, ref offset);
             // Blocks are 128 bytes and the range is inclusive: first 0 and last 9 give 10 × 128 =

@@ -129,13 +129,13 @@ namespace nDataBase.Interface.RenmenoData
                     DeviceGoesOffline((string)args[0]);
                     break;
 				case nRenmenoData.msg.MSG_NEW_DEVICE_IN_PLANT:
-					nWbLogging.cEventLog.User.Warning(nWbLogging.evt.MSG_NEW_DEVICE_IN_PLANT, (string)args[0], (string)args[1]);
+					nWbLogging.cEventLog.User.Warning(evt.MSG_NEW_DEVICE_IN_PLANT, (string)args[0], (string)args[1]);
 					break;
                 case nRenmenoData.msg.MSG_DEVICE_MISSING:
-                    nWbLogging.cEventLog.User.Warning(nWbLogging.evt.MSG_DEVICE_MISSING, (string)args[0], args[1]);
+                    nWbLogging.cEventLog.User.Warning(evt.MSG_DEVICE_MISSING, (string)args[0], args[1]);
 					break;
                 case nRenmenoData.msg.MSG_DEVICE_WITH_WRONG_SN:
-					nWbLogging.cEventLog.User.Information(nWbLogging.evt.MSG_DEVICE_WITH_WRONG_SN, (string)args[0]);
+					nWbLogging.cEventLog.User.Information(evt.MSG_DEVICE_WITH_WRONG_SN, (string)args[0]);
 					break;
 			}
 		}
@@ -547,7 +547,7 @@ namespace nDataBase.Interface.RenmenoData
 			nRenmenoData.RenmenoData.cDevInfo devInfo;
 			if(mysdm.GetDeviceInfo(devKey, out devInfo))
 			{
-				nWbLogging.cEventLog.User.Information(nWbLogging.evt.MSG_DEVICE_OFFLINE, devInfo.DevType, devInfo.uiDevSn);
+				nWbLogging.cEventLog.User.Information(evt.MSG_DEVICE_OFFLINE, devInfo.DevType, devInfo.uiDevSn);
 			}
 		}
 
@@ -556,7 +556,7 @@ namespace nDataBase.Interface.RenmenoData
 			nRenmenoData.RenmenoData.cDevInfo devInfo;
 			if(mysdm.GetDeviceInfo(devKey, out devInfo))
 			{
-				nWbLogging.cEventLog.User.Information(nWbLogging.evt.MSG_DEVICE_ONLINE, devInfo.DevType, devInfo.uiDevSn);
+				nWbLogging.cEventLog.User.Information(evt.MSG_DEVICE_ONLINE, devInfo.DevType, devInfo.uiDevSn);
 			}
 		}
 

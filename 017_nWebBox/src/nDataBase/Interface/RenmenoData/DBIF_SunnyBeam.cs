@@ -4,7 +4,7 @@ using System.Collections;
 using nWebBox.DeviceProfiles;
 using nRenmenoData.Slave;
 using nWbLogging;
-using nRenmenoData.RenmenoData;
+using static nRenmenoData.RenmenoData;
 
 namespace nDataBase.Interface.RenmenoData
 {

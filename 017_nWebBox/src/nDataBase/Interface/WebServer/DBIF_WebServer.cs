@@ -3,7 +3,6 @@ using System.Data;
 using System.Collections;
 using nSecurity;
 using nDataBase.Interface.WebServer;
-using nDataBase.Converter.Channel;
 using nWebExchange;
 
 namespace nDataBase.Interface.WebServer

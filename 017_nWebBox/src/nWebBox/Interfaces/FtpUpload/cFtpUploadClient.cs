@@ -10,7 +10,6 @@ using nFileManager;
 using nPortalExchange;
 using nWebExchange;
 using nWbLogging;
-using nWebBoxExchange;
 
 namespace nWebBox.Interfaces.FtpUpload
 {
@@ -150,7 +149,7 @@ namespace nWebBox.Interfaces.FtpUpload
 						{
 							byte[] buffer;
 							if (cFileManager.cFile.Read(UploadDrive, @"\Upload\out", zipfileName, out buffer)
-								== WbFileManager.eWbFileManagerRes.Ok)
+								== (int)nFileIO.FatIO.FatResult.OK)
 							{
 								_ftpClient.Upload(zipfileName, ref buffer, false);
 								trafficUpload += (uint)buffer.Length;
@@ -218,7 +217,7 @@ namespace nWebBox.Interfaces.FtpUpload
 			{
 				byte[] buffer;
 				if (cFileManager.cFile.Read(UploadDrive, @"\Upload\out", zipfileName, out buffer)
-					== WbFileManager.eWbFileManagerRes.Ok)
+					== (int)nFileIO.FatIO.FatResult.OK)
 				{
 					_ftpClient.Upload(zipfileName, ref buffer, false);
 					uploadedPackages++;
@@ -235,9 +234,7 @@ namespace nWebBox.Interfaces.FtpUpload
 			}
             finally
             {
-                // names[0] is a full path; Path.GetFileName is not applied to it as it is in
-                // UploadFiles.
-                cFileManager.cFile.Delete(UploadDrive, UploadPath, names[0]);
+                cFileManager.cFile.Delete(UploadDrive, UploadPath, Path.GetFileName(names[0]));
             }
 			Thread.Sleep(100);
 

@@ -8,9 +8,9 @@ using nDataBase;
 using nDataBase.Interface;
 using nDataBase.Interface.RenmenoData;
 using nDataBase.BinDataDB;
-using nRenmenoData.Master.Operations;
+using static nRenmenoData.Master.Operations;
 using nWebExchange;
-using nWebExchange.PlantControl;
+using static nWebExchange.PlantControl;
 
 namespace nWebBox.Interfaces.Json
 {
@@ -464,9 +464,9 @@ namespace nWebBox.Interfaces.Json
 					jaDevicesOut.Add(jpDevice);
 
 				}
-				Json_Object jo = new Json_Object();
-				jo[TagDevices] = jaDevicesOut;
-				jsonResponse[TagResult] = jo;
+				Json_Object joResult = new Json_Object();
+				joResult[TagDevices] = jaDevicesOut;
+				jsonResponse[TagResult] = joResult;
 			}
 			catch(ApplicationException Ex)
 			{
@@ -598,9 +598,9 @@ namespace nWebBox.Interfaces.Json
 					jpDevice[TagChannels] = jaChannelList;
 					jaDevicesOut.Add(jpDevice);
 				}
-				Json_Object jo = new Json_Object();
-				jo[TagDevices] = jaDevicesOut;
-				jsonResponse[TagResult] = jo;
+				Json_Object joResult = new Json_Object();
+				joResult[TagDevices] = jaDevicesOut;
+				jsonResponse[TagResult] = joResult;
 			}
 			catch(ApplicationException Ex)
 			{

@@ -7,7 +7,6 @@ using nWebBox.Communication;
 using nWebBox.Interfaces.TcpServer;
 using nWbProtocolStack;
 using nWbLogging;
-using RenmenoUtils.Ini;
 
 namespace nWebBox.Interfaces.ModBus
 {

@@ -3,7 +3,6 @@ namespace nWebBox.Interfaces.ModBus
     using System.Net.Sockets;
     using Modbus.Data;
     using Modbus.Device;
-    using nWebBox.Lib.PortalExchange;
 
     /// <summary>
     /// Summary description for cRealModBus.

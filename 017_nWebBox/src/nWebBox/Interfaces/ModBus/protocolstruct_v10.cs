@@ -15,7 +15,9 @@ namespace nWebBox.Interfaces.ModBus
     /// <summary> Device is used by customer </summary>
     PUBLIC,
     /// <summary> Device is used by manufacturer </summary>
-    RENMENO
+    RENMENO,
+    /// <summary> Manufacturer's packet (its layout version 1.2.01.38) </summary>
+    RENMENO_1_2_01_38 = RENMENO
   }
 
   /// <summary> Display usage </summary>

@@ -465,6 +465,12 @@ namespace nWebBox.Webserver.CompactListener
 				responseHeader.Append(data);
 			}
 
+			if (this.headerValue.ContainsKey("Set-Cookie"))
+			{
+				data = string.Format("Set-Cookie: {0}\r\n", this.SetCookie);
+				responseHeader.Append(data);
+			}
+
 			if (this.headerValue.ContainsKey("Expires"))
 			{
 				data = string.Format("Expires: {0}\r\n", this.Expires);

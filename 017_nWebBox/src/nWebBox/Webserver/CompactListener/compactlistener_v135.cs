@@ -1,7 +1,6 @@
 using System.Net.Sockets;
 using System.Security;
 using System.Timers;
-using System.Web;
 
 namespace nWebBox.Webserver.CompactListener
 {

@@ -260,7 +260,7 @@ namespace nWebBox.Webserver.Html {
 						sb.Append((string)de.Value);
 					}
 					else {
-						sb.Append(" " + de.Key + "=\"" + ((string)de.Value).Replace("\"", "&quot;") + "\"");
+						sb.Append(" " + de.Key + "=\"" + ((string)de.Value ?? string.Empty).Replace("\"", "&quot;") + "\"");
 					}
 				}
 			}

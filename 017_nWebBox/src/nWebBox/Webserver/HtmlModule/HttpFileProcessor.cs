@@ -3,7 +3,6 @@ using System.Collections;
 using System.Text;
 using System.IO;
 using System.Diagnostics;
-using System.Web;
 using System.Net;
 using System.Globalization;
 using System.Threading;
@@ -664,7 +663,7 @@ namespace nWebBox.Webserver.HtmlModule
 					if (byteFileContents != null)
 						SendBaseResponse(httpReq, byteFileContents);
                     else
-                        SendBaseResponse(httpReq, HttpErrors.Error(ref httpReq, "BuildAndSendResponse<br> file: " + fileLocation + "<br>" + "BuildAndSendResponse failed", HttpStatusCode.ExpectationFailed));
+                        SendBaseResponse(httpReq, HttpErrors.Error(ref httpReq, "BuildAndSendResponse<br> file: " + fileLocation + "<br>" + "BuildAndSendResponse failed", HttpStatusCode.NotFound));
                 }
                 catch (Exception e)
                 {

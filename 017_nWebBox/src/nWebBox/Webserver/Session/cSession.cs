@@ -50,6 +50,8 @@ namespace nWebBox.Webserver.Session
 		{
 			PostData = new Hashtable(5);
 			_queryItems = new Hashtable(5);
+			// no upload yet: the ajax pages translate the status as a text key
+			UploadStatus = string.Empty;
 		}
 
 		public static string RequestedEventPage
@@ -165,7 +167,7 @@ namespace nWebBox.Webserver.Session
 				cTreeDevice.GroupCriteria criterion;
 				string criterionText = (string)_queryItems["group"];
 
-				if (criterionText != null && EnumEx.IsDefined(typeof(cTreeDevice.GroupCriteria), criterionText))
+				if (criterionText != null && Enum.IsDefined(typeof(cTreeDevice.GroupCriteria), criterionText))
 				{
 					criterion = (cTreeDevice.GroupCriteria)EnumEx.Parse(typeof(cTreeDevice.GroupCriteria), criterionText);
 				}

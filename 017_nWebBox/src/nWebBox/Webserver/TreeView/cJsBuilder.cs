@@ -3,13 +3,11 @@ using System.Text;
 using nWebBox.Webserver.Html;
 using nWebBox.Webserver.Session;
 using nWebBox.DeviceProfiles;
-using ProtocolStack;
 using nWebBox.Webserver.TreeView.Net;
 using nWbLogging;
 
 using nWebExchange;
-using nWebExchange.PlantControl;
-using nWebExchange.RENMENOData;
+using static nWebExchange.PlantControl;
 
 namespace nWebBox.Webserver.TreeView
 {

@@ -1,12 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using nAppSettings;
-using nDevice;
-using nProject;
-using nProtocolStack;
-using nSystem;
-using nLogging;
 using nWebExchange;
 using nHardware;
 using RENMENO;
@@ -18,8 +12,6 @@ using nWebBox.Webserver.Html.Pages;
 using nWebBox.Webserver.Json;
 using nWebBox.Webserver.Session;
 using nWebBox.Webserver.CompactListener;
-using nWebBox.Webserver.HttpConfig;
-using nWebBox.Webserver.RenmenoScript;
 
 namespace nWebBox.Webserver.Html.Pages
 {

@@ -7,6 +7,7 @@ namespace nWebBox.Webserver.Html.Pages
 	using nWebBox.Webserver.Html;
 	using nWebBox.Webserver.Html.Menue;
 	using nWebBox.Webserver.Session;
+	using ePermissionLevel = nSecurity.AccessLevels;
 	using nWebBox.DeviceProfiles;
     using nWebBox.Webserver;
     using nWebExchange;

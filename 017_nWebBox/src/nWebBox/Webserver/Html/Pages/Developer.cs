@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using System.Text;
 using nWebBox.Webserver;
 using nWebBox.Webserver.Culture;
-using nWebBox.Webserver.Types;
 using nWebBox.Webserver.CompactListener;
 using nWebBox.Webserver.Session;
 using nWebExchange;

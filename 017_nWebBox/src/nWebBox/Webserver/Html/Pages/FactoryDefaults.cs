@@ -1,7 +1,5 @@
 using System;
 using nWebExchange;
-using nWebBox.Webserver.Xml;
-using nWebBox.Webserver.Num;
 using nWebBox.Webserver.Session;
 using nWebBox.Webserver.CompactListener;
 using nWebBox.Webserver.Culture;

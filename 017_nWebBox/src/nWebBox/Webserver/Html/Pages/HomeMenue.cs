@@ -2,7 +2,6 @@ using nWebBox.Webserver;
 using nWebBox.Webserver.Html.Menue;
 using nWebBox.Webserver.Session;
 using nWebBox.Webserver.Culture;
-using nWebBox.Webserver.Types;
 using nWebBox.Webserver.CompactListener;
 using nWebExchange;
 
@@ -21,7 +20,7 @@ namespace nWebBox.Webserver.Html.Pages
 
                 // At or below WebBisPeerUser the menu keeps only its location caption and no
                 // links.
-                if (cSession.PeerManager.LoginLevel > nWebUtil.Types.WebLoginLevel.WebBisPeerUser)
+                if (cSession.PeerManager.LoginLevel > nSecurity.AccessLevels.WebBisPeerUser)
                 {
                     dynMenue[0, dynMenue.HomeCol] = new DynMenue.MenueItem(new cHtmlLink(string.Empty, "home_frameset.htm", "mainFrame", cLanguage.t("Menue.Home")).ToHtmlString(), true);
 

@@ -35,9 +35,9 @@ namespace nWebBox.Webserver.Html.Pages
             {
                 nWbRas.RasTest.State state = nWbRas.RasTest.CurrentState;
 
-                // The page stops auto-refreshing once the test passed or left the Testing status,
+                // The page stops auto-refreshing once the test is done or its status left OK,
                 // for example on failure. It polls every 5 seconds while running.
-                if (state == nWbRas.RasTest.State.Passed || nWbRas.RasTest.CurrentStatus != nWbRas.RasTest.Status.Testing)
+                if (state == nWbRas.RasTest.State.Done || nWbRas.RasTest.CurrentStatus != nWbRas.RasTest.Status.OK)
                     return string.Empty;
 
                 return new cHtmlMetaRefresh("5").ToHtmlString();
@@ -67,11 +67,11 @@ namespace nWebBox.Webserver.Html.Pages
                 string s;
 
                 // Failure is reported only once a test has been started from this page.
-                if (IsTesting && status != nWbRas.RasTest.Status.Testing)
+                if (IsTesting && status != nWbRas.RasTest.Status.OK)
                     s = string.Format("<p class=\"test-text test-failed\">{0}<br>{1}</p>", 
                         cLanguage.t("wb_modem_test.status.failed"),
                         cLanguage.t("wb_modem_test." + status.ToString()));
-                else if (state == (int)nWbRas.RasTest.State.Passed)
+                else if (state == (int)nWbRas.RasTest.State.Done)
                     s = string.Format("<p class=\"test-text test-passed\">{0}</p>", cLanguage.t("wb_modem_test.status.passed"));
                 else
                     s= string.Format("<p class=\"test-text test-status\">{0}</p>", cLanguage.t("wb_modem_test.status.running"));
@@ -91,7 +91,7 @@ namespace nWebBox.Webserver.Html.Pages
             // show passed and later ones show "---".
             if (currentState == ownState)
             {
-                if (nWbRas.RasTest.CurrentStatus == nWbRas.RasTest.Status.Testing)
+                if (nWbRas.RasTest.CurrentStatus == nWbRas.RasTest.Status.OK)
                     switch (ownState)
                     {
                         case 1: s = string.Format(cLanguage.t("wb_modem_test.dialing"), nWebExchange.cWebExchange.PortalIspPhoneNumber);

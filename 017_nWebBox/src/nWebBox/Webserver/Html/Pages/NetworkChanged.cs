@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Threading;
 
-using nWebBox.Html;
+using nWebBox.Webserver.Html;
 using nWebExchange;
 using nWebBox.Webserver.HtmlModule;
 using nWebBox.Webserver.Session;

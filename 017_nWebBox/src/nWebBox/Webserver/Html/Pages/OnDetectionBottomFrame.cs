@@ -1,10 +1,8 @@
 using System;
-using System.Web;
-using nWebExchange.WbBoxTime;
 using nWebBox.Webserver.CompactListener;
 using nWebBox.Webserver.Culture;
 using nWebBox.Webserver.Session;
-using nWebBox.Webserver.Common;
+using static nWebBox.Webserver.Common;
 using System.Threading;
 
 

@@ -9,6 +9,7 @@ using nWebBox.Webserver.Configuration;
 using nWebBox.Webserver.Json;
 using nWebBox.Webserver.Html.Menue;
 using nWebExchange;
+using ePermissionLevel = nSecurity.AccessLevels;
 
 
 namespace nWebBox.Webserver.Html.Pages
@@ -66,7 +67,7 @@ namespace nWebBox.Webserver.Html.Pages
 					table.AddBodyRow( 2, string.Empty, cLanguage.t("plant_settings.Baudrate"), Baudrate );
 				}
 
-				if ( cWebExchange.AccessLevel >= ePermissionLevel.Service )
+				if ( cWebExchange.AccessLevel >= ePermissionLevel.SERVICE )
 					table.AddBodyRow( 2, string.Empty, cLanguage.t("plant_settings.PvCommMasterCollisionIdleTime"), PvCommMasterCollisionIdleTime );
 
 				if ( cWebExchange.AccessLevel >= ePermissionLevel.Installer && cWebExchange.PvComInterface == "ETHERNET" )

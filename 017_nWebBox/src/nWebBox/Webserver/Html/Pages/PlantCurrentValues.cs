@@ -119,7 +119,7 @@ namespace nWebBox.Webserver.Html.Pages
       lock (_thisLock)
       {
         string timestamp = "";
-        nWebExchange.PlantControl.DataItem dataItem = null;
+        nWebExchange.PlantControl.DataItem dataItem = default(nWebExchange.PlantControl.DataItem);
         JsonObject json = new JsonObject();
         JsonArray jsonResultsArray = new JsonArray("CurrentValues");
         JsonObject jsonResult;

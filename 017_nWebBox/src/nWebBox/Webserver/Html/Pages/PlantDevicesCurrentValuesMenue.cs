@@ -7,6 +7,7 @@ namespace nWebBox.Webserver.Html.Pages
 	using nWebBox.Webserver.Html;
 	using nWebBox.Webserver.Html.Menue;
 	using nWebBox.Webserver.Session;
+	using ePermissionLevel = nSecurity.AccessLevels;
 	using nWebBox.DeviceProfiles;
     using nWebExchange;
 
@@ -29,7 +30,7 @@ namespace nWebBox.Webserver.Html.Pages
                 menue[2, menue.HomeCol + 2] = new DynMenue.MenueItem(new cHtmlLink(String.Empty, "plant_current_frameset.htm", "mainFrame", cLanguage.t("Menue.Plant.Devices.CurrentValues")).ToHtmlString(), true);
                 menue[2, menue.HomeCol + 3] = new DynMenue.MenueItem(new cHtmlLink(String.Empty, "plant_parameter_frameset.htm", "mainFrame", cLanguage.t("Menue.Plant.Devices.Parameter")).ToHtmlString());
 
-				if ( cWebExchange.AccessLevel >= ePermissionLevel.Service )
+				if ( cWebExchange.AccessLevel >= ePermissionLevel.SERVICE )
 				{
 					menue[2, menue.HomeCol+1] = new DynMenue.MenueItem( new cHtmlLink( String.Empty, "plant_testchannels_frameset.htm", "mainFrame", cLanguage.t("Menue.Plant.Devices.TestChannels") ).ToHtmlString() );
 				}

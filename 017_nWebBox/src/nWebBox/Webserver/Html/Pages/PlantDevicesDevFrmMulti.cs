@@ -7,12 +7,10 @@ namespace nWebBox.Webserver.Html.Pages
     using nWebBox.Webserver.Culture;
     using nWebBox.Webserver.Json;
     using nWebBox.Webserver.Session;
-    using nWebBox.Webserver.HtmlContent;
     using nWebBox.DeviceProfiles;
 
-    using nWebExchange.PlantControl;
+    using static nWebExchange.PlantControl;
 
-    using WbFileManager;
     
     public class PlantDevicesDevFrmMulti : WebPage
     {

@@ -9,6 +9,7 @@ using nWebBox.DeviceProfiles;
 using nWebBox.Webserver.Configuration;
 using nWebBox.Webserver.Json;
 using nWebExchange;
+using ePermissionLevel = nSecurity.AccessLevels;
 
 namespace nWebBox.Webserver.Html.Pages
 {
@@ -31,7 +32,7 @@ namespace nWebBox.Webserver.Html.Pages
     {
       get
       {
-        cDeviceProfile prof = ProfileManager.GetProfileByName(cSession.CurrentDeviceClass);
+        DeviceProfile prof = ProfileManager.GetProfileByName(cSession.CurrentDeviceClass);
         cHtmlImage im1 = new cHtmlImage(prof.Image.Overview, "0", cSession.CurrentDeviceClass, string.Empty);
         return im1.ToHtmlString();
       }
@@ -128,7 +129,7 @@ namespace nWebBox.Webserver.Html.Pages
         else
           l_navtabs.Add(new cHtmlListItem(l_link.ToHtmlString()));
 
-        if (cWebExchange.AccessLevel >= ePermissionLevel.Service)
+        if (cWebExchange.AccessLevel >= ePermissionLevel.SERVICE)
         {
           l_span = new cHtmlSpan(cLanguage.t("Menue.Plant.Devices.TestChannels"));
           l_link = new cHtmlLink(string.Empty, String.Format("plant_testchannels.htm?DevKey={0}&amp;DevClass={1}", cSession.CurrentDeviceKey, cSession.CurrentDeviceClass), "devfrm", l_span.ToHtmlString());

@@ -1,6 +1,3 @@
-using System.Web;
-using System.Web.UI;
-using System.Web.UI.HtmlControls;
 
 using nTools;
 
@@ -10,7 +7,6 @@ using nFileManager;
 
 using nWebBox.Webserver.Culture;
 using nWebBox.Webserver.Html.Menue;
-using nWebBox.Webserver.Html.Page;
 using nWebExchange;
 
 namespace nWebBox.Webserver.Html.Pages
@@ -41,7 +37,7 @@ namespace nWebBox.Webserver.Html.Pages
                 menue[2, menue.HomeCol + 3] = new DynMenue.MenueItem(new cHtmlLink(string.Empty, "plant_parameter_frameset.htm", "mainFrame", cLanguage.t("Menue.Plant.Devices.Parameter")).ToHtmlString(), true);
                 // The test channel entry goes into row 2 only for users at Service level or above;
                 // otherwise that cell stays unset.
-                if (cWebExchange.AccessLevel >= cWebExchange.eWebBoxGroup.Service)
+                if (cWebExchange.AccessLevel >= nSecurity.AccessLevels.SERVICE)
                 {
                     menue[2, menue.HomeCol + 1] = new DynMenue.MenueItem(new cHtmlLink(string.Empty, "plant_testchannels_frameset.htm", "mainFrame", cLanguage.t("Menue.Plant.Devices.TestChannels")).ToHtmlString());
                 }

@@ -2,7 +2,7 @@ using nWebBox.Webserver.Session;
 using nWebBox.Webserver.Culture;
 using nWebBox.Webserver.CompactListener;
 using nSecurity;
-using nWebBox.Webserver.Num;
+using nWebExchange;
 using nWebBox.Webserver.Html.Menue;
 
 namespace nWebBox.Webserver.Html.Pages

@@ -1,7 +1,8 @@
 using nWebBox.DeviceProfiles;
 using nWebBox.Webserver.Culture;
 using nWebBox.Webserver.TreeView;
-using nWebExchange.PlantControl;
+using nWebExchange;
+using static nWebExchange.PlantControl;
 using System;
 using System.Collections;
 using System.Text;

@@ -2,12 +2,12 @@ using System;
 using System.Text;
 using System.Collections;
 
-using WbLogging;
 using nWebBox.Webserver.CompactListener;
 using nWebBox.Webserver.Culture;
 using nWebBox.Webserver.Html;
 using nWebBox.Webserver.Session;
 using nWebExchange;
+using UserPriv = nSecurity.AccessLevels;
 
 namespace nWebBox.Webserver.Html.Pages {
 

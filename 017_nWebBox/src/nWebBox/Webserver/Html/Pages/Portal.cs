@@ -1210,7 +1210,7 @@ namespace nWebBox.Webserver.Html.Pages
             cWebExchange.NW_SunnyDNS_Usage = false;
           }
 
-          Service.SunnyDnsPassword = cAsp.GetPostValue(cWebExchange.NW_SunnyDNS_Password, "SunnyDnsPW");
+          cWebExchange.NW_SunnyDNS_Password = cAsp.GetPostValue(cWebExchange.NW_SunnyDNS_Password, "SunnyDnsPW");
           #endregion
 
           GetMonitorSettings(false);
@@ -1222,9 +1222,9 @@ namespace nWebBox.Webserver.Html.Pages
         #region [SunnyDNS Register]
         if (cAsp.GetPostValue(null, "BRegisterSunnyDNS") != null)
         {
-          Service.SunnyDnsPassword = cAsp.GetPostValue(cWebExchange.NW_SunnyDNS_Password, "SunnyDnsPW");
+          cWebExchange.NW_SunnyDNS_Password = cAsp.GetPostValue(cWebExchange.NW_SunnyDNS_Password, "SunnyDnsPW");
 
-          if (Service.SunnyDnsPassword.Length > 0)
+          if (cWebExchange.NW_SunnyDNS_Password.Length > 0)
           {
             cWebExchange.InvokeRegisterSunnyDNS();
           }
@@ -1234,9 +1234,9 @@ namespace nWebBox.Webserver.Html.Pages
         #region [SunnyDNS De-Register]
         if (cAsp.GetPostValue(null, "BDeRegisterSunnyDNS") != null)
         {
-          Service.SunnyDnsPassword = cAsp.GetPostValue(cWebExchange.NW_SunnyDNS_Password, "SunnyDnsPW");
+          cWebExchange.NW_SunnyDNS_Password = cAsp.GetPostValue(cWebExchange.NW_SunnyDNS_Password, "SunnyDnsPW");
 
-          if (Service.SunnyDnsPassword.Length > 0)
+          if (cWebExchange.NW_SunnyDNS_Password.Length > 0)
           {
             cWebExchange.InvokeDeRegisterSunnyDNS();
           }

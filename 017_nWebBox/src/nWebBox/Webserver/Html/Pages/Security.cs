@@ -3,6 +3,7 @@ using System.Collections;
 using System.Text;
 
 using nWebExchange;
+using EnumLoginLevel = nSecurity.AccessLevels;
 using nWebBox.Webserver.Session;
 using nWebBox.Webserver.CompactListener;
 
@@ -15,14 +16,14 @@ namespace nWebBox.Webserver.Html.Pages
 
         private static string Form 
         {
-            get { return new nWebBox.Html.cHtmlFormOpener("form1", "post", "wb_security.htm", string.Empty).ToHtmlString(); }
+            get { return new nWebBox.Webserver.Html.cHtmlFormOpener("form1", "post", "wb_security.htm", string.Empty).ToHtmlString(); }
         }
 
         private static string RadioButtonFtpServerReadWrite
         {
             get
             {
-                nWebBox.Html.cHtmlRadioButton radioButtonFtpServer = new nWebBox.Html.cHtmlRadioButton("RadioButtonFtpServer");
+                nWebBox.Webserver.Html.cHtmlRadioButton radioButtonFtpServer = new nWebBox.Webserver.Html.cHtmlRadioButton("RadioButtonFtpServer");
                 radioButtonFtpServer.Checked = cWebExchange.FtpServerUsage.Equals("rw");
                 radioButtonFtpServer.Value = "rw";
                 return radioButtonFtpServer.ToHtmlString();
@@ -33,7 +34,7 @@ namespace nWebBox.Webserver.Html.Pages
         {
             get
             {
-                nWebBox.Html.cHtmlRadioButton radioButtonFtpServer = new nWebBox.Html.cHtmlRadioButton("RadioButtonFtpServer");
+                nWebBox.Webserver.Html.cHtmlRadioButton radioButtonFtpServer = new nWebBox.Webserver.Html.cHtmlRadioButton("RadioButtonFtpServer");
                 radioButtonFtpServer.Checked = cWebExchange.FtpServerUsage.Equals("r");
                 radioButtonFtpServer.Value = "r";
                 return radioButtonFtpServer.ToHtmlString();
@@ -44,7 +45,7 @@ namespace nWebBox.Webserver.Html.Pages
         {
             get
             {
-                nWebBox.Html.cHtmlRadioButton radioButtonFtpServer = new nWebBox.Html.cHtmlRadioButton("RadioButtonFtpServer");
+                nWebBox.Webserver.Html.cHtmlRadioButton radioButtonFtpServer = new nWebBox.Webserver.Html.cHtmlRadioButton("RadioButtonFtpServer");
                 radioButtonFtpServer.Checked = cWebExchange.FtpServerUsage.Equals("off");
                 radioButtonFtpServer.Value = "off";
                 return radioButtonFtpServer.ToHtmlString();
@@ -55,7 +56,7 @@ namespace nWebBox.Webserver.Html.Pages
         {
             get
             {
-                nWebBox.Html.cHtmlRadioButton radioButtonExtMem = new nWebBox.Html.cHtmlRadioButton("RadioButtonExtMem");
+                nWebBox.Webserver.Html.cHtmlRadioButton radioButtonExtMem = new nWebBox.Webserver.Html.cHtmlRadioButton("RadioButtonExtMem");
                 radioButtonExtMem.Checked = cWebExchange.ExtMemUsage;
                 radioButtonExtMem.Value = "on";
                 return radioButtonExtMem.ToHtmlString();
@@ -66,7 +67,7 @@ namespace nWebBox.Webserver.Html.Pages
         {
             get
             {
-                nWebBox.Html.cHtmlRadioButton radioButtonExtMem = new nWebBox.Html.cHtmlRadioButton("RadioButtonExtMem");
+                nWebBox.Webserver.Html.cHtmlRadioButton radioButtonExtMem = new nWebBox.Webserver.Html.cHtmlRadioButton("RadioButtonExtMem");
                 radioButtonExtMem.Checked = !cWebExchange.ExtMemUsage;
                 radioButtonExtMem.Value = "off";
                 return radioButtonExtMem.ToHtmlString();
@@ -79,11 +80,11 @@ namespace nWebBox.Webserver.Html.Pages
             {
                 if (cWebExchange.AccessLevel < EnumLoginLevel.Admin)
                 {
-                    return new nWebBox.Html.cHtmlText("*******").ToHtmlString();
+                    return new nWebBox.Webserver.Html.cHtmlText("*******").ToHtmlString();
                 }
                 else
                 {
-                    nWebBox.Html.cHtmlInput textboxUserPwd = new nWebBox.Html.cHtmlInput("UserPwd");
+                    nWebBox.Webserver.Html.cHtmlInput textboxUserPwd = new nWebBox.Webserver.Html.cHtmlInput("UserPwd");
                     textboxUserPwd.Value = cWebExchange.UserPassword;
                     textboxUserPwd.Type = "password";
                     textboxUserPwd.OnBlur = "HideEntry('idPwdSecure')";
@@ -108,7 +109,7 @@ namespace nWebBox.Webserver.Html.Pages
                 }
                 else
                 {
-                    nWebBox.Html.cHtmlInput textboxUserPwdConfirm = new nWebBox.Html.cHtmlInput("UserPwdConfirm");
+                    nWebBox.Webserver.Html.cHtmlInput textboxUserPwdConfirm = new nWebBox.Webserver.Html.cHtmlInput("UserPwdConfirm");
                     textboxUserPwdConfirm.Type = "password";
                     textboxUserPwdConfirm.Value = string.Empty;
                     return textboxUserPwdConfirm.ToHtmlString();
@@ -122,11 +123,11 @@ namespace nWebBox.Webserver.Html.Pages
             {
                 if (cWebExchange.AccessLevel < EnumLoginLevel.Installer)
                 {
-                    return new nWebBox.Html.cHtmlText("*******").ToHtmlString();
+                    return new nWebBox.Webserver.Html.cHtmlText("*******").ToHtmlString();
                 }
                 else
                 {
-                    nWebBox.Html.cHtmlInput textboxInstPwd = new nWebBox.Html.cHtmlInput("InstPwd");
+                    nWebBox.Webserver.Html.cHtmlInput textboxInstPwd = new nWebBox.Webserver.Html.cHtmlInput("InstPwd");
                     textboxInstPwd.Value = cWebExchange.InstPassword;
                     textboxInstPwd.Type = "password";
                     textboxInstPwd.OnBlur = "HideEntry('idPwdSecure')";
@@ -151,7 +152,7 @@ namespace nWebBox.Webserver.Html.Pages
                 }
                 else
                 {
-                    nWebBox.Html.cHtmlInput textboxInstPwdConfirm = new nWebBox.Html.cHtmlInput("InstPwdConfirm");
+                    nWebBox.Webserver.Html.cHtmlInput textboxInstPwdConfirm = new nWebBox.Webserver.Html.cHtmlInput("InstPwdConfirm");
                     textboxInstPwdConfirm.Type = "password";
                     textboxInstPwdConfirm.Value = string.Empty;
                     return textboxInstPwdConfirm.ToHtmlString();
@@ -163,7 +164,7 @@ namespace nWebBox.Webserver.Html.Pages
         {
             get
             {
-                nWebBox.Html.cHtmlInput buttonSave = new nWebBox.Html.cHtmlInput("BSave", "submit");
+                nWebBox.Webserver.Html.cHtmlInput buttonSave = new nWebBox.Webserver.Html.cHtmlInput("BSave", "submit");
                 buttonSave.Value = Webserver.Culture.cLanguage.t("Buttons.Save");
                 return buttonSave.ToHtmlString();
             }
@@ -173,7 +174,7 @@ namespace nWebBox.Webserver.Html.Pages
         {
             get
             {
-                nWebBox.Html.cHtmlInput buttonCancel = new nWebBox.Html.cHtmlInput("BCancel");
+                nWebBox.Webserver.Html.cHtmlInput buttonCancel = new nWebBox.Webserver.Html.cHtmlInput("BCancel");
                 buttonCancel.Type = "submit";
                 buttonCancel.Value = Webserver.Culture.cLanguage.t("Buttons.Cancel");
                 return buttonCancel.ToHtmlString();
@@ -326,7 +327,7 @@ namespace nWebBox.Webserver.Html.Pages
 
         private static void AddResultMessage(ref string targetMsg, string msg, string color)
         {
-            targetMsg = targetMsg + new nWebBox.Html.cHtmlText("<b>" + msg + "</b><br />").ToHtmlString();
+            targetMsg = targetMsg + new nWebBox.Webserver.Html.cHtmlText("<b>" + msg + "</b><br />").ToHtmlString();
         }
     }
 }

@@ -8,21 +8,14 @@ using System.Resources;
 using RENMENO.Data.Odb;
 
 using RENMENO.Update.Packager;
-using RenmenoUtils.RenmenoXml;
-using WebBoxSysControl;
 using nFileManager;
 using nWebBox;
 using nHardware;
-using nWebBox.Utils;
-using nWebBox.Kernel;
-using nWebBox.Portal;
 using nWebBox.Webserver;
-using nWebBox.Webserver.Access;
 using nWebBox.Webserver.CompactListener;
 using nWebBox.Webserver.Culture;
 using nWebBox.Webserver.Json;
 using nWebBox.Webserver.Session;
-using nWebBox.Webserver.Template;
 using nWebExchange;
 
 namespace nWebBox.Webserver.Html.Pages {
@@ -162,7 +155,7 @@ namespace nWebBox.Webserver.Html.Pages {
         }
         private static cHtmlElement ButtonDeleteCInfos {
             get {
-                if ((cWebExchange.AccessLevel) < EnumWebAccessLevel.e_UserGroup.INSTALLER) return new cHtmlText(String.Empty);
+                if ((cWebExchange.AccessLevel) < nSecurity.AccessLevels.INSTALLER) return new cHtmlText(String.Empty);
                 cHtmlInput button = null;
                 button = new cHtmlInput("BDeleteCInfos", "submit"); ;
                 button.Value = cLanguage.t("wb_info.ButtonDeleteCInfos");
@@ -194,7 +187,7 @@ namespace nWebBox.Webserver.Html.Pages {
         }
         private static cHtmlElement ButtonFactoryDefaults {
             get {
-                if ((cWebExchange.AccessLevel) < EnumWebAccessLevel.e_UserGroup.INSTALLER) return new cHtmlText(String.Empty);
+                if ((cWebExchange.AccessLevel) < nSecurity.AccessLevels.INSTALLER) return new cHtmlText(String.Empty);
                 cHtmlInput button = null;
                 if (_setFacDefState == ConfirmationStates.TO_CONFIRM) {
                     button = new cHtmlInput("BConfirmFactoryDefaults");
@@ -223,7 +216,7 @@ namespace nWebBox.Webserver.Html.Pages {
         }
         private static cHtmlElement ButtonSystemShutDown {
             get {
-                if ((cWebExchange.AccessLevel) < EnumWebAccessLevel.e_UserGroup.INSTALLER) return new cHtmlText(String.Empty);
+                if ((cWebExchange.AccessLevel) < nSecurity.AccessLevels.INSTALLER) return new cHtmlText(String.Empty);
                 cHtmlInput button = null;
                 if (_systemShutDown == ConfirmationStates.TO_CONFIRM) {
                     button = new cHtmlInput("BConfirmShutDown");
@@ -280,7 +273,7 @@ namespace nWebBox.Webserver.Html.Pages {
                 row.Class = table.NextRowCssClass;
                 table.Tbody.Add(row);
 
-                if ((cWebExchange.AccessLevel) >= EnumWebAccessLevel.e_UserGroup.INSTALLER) {
+                if ((cWebExchange.AccessLevel) >= nSecurity.AccessLevels.INSTALLER) {
                     row.Clear();
                     row.Add(new cHtmlFormOpener(String.Empty, "post", "wb_info.htm", String.Empty));
                     row.Add(new cHtmlTableData("td0").Add(new cHtmlText(cLanguage.t("wb_info.LastChListUploadTime"))));
@@ -330,7 +323,7 @@ namespace nWebBox.Webserver.Html.Pages {
                 row.Class = table.NextRowCssClass;
                 table.Tbody.Add(row);
 
-                if ((cWebExchange.AccessLevel >= EnumWebAccessLevel.e_UserGroup.DEVELOPER)) {
+                if ((cWebExchange.AccessLevel >= nSecurity.AccessLevels.DEVELOPER)) {
                     if (System.IO.Directory.Exists("SDMMC") && !cHardware.SDCard.IsLocked()) {
                         row.Clear();
                         row.Add(new cHtmlFormOpener() { Method = "post", ID = "UploadApp", EncType = "multipart/form-data" });
@@ -343,7 +336,7 @@ namespace nWebBox.Webserver.Html.Pages {
                     }
                 }
 
-                if ((cWebExchange.AccessLevel >= EnumWebAccessLevel.e_UserGroup.DEVELOPER)) {
+                if ((cWebExchange.AccessLevel >= nSecurity.AccessLevels.DEVELOPER)) {
                     row.Clear();
                     row.Add(new cHtmlFormOpener(String.Empty, "post", "wb_info.htm", String.Empty));
                     row.Add(new cHtmlTableData("td0").Add(new cHtmlText(cLanguage.t("wb_info.OsVersion"))));
@@ -355,7 +348,7 @@ namespace nWebBox.Webserver.Html.Pages {
                 }
 
                 /* Profile Version */
-                if ((cWebExchange.AccessLevel >= EnumWebAccessLevel.e_UserGroup.SERVICE)) {
+                if ((cWebExchange.AccessLevel >= nSecurity.AccessLevels.SERVICE)) {
                     row.Clear();
                     row.Add(new cHtmlFormOpener(String.Empty, "post", "wb_info.htm", String.Empty));
                     row.Add(new cHtmlTableData("td0").Add(new cHtmlText(cLanguage.t("wb_info.ProfileVersion"))));
@@ -367,7 +360,7 @@ namespace nWebBox.Webserver.Html.Pages {
                 }
 
                 /* Language Version */
-                if ((cWebExchange.AccessLevel >= EnumWebAccessLevel.e_UserGroup.SERVICE)) {
+                if ((cWebExchange.AccessLevel >= nSecurity.AccessLevels.SERVICE)) {
                     row.Clear();
                     row.Add(new cHtmlFormOpener(String.Empty, "post", "wb_info.htm", String.Empty));
                     row.Add(new cHtmlTableData("td0").Add(new cHtmlText(cLanguage.t("wb_info.LanguageVersion"))));
@@ -389,7 +382,7 @@ namespace nWebBox.Webserver.Html.Pages {
                 /* Memory Information */
                 row.Clear();
                 row.Add(new cHtmlTableData("td0").Add(new cHtmlText(cLanguage.t("wb_info.InternalMemoryLoad"))));
-                if ((cWebExchange.AccessLevel >= EnumWebAccessLevel.e_UserGroup.INSTALLER)) {
+                if ((cWebExchange.AccessLevel >= nSecurity.AccessLevels.INSTALLER)) {
                     row.Add(new cHtmlTableData("td1").Add(InternalMemoryLoad));
                     row.Add(new cHtmlFormOpener(String.Empty, "post", "wb_info.htm", String.Empty));
                     row.Add(new cHtmlTableData("td2").Add(ButtonDeletePortalBuffer));

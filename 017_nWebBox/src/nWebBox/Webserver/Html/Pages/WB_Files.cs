@@ -1,21 +1,13 @@
 using System;
 using System.Text;
-using System.Web;
-using System.Web.Services;
 using Microsoft.Win32;
 
 using nWebExchange;
-using nWebBox.Webserver.Xml;
 using nWebBox.Webserver.Html;
-using nWebBox.Webserver.Utils;
-using nWebExchange.RemoteWebScript;
 using nWebBox.Webserver.Culture;
-using nWebBox.Webserver.Device;
 using nWebBox.Webserver.Session;
 using nHardware;
-using nWebBox.Webserver.Config;
 using nWebBox.Webserver.CompactListener;
-using nWebBox.Webserver.Num;
 
 namespace nWebBox.Webserver.Html.Pages {
 	/// <summary>

@@ -8,7 +8,6 @@ using nWebBox.Webserver.Session;
 
 using nWebExchange;
 
-using nWebBox.Datalogger;
 using nWebBox.Export;
 
 namespace nWebBox.Webserver.Html.Pages
@@ -81,7 +80,7 @@ namespace nWebBox.Webserver.Html.Pages
                 // Intervals 1, 2 and 3 are offered only from AdvancedUser upward. If a lower level
                 // has one of them stored, no option is marked selected and the browser shows the
                 // first entry, 5.
-                if (cWebExchange.AccessLevel >= cWebExchange.AccessLevels.AdvancedUser)
+                if (cWebExchange.AccessLevel >= nSecurity.AccessLevels.AdvancedUser)
                 {
                     option.Text = "1 " + cLanguage.t("wb_recording.DataLoggingTable.Averaging.Unit");
                     option.Value = "1";
@@ -187,7 +186,7 @@ namespace nWebBox.Webserver.Html.Pages
                 // spacing stays even without it.
                 table.AddBodyRow(2, string.Empty, new string[] { string.Format("{0}:", cLanguage.t("wb_recording.FileStorageTable.FileFormat")), string.Format("{0}&nbsp;CSV&nbsp;&nbsp;&nbsp;&nbsp;{1}&nbsp;XML&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;{2}", RadioButtonFileFormatCsv, RadioButtonFileFormatXml, LinkCsvSettings) });
                 table.AddBodyRow(2, string.Empty, new string[] { string.Format("{0}:", cLanguage.t("wb_recording.FileStorageTable.FileDownload")), string.Format("{0}&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;{1}", DownloadMonths, ButtonDownload) });
-                if (cWebExchange.AccessLevel >= cWebExchange.AccessLevels.AdvancedUser)
+                if (cWebExchange.AccessLevel >= nSecurity.AccessLevels.AdvancedUser)
                 {
                     // This row is built only for AdvancedUser and up, but the save handler reads
                     // its radio button for every level. A lower-level save posts no value and so
@@ -464,7 +463,7 @@ namespace nWebBox.Webserver.Html.Pages
                 _metaTags["wb_recording.Bin2LogTable"] = string.Empty;
                 _metaTags["wb_recording.Bin2LogLineBreaks"] = string.Empty;
             }
-            if (cWebExchange.AccessLevel >= cWebExchange.AccessLevels.AdvancedUser)
+            if (cWebExchange.AccessLevel >= nSecurity.AccessLevels.AdvancedUser)
             {
                 _metaTags["wb_recording.DataReductionTable"] = DataReductionTable;
                 _metaTags["wb_recording.DataReductionLineBreaks"] = "<br /><br/>";
@@ -547,7 +546,7 @@ namespace nWebBox.Webserver.Html.Pages
                         }
                         // Data reduction flags are changed only from AdvancedUser up, matching
                         // when that table is shown. Lower levels leave the stored values alone.
-                        if (cWebExchange.AccessLevel >= cWebExchange.AccessLevels.AdvancedUser)
+                        if (cWebExchange.AccessLevel >= nSecurity.AccessLevels.AdvancedUser)
                         {
                             if (cAsp.GetPostValue("off", "RadioButtonSendAllTestChan") == "on")
                             {

@@ -1,6 +1,7 @@
 using nWebBox.Webserver.Culture;
 using nWebBox.Webserver.Html.Menue;
-using nWebExchange.PlantControl;
+using nWebExchange;
+using static nWebExchange.PlantControl;
 
 namespace nWebBox.Webserver.Html.Pages
 {

@@ -1,5 +1,5 @@
 using nWebBox;
-using nWebBox.Html;
+using nWebBox.Webserver.Html;
 using nWebBox.Webserver.Html.Menue;
 
 namespace nWebBox.Webserver.Html.Pages

@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using RENMENO.Update.Packager;
+using Tests.WebBox;
+using Xunit;
+
+namespace Tests.BroadcastUpdate
+{
+    public class BroadcastUpdateTests
+    {
+        /// <summary>
+        /// J20: a description (*.bu!) with two updates is put into the SD card's BU folder with their
+        /// packages (.up2): firmware for the inverters' SUSy id 128, and a package for SUSy id 129.
+        /// Through the page they are queued and started; the first waits for its time, is frozen
+        /// and resumed, the second is stopped while it runs. The inverters hold the first firmware
+        /// and nothing of the second.
+        /// </summary>
+        [Fact]
+        public void QueuedUpdateStartsAtItsTimeAndTheInvertersOfItsSusyIdHoldTheFirmware()
+        {
+            using (Plant plant = new Plant(2)) {
+                plant.StartInverters("2001", "2002");
+                Assert.True(plant.StartWebBox(), plant.Output);
+                string bu = Path.Combine(plant.Root, "SDMMC", "BU");
+                Directory.CreateDirectory(bu);
+                byte[] firmware = new byte[1000];
+                new Random(20).NextBytes(firmware);
+                Package(bu, "inverter.up2", 128, firmware);
+                Package(bu, "other.up2", 129, new byte[2000]);
+                DateTime start = DateTime.Now.AddSeconds(5);
+                File.WriteAllText(Path.Combine(bu, "plant.bu!"), "<Updates version=\"2.0\">" + Update("SIMINV01", 128, "inverter.up2", "1.2", 3, start)
+                    + Update("OTHER", 129, "other.up2", "1.3", 20, start) + "</Updates>");
+                Http(plant, "/home.htm", null);
+                Http(plant, "/login", "Password=renmeno&ButtonLogin=Login");
+
+                string page = Page(plant, "BCheckBU=x");
+                Assert.Equal(new[] { "SIMINV01|1.2|HIGH", "OTHER|1.3|HIGH" }, Rows(page, "PendUpds").Select(r => string.Join("|", r.Take(3))));
+                Assert.Equal("---", Rows(page, "RunUpd")[0][0]);
+                Assert.Equal("WAITING", Rows(Page(plant, "BInvokeBU=x"), "RunUpd")[0][8]);
+                Wait(plant, r => r[8] == "RUNNING");
+                Assert.True(DateTime.Now >= start, "started before its time");
+                Assert.Equal("FREEZED", Rows(Page(plant, "BFreezeBU=x"), "RunUpd")[0][8]);
+                string progress = Rows(Page(plant, null), "RunUpd")[0][7];
+                Thread.Sleep(1500);
+                Assert.Equal(progress, Rows(Page(plant, null), "RunUpd")[0][7]);
+                Assert.Equal("RUNNING", Rows(Page(plant, "BResumeBU=x"), "RunUpd")[0][8]);
+                Wait(plant, r => r[0] == "OTHER" && r[8] == "RUNNING");
+                Page(plant, "BStopBU=x");
+                Wait(plant, r => r[0] == "---");
+                page = Page(plant, null);
+                Assert.Equal(new[] { "OTHER|CANCELED", "SIMINV01|FINISHED" }, Rows(page, "ExecUpds").Select(r => r[0] + "|" + r[7]));
+                Assert.Equal("3/3", Rows(page, "ExecUpds")[1][6]);
+
+                // Whole blocks of 128 bytes, the last filled with 0xFF as the package holds it.
+                byte[] held = firmware.Concat(Enumerable.Repeat((byte)0xFF, 24)).ToArray();
+                Assert.Equal(held, File.ReadAllBytes(Path.Combine(plant.Root, "inverters", "bu_2001.bin")));
+                Assert.Equal(held, File.ReadAllBytes(Path.Combine(plant.Root, "inverters", "bu_2002.bin")));
+            }
+        }
+
+        /// <summary>An update package of 008 with one transaction for the SUSy id.</summary>
+        static void Package(string folder, string name, int susyId, byte[] firmware)
+        {
+            string bin = Path.Combine(folder, name + ".bin"), xml = Path.Combine(folder, name + ".xml");
+            File.WriteAllBytes(bin, firmware);
+            File.WriteAllText(xml, "<updatepackage vendor=\"SMA:\" major=\"1\" minor=\"0\" build=\"0\" revision=\"0\">"
+                + "<transaction level=\"1\" time=\"300\" mode=\"0\" password=\"\" susyid=\"0x" + susyId.ToString("X") + "\" sn=\"0xFFFFFFFF\" routing=\"0\">"
+                + "<fwchk blkfirst=\"0\" blklast=\"" + ((firmware.Length + 127) / 128 - 1) + "\" device=\"0\" delay=\"10\">"
+                + "<firmware sourcefile=\"" + bin + "\" /></fwchk></transaction></updatepackage>");
+            UpdatePackagerControl packager = new UpdatePackagerControl();
+            Assert.Equal(0, packager.LoadXml(xml));
+            Assert.Equal(0, packager.SaveUp2(Path.Combine(folder, name)));
+        }
+
+        static string Update(string type, int susyId, string file, string version, int cycles, DateTime start)
+        {
+            return "<Update><TargetDeviceClass>Inverter</TargetDeviceClass><TargetDeviceType>" + type + "</TargetDeviceType>"
+                + "<TargetSusyID>" + susyId + "</TargetSusyID><BinaryFile>" + file + "</BinaryFile><Version>" + version + "</Version>"
+                + "<StartTime>" + start.ToString("s") + "</StartTime><BaudRate>115200</BaudRate><InhibitTime>250</InhibitTime>"
+                + "<MaxSegmentSize>1024</MaxSegmentSize><MaxCycles>" + cycles + "</MaxCycles><InterCycleGap>1</InterCycleGap>"
+                + "<Priority>HIGH</Priority></Update>";
+        }
+
+        /// <summary>The page after posting the button (null: without), searching online off.</summary>
+        string Page(Plant plant, string button)
+        {
+            return Http(plant, "/plant_devices_bu.htm", button);
+        }
+
+        string sid;
+
+        /// <summary>GET (form null) or POST of the form, with the session cookie the server gave.</summary>
+        string Http(Plant plant, string path, string form)
+        {
+            string answer = plant.Http((form == null ? "GET " : "POST ") + path + " HTTP/1.1\r\nHost: " + NetworkPair.WebBoxAddress + "\r\n"
+                + (sid == null ? "" : "Cookie: sid=" + sid + "\r\n") + (form == null ? "\r\n"
+                : "Content-Type: application/x-www-form-urlencoded\r\nContent-Length: " + form.Length + "\r\n\r\n" + form));
+            Match cookie = Regex.Match(answer ?? "", "Set-Cookie: sid=([^;]*)");
+            if (cookie.Success)
+                sid = cookie.Groups[1].Value;
+            return answer;
+        }
+
+        /// <summary>The cells of the rows of the page's table (RunUpd, PendUpds, ExecUpds).</summary>
+        static string[][] Rows(string page, string table)
+        {
+            Match body = Regex.Match(page, "<table[^>]*id=\"" + table + "\".*?<tbody>(.*?)</tbody>", RegexOptions.Singleline);
+            Assert.True(body.Success, page);
+            return Regex.Matches(body.Groups[1].Value, "<tr[^>]*>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
+                .Select(row => Regex.Matches(row.Groups[1].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
+                    .Select(cell => cell.Groups[1].Value).ToArray()).ToArray();
+        }
+
+        /// <summary>Waits (30 s at most) until the running update is as wanted.</summary>
+        void Wait(Plant plant, Func<string[], bool> wanted)
+        {
+            string[] running = null;
+            for (int i = 0; i < 60 && !wanted(running = Rows(Page(plant, null), "RunUpd")[0]); i++)
+                Thread.Sleep(500);
+            Assert.True(wanted(running), string.Join("|", running));
+        }
+    }
+}
