@@ -394,37 +394,30 @@ namespace nDataBase
 		public static bool HasSpotValues(string devKey, ref DateTime timeStamp)
 		{
 			lock (_lock)
-			{
-				DateTime time = _data.GetDevAccessInfo(devKey).Spot;
-				if (time == DateTime.MinValue)
-					return false;
-				timeStamp = time;
-				return true;
-			}
+				return Stamped(_data.GetDevAccessInfo(devKey).Spot, ref timeStamp);
 		}
 
 		public static bool HasTestValues(string devKey, ref DateTime timeStamp)
 		{
 			lock (_lock)
-			{
-				DateTime time = _data.GetDevAccessInfo(devKey).Test;
-				if (time == DateTime.MinValue)
-					return false;
-				timeStamp = time;
-				return true;
-			}
+				return Stamped(_data.GetDevAccessInfo(devKey).Test, ref timeStamp);
 		}
 
 		public static bool HasParameterValues(string devKey, ref DateTime timeStamp)
 		{
 			lock (_lock)
-			{
-				DateTime time = _data.GetDevAccessInfo(devKey).Parameter;
-				if (time == DateTime.MinValue)
-					return false;
-				timeStamp = time;
-				return true;
-			}
+				return Stamped(_data.GetDevAccessInfo(devKey).Parameter, ref timeStamp);
+		}
+
+		/// <summary>
+		/// False while no values have come (MinValue); else the time they came.
+		/// </summary>
+		static bool Stamped(DateTime time, ref DateTime timeStamp)
+		{
+			if (time == DateTime.MinValue)
+				return false;
+			timeStamp = time;
+			return true;
 		}
 
 		public static bool GetValue(DatType datType, string devKey, string chName, ref decimal value)
