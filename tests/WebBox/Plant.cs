@@ -136,7 +136,7 @@ namespace Tests.WebBox
         /// </summary>
         public bool StartWebBox()
         {
-            webBox = net.Start(net.WebBox, Root, "script -qfec \"mono " + Path.Combine(Program.Bin, "nWebBox.exe") + "\" /dev/null");
+            webBox = net.Start(net.WebBox, Root, "script -qfec \"exec mono " + Path.Combine(Program.Bin, "nWebBox.exe") + "\" /dev/null");
             webBox.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
             webBox.BeginOutputReadLine();
             for (int i = 0; i < 30 && !webBox.HasExited; i++)
