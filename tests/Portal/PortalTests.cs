@@ -25,7 +25,7 @@ namespace Tests.Portal
         [Fact]
         public void WbSUSyInModeWwwInstallsThePacketThePortalOffers()
         {
-            string portal = Program.NewRoot(), bin = CopyOfBin();
+            string portal = Program.NewRoot(), bin = Tests.WebBox.Plant.CopyOfBin();
             int port = FreePort();
             File.WriteAllText(Path.Combine(bin, "WbSUSy.exe.config"), "<configuration><appSettings><add key=\"updateMode\" value=\"WWW\" />"
                 + "<add key=\"currentVersion\" value=\"1.51.0.F\" /><add key=\"dhcp\" value=\"True\" /><add key=\"plantId\" value=\"P1\" />"
@@ -168,21 +168,6 @@ namespace Tests.Portal
             return File.ReadAllBytes(dir + "zip");
         }
 
-        /// <summary>
-        /// The programs of bin/ in a folder of the test's own: the update hand-over writes
-        /// WbSUSy.exe.config next to WbSUSy.exe.
-        /// </summary>
-        static string CopyOfBin()
-        {
-            string copy = Program.NewRoot();
-            foreach (string file in Directory.GetFiles(Program.Bin, "*", SearchOption.AllDirectories)) {
-                string target = Path.Combine(copy, file.Substring(Program.Bin.Length).TrimStart('/'));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            return copy;
-        }
-
         static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -210,7 +195,7 @@ namespace Tests.Portal
         /// </summary>
         sealed class WebBoxWithPortal : IDisposable
         {
-            public readonly string Bin = CopyOfBin(), Root = Program.NewRoot(), Portal = Program.NewRoot();
+            public readonly string Bin = Tests.WebBox.Plant.CopyOfBin(), Root = Program.NewRoot(), Portal = Program.NewRoot();
             readonly NetworkPair net = new NetworkPair();
             Process webBox, standIn;
             string sid = "";

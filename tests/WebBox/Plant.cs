@@ -223,6 +223,21 @@ namespace Tests.WebBox
             return answer;
         }
 
+        /// <summary>
+        /// The programs of bin/ in a folder of the test's own, for a program that writes next to
+        /// itself (the update hand-over writes WbSUSy.exe.config next to WbSUSy.exe).
+        /// </summary>
+        public static string CopyOfBin()
+        {
+            string copy = Program.NewRoot();
+            foreach (string file in Directory.GetFiles(Program.Bin, "*", SearchOption.AllDirectories)) {
+                string target = Path.Combine(copy, file.Substring(Program.Bin.Length).TrimStart('/'));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            return copy;
+        }
+
         /// <summary>The namespaces, for code of a test that runs in them (Inside).</summary>
         public NetworkPair Network
         {

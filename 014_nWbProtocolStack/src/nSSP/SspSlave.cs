@@ -650,7 +650,7 @@ namespace nSSP
                 BASE64			= 0x02,
                 CHALLANGE_REPONSE = 0x03,
                 RENMENO_DEFINED		= 0x04,
-                Aes128C = RENMENO_DEFINED, // name 016's update slave uses; the AES work is issue [F3]
+                Aes128C = RENMENO_DEFINED, // name 016's update slave uses; the port names it, the password is compared as sent
                 MD5 = CHALLANGE_REPONSE // name of 017's SUSy port (installer password)
             }
 

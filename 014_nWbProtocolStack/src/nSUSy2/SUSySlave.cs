@@ -491,6 +491,8 @@ namespace nSUSy2
 
         private void ResetThread() 
         {
+            // The reply goes out first.
+            System.Threading.Thread.Sleep(1000);
             cmdResetHandler.Invoke(this);
         }
 

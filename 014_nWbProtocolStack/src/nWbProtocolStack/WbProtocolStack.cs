@@ -134,7 +134,8 @@ namespace nWbProtocolStack {
 		}
 		public nSUSy2.SUSySlave StartSusySlave() {
 			if (null == ProtSusySlave) {
-				ProtSusySlave = new nSUSy2.SUSySlave(LowerLayer, null); 
+				// SUSy commands pass only through the SSP slave's secure port of SUSy, once it is started.
+				ProtSusySlave = new nSUSy2.SUSySlave(LowerLayer, ProtSspSlave); 
 			}
 			return ProtSusySlave;
 		}
