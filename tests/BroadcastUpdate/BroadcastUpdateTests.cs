@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using ICSharpCode.SharpZipLib.Zip;
 using RENMENO.Update.Packager;
 using Tests.WebBox;
 using Xunit;
@@ -12,11 +14,11 @@ namespace Tests.BroadcastUpdate
     public class BroadcastUpdateTests
     {
         /// <summary>
-        /// J20: a description (*.bu!) with two updates is put into the SD card's BU folder with their
-        /// packages (.up2): firmware for the inverters' SUSy id 128, and a package for SUSy id 129.
-        /// Through the page they are queued and started; the first waits for its time, is frozen
-        /// and resumed, the second is stopped while it runs. The inverters hold the first firmware
-        /// and nothing of the second.
+        /// J20: a description (*.bu!) with the package (.up2) for SUSy id 129 is put into the SD card's
+        /// BU folder; one with the firmware for the inverters' SUSy id 128 is uploaded as a zip
+        /// through the page's form. Through the page they are queued and started; the first waits
+        /// for its time, is frozen and resumed, the second is stopped while it sends its firmware.
+        /// The inverters hold the first firmware and nothing of the second.
         /// </summary>
         [Fact]
         public void QueuedUpdateStartsAtItsTimeAndTheInvertersOfItsSusyIdHoldTheFirmware()
@@ -24,33 +26,38 @@ namespace Tests.BroadcastUpdate
             using (Plant plant = new Plant(2)) {
                 plant.StartInverters("2001", "2002");
                 Assert.True(plant.StartWebBox(), plant.Output);
-                string bu = Path.Combine(plant.Root, "SDMMC", "BU");
+                string bu = Path.Combine(plant.Root, "SDMMC", "BU"), upload = Path.Combine(plant.Root, "upload");
                 Directory.CreateDirectory(bu);
+                Directory.CreateDirectory(upload);
                 byte[] firmware = new byte[1000];
                 new Random(20).NextBytes(firmware);
-                Package(bu, "inverter.up2", 128, firmware);
+                Package(upload, "inverter.up2", 128, firmware);
                 Package(bu, "other.up2", 129, new byte[2000]);
-                DateTime start = DateTime.Now.AddSeconds(5);
-                File.WriteAllText(Path.Combine(bu, "plant.bu!"), "<Updates version=\"2.0\">" + Update("SIMINV01", 128, "inverter.up2", "1.2", 3, start)
-                    + Update("OTHER", 129, "other.up2", "1.3", 20, start) + "</Updates>");
-                Http(plant, "/home.htm", null);
-                Http(plant, "/login", "Password=renmeno&ButtonLogin=Login");
+                DateTime start = DateTime.Parse(DateTime.Now.AddSeconds(10).ToString("s"));
+                File.WriteAllText(Path.Combine(upload, "inverter.bu!"), "<Updates version=\"2.0\">" + Update("SIMINV01", 128, "inverter.up2", "1.2", 3, start) + "</Updates>");
+                File.WriteAllText(Path.Combine(bu, "other.bu!"), "<Updates version=\"2.0\">" + Update("OTHER", 129, "other.up2", "1.3", 20, start) + "</Updates>");
+                new FastZip().CreateZip(Path.Combine(plant.Root, "inverter.zip"), upload, false, @"\.(bu!|up2)$");
+                web = new Browser(plant);
+                web.Get("/home.htm");
+                web.Post("/login", "Password=renmeno&ButtonLogin=Login");
 
-                string page = Page(plant, "BCheckBU=x");
+                Assert.Equal(new[] { "OTHER|1.3|HIGH" }, Rows(Page("BCheckBU=x"), "PendUpds").Select(r => string.Join("|", r.Take(3))));
+                Upload(plant, "inverter.zip", File.ReadAllBytes(Path.Combine(plant.Root, "inverter.zip")));
+                string page = Page(null);
                 Assert.Equal(new[] { "SIMINV01|1.2|HIGH", "OTHER|1.3|HIGH" }, Rows(page, "PendUpds").Select(r => string.Join("|", r.Take(3))));
                 Assert.Equal("---", Rows(page, "RunUpd")[0][0]);
-                Assert.Equal("WAITING", Rows(Page(plant, "BInvokeBU=x"), "RunUpd")[0][8]);
-                Wait(plant, r => r[8] == "RUNNING");
+                Assert.Equal("WAITING", Rows(Page("BInvokeBU=x"), "RunUpd")[0][8]);
+                Wait(r => r[8] == "RUNNING");
                 Assert.True(DateTime.Now >= start, "started before its time");
-                Assert.Equal("FREEZED", Rows(Page(plant, "BFreezeBU=x"), "RunUpd")[0][8]);
-                string progress = Rows(Page(plant, null), "RunUpd")[0][7];
+                Assert.Equal("FREEZED", Rows(Page("BFreezeBU=x"), "RunUpd")[0][8]);
+                string progress = Rows(Page(null), "RunUpd")[0][7];
                 Thread.Sleep(1500);
-                Assert.Equal(progress, Rows(Page(plant, null), "RunUpd")[0][7]);
-                Assert.Equal("RUNNING", Rows(Page(plant, "BResumeBU=x"), "RunUpd")[0][8]);
-                Wait(plant, r => r[0] == "OTHER" && r[8] == "RUNNING");
-                Page(plant, "BStopBU=x");
-                Wait(plant, r => r[0] == "---");
-                page = Page(plant, null);
+                Assert.Equal(progress, Rows(Page(null), "RunUpd")[0][7]);
+                Assert.Equal("RUNNING", Rows(Page("BResumeBU=x"), "RunUpd")[0][8]);
+                Wait(r => r[0] == "OTHER" && r[8] == "RUNNING" && r[7] != "0 %");
+                Page("BStopBU=x");
+                Wait(r => r[0] == "---");
+                page = Page(null);
                 Assert.Equal(new[] { "OTHER|CANCELED", "SIMINV01|FINISHED" }, Rows(page, "ExecUpds").Select(r => r[0] + "|" + r[7]));
                 Assert.Equal("3/3", Rows(page, "ExecUpds")[1][6]);
 
@@ -84,24 +91,25 @@ namespace Tests.BroadcastUpdate
                 + "<Priority>HIGH</Priority></Update>";
         }
 
+        Browser web;
+
         /// <summary>The page after posting the button (null: without), searching online off.</summary>
-        string Page(Plant plant, string button)
+        string Page(string button)
         {
-            return Http(plant, "/plant_devices_bu.htm", button);
+            return button == null ? web.Get("/plant_devices_bu.htm") : web.Post("/plant_devices_bu.htm", button);
         }
 
-        string sid;
-
-        /// <summary>GET (form null) or POST of the form, with the session cookie the server gave.</summary>
-        string Http(Plant plant, string path, string form)
+        /// <summary>The page's upload form posted as a browser does: its inputs in their order, the file input with the file.</summary>
+        void Upload(Plant plant, string name, byte[] content)
         {
-            string answer = plant.Http((form == null ? "GET " : "POST ") + path + " HTTP/1.1\r\nHost: " + NetworkPair.WebBoxAddress + "\r\n"
-                + (sid == null ? "" : "Cookie: sid=" + sid + "\r\n") + (form == null ? "\r\n"
-                : "Content-Type: application/x-www-form-urlencoded\r\nContent-Length: " + form.Length + "\r\n\r\n" + form));
-            Match cookie = Regex.Match(answer ?? "", "Set-Cookie: sid=([^;]*)");
-            if (cookie.Success)
-                sid = cookie.Groups[1].Value;
-            return answer;
+            string form = Regex.Match(Page(null), "<form[^>]*id=\"BUFileUpload\".*?</form>", RegexOptions.Singleline).Value, body = "";
+            foreach (Match input in Regex.Matches(form, "<input[^>]*>"))
+                body += "--BuBoundary\r\nContent-Disposition: form-data; name=\"" + Regex.Match(input.Value, "name=\"([^\"]*)").Groups[1].Value + "\""
+                    + (input.Value.Contains("type=\"file\"") ? "; filename=\"" + name + "\"\r\nContent-Type: application/zip\r\n\r\n" + Encoding.GetEncoding(28591).GetString(content)
+                    : "\r\n\r\n" + Regex.Match(input.Value, "value=\"([^\"]*)").Groups[1].Value) + "\r\n";
+            body += "--BuBoundary--\r\n";
+            plant.Http("POST /plant_devices_bu.htm HTTP/1.1\r\nHost: 127.0.0.1:8080\r\nCookie: sid=" + web.Sid + "\r\nContent-Type: multipart/form-data; boundary=BuBoundary\r\nContent-Length: "
+                + body.Length + "\r\nConnection: close\r\n\r\n" + body);
         }
 
         /// <summary>The cells of the rows of the page's table (RunUpd, PendUpds, ExecUpds).</summary>
@@ -115,10 +123,10 @@ namespace Tests.BroadcastUpdate
         }
 
         /// <summary>Waits (30 s at most) until the running update is as wanted.</summary>
-        void Wait(Plant plant, Func<string[], bool> wanted)
+        void Wait(Func<string[], bool> wanted)
         {
             string[] running = null;
-            for (int i = 0; i < 60 && !wanted(running = Rows(Page(plant, null), "RunUpd")[0]); i++)
+            for (int i = 0; i < 60 && !wanted(running = Rows(Page(null), "RunUpd")[0]); i++)
                 Thread.Sleep(500);
             Assert.True(wanted(running), string.Join("|", running));
         }

@@ -212,7 +212,7 @@ namespace Tests.WebBox
             net.Inside(net.WebBox, () => {
                 try {
                     using (TcpClient client = new TcpClient("127.0.0.1", 8080)) {
-                        byte[] bytes = Encoding.ASCII.GetBytes(request);
+                        byte[] bytes = Encoding.GetEncoding(28591).GetBytes(request);
                         client.GetStream().Write(bytes, 0, bytes.Length);
                         answer = new StreamReader(client.GetStream()).ReadToEnd();
                     }

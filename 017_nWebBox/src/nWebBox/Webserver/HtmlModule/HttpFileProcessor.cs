@@ -371,7 +371,8 @@ namespace nWebBox.Webserver.HtmlModule
                                         string strLog = string.Format("starting manual BU file upload with '{0}", filename);
                                         cEventLog.Add(cEventLog.EvType.DEBUG_EV, cEventLog.AccessLevel.USER_PLUS_3, "DEBUG", "WebBox", "Webserver", evt.TestEvent, strLog);
 
-                                        string buFilePath = cFileManager.cFile.GetFullName(Drive.SDMMC_CARD, "BU", filename);
+                                        cPathInfo buDir = MainClass.BU_Manager.DownloadDirectory;
+                                        string buFilePath = cFileManager.cFile.GetFullName(buDir.Drive, buDir.Path, filename);
 
                                         if (cFileManager.cDirectory.Exists(Drive.SDMMC_CARD, "BU") == false)
                                         {
