@@ -2,7 +2,8 @@
 // over the tree's UdpSock (RENMENO-NET over UDP, port 24272) as one inverter of type SIMINV01 per
 // serial number given. Channels: Pac and E-Total, which grow with time, the status text Status and
 // the parameter Plimit (0..5000 W), which keeps the value written to it. The inverters (SUSy id 128)
-// keep the firmware of broadcast updates in bu_<serial>.bin (BroadcastUpdate.cs).
+// keep the firmware of broadcast updates in bu_<serial>.bin (BroadcastUpdate.cs) and answer the bin
+// data requests with their error log and event log (BinData.cs).
 //   mono Inverters.exe 2001 2002
 // Mode "master" runs the tree's RenmenoDataMaster over UdpSock as the WebBox does with interface
 // ETHERNET, bound to the given address of a /24 network, and prints what it gets; once every
@@ -26,6 +27,7 @@ static class Inverters
     static readonly DateTime start = DateTime.Now;
     static readonly Dictionary<uint, ushort> plimit = new Dictionary<uint, ushort>();
     static RenmenoDataSlave slave;
+    static BinData binData;
 
     static void Main(string[] args)
     {
@@ -43,13 +45,21 @@ static class Inverters
             new cChInfo { bNo = 3, usType = 0x0401, usFormat = 0x0101, usLevel = 0x01, Name = "Plimit", Unit = "W", fParaLo = 0, fParaHi = 5000 } };
         slave.GetChannelList += (s, e) => slave.AddChannelList(e.DevInfo, channels);
         slave.GetChannelData += GetChannelData;
-        slave.SetChannelData += (s, e) => { plimit[e.DevInfo.uiDevSn] = ushort.Parse(e.ChValue); slave.AddAcknowledge(e.DevInfo); };
+        slave.SetChannelData += (s, e) => {
+            uint serial = e.DevInfo.uiDevSn;
+            plimit[serial] = ushort.Parse(e.ChValue);
+            binData.Event(serial, 402, plimit[serial]);
+            if (plimit[serial] < Pac)
+                binData.Error(serial, 501, plimit[serial]);
+            slave.AddAcknowledge(e.DevInfo);
+        };
         foreach (string serialNumber in args) {
             cDevInfo device = new cDevInfo { DevType = "SIMINV01", CInfoType = "SIMINV01", uiDevSn = uint.Parse(serialNumber) };
             plimit[device.uiDevSn] = 5000;
             slave.AddDevice(device);
         }
         new BroadcastUpdateReceiver(adapter, Array.ConvertAll(args, uint.Parse));
+        binData = new BinData(adapter, slave, Array.ConvertAll(args, uint.Parse));
         slave.SlaveStart();
     }
 
@@ -61,11 +71,16 @@ static class Inverters
         if (e.ChType == RenmenoDataSlave.ChType.ParaData)
             values.Write(plimit[e.DevInfo.uiDevSn]);
         else {
-            values.Write((ushort)(1000 + seconds));            // Pac in W
+            values.Write(Pac);                                 // Pac in W
             values.Write((uint)(5000000 + 300 * seconds));     // E-Total in Wh
             values.Write((byte)0);                             // Status Mpp
         }
         slave.AddChannelData(e.DevInfo, data);
+    }
+
+    static ushort Pac
+    {
+        get { return (ushort)(1000 + (int)(DateTime.Now - start).TotalSeconds); }
     }
 
     static void Master(string address, byte devices, decimal value, decimal badValue)

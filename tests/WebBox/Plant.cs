@@ -179,16 +179,16 @@ namespace Tests.WebBox
         }
 
         /// <summary>
-        /// A JSON-RPC request (UDP 34268, UTF-16) from the inverters' namespace; the answer, or null
-        /// after 10 s without one.
+        /// A JSON-RPC request (UDP 34268, UTF-16) from the inverters' namespace, with the password's
+        /// MD5 when one is given; the answer, or null after 10 s without one.
         /// </summary>
-        public string Rpc(string proc, string parameters)
+        public string Rpc(string proc, string parameters, string passwd = null)
         {
             string answer = null;
             net.Inside(net.Plant, () => {
                 using (UdpClient client = new UdpClient(34268)) {
                     byte[] request = Encoding.Unicode.GetBytes("{\"version\":\"1.0\",\"proc\":\"" + proc + "\",\"id\":\"1\",\"format\":\"JSON\""
-                        + (parameters == null ? "" : ",\"params\":" + parameters) + "}");
+                        + (parameters == null ? "" : ",\"params\":" + parameters) + (passwd == null ? "" : ",\"passwd\":\"" + passwd + "\"") + "}");
                     client.Send(request, request.Length, new IPEndPoint(IPAddress.Parse(NetworkPair.WebBoxAddress), 34268));
                     client.Client.ReceiveTimeout = 10000;
                     try {

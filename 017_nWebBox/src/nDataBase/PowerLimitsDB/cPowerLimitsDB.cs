@@ -83,13 +83,13 @@ namespace nDataBase.PowerLimitsDB
           if (bVal != m_limitItems.LimitType)
           {
             m_limitItems.LimitType = bVal;
-            // Bits 4 to 6 of the limit type byte select which item groups are accepted; e.g. 0x35
-            // gives (0x30 >> 4) = 3.
-            m_ActLimitType = (eLimitTypes) ((m_limitItems.LimitType & 0x70) >> 4);
             // A changed limit type alone is flagged here, but only m_bNewValue drives logging in
             // VerifyLimits.
             m_bNewLimit = true;
           }
+          // Bits 4 to 6 of the limit type byte select which item groups are accepted; e.g. 0x35
+          // gives (0x30 >> 4) = 3.
+          m_ActLimitType = (eLimitTypes) ((m_limitItems.LimitType & 0x70) >> 4);
         }
         break;
 
