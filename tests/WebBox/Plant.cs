@@ -136,7 +136,7 @@ namespace Tests.WebBox
         /// </summary>
         public bool StartWebBox()
         {
-            webBox = net.Start(net.WebBox, Root, "script -qfec \"exec mono " + Path.Combine(Program.Bin, "nWebBox.exe") + "\" /dev/null");
+            webBox = net.Start(net.WebBox, Root, "env " + Device + " script -qfec \"exec mono " + Path.Combine(Program.Bin, "nWebBox.exe") + "\" /dev/null");
             webBox.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
             webBox.BeginOutputReadLine();
             for (int i = 0; i < 30 && !webBox.HasExited; i++)
@@ -145,6 +145,23 @@ namespace Tests.WebBox
                     return true;
                 }
             return false;
+        }
+
+        /// <summary>
+        /// Device settings of the next StartWebBox (WEBBOX_* variables of the README, e.g.
+        /// "WEBBOX_SERIAL=2130012345 WEBBOX_REVISION=B1").
+        /// </summary>
+        public string Device = "";
+
+        /// <summary>
+        /// Waits until the WebBox ends by itself (shutdown or reset from a page); true when it
+        /// ended with exit code 0.
+        /// </summary>
+        public bool WebBoxEnded(int milliseconds)
+        {
+            bool ended = webBox.WaitForExit(milliseconds) && webBox.ExitCode == 0;
+            Program.Stop(webBox);
+            return ended;
         }
 
         /// <summary>

@@ -36,21 +36,17 @@ namespace nWebBox.Webserver.Html.Pages{
 		}
 		
 		/// <summary>
-		/// Only a post that contains BConfirmFactoryDefaults triggers the reset. The reset runs
-		/// only on WebBox hardware, and any other hardware simply reports success.
+		/// Only a post that contains BConfirmFactoryDefaults triggers the reset (here too: the
+		/// program is the device).
 		/// </summary>
 		protected override void ProcessPostData(ref HttpProcessorWebRequest httpReq){
 			try {
 				if (cAsp.GetPostValue(null, "BConfirmFactoryDefaults") != null) {
-					if (nHardware.cHardware.IsWebBox){
 						if( cWebExchange.ResetToFactorySettings() == false ){
 							MessageBar = cLanguage.t("setting_factory_defaults.MessageBox.Failure");
 						}else{
 							MessageBar = cLanguage.t("setting_factory_defaults.MessageBox.Success");
 						}
-					}else{
-						MessageBar = cLanguage.t("setting_factory_defaults.MessageBox.Success");
-					}
 				}
 			} catch (Exception ex) {
 				cWebExchange.Exception("cFactoryDefaults.ProcessPostData", ex.Message);

@@ -142,7 +142,7 @@ namespace nWebBox.Webserver.Html.Pages
         cHtmlSelect cbox = new cHtmlSelect("DateYear", "1");
         cbox.Title = cLanguage.t("wb_datetime.Year");
         cHtmlOption opt = new cHtmlOption();
-        for (int i = 2005; i < 2021; i++)
+        for (int i = 2005; i <= Math.Max(2020, now.Year + 1); i++)
         {
           opt.Text = i.ToString();
           opt.Value = i.ToString();

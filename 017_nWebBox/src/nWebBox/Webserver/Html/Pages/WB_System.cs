@@ -29,7 +29,7 @@ namespace nWebBox.Webserver.Html.Pages
 			get
 			{
 				// The form posts to the date and time frame page rather than to this page.
-				cHtmlFormOpener formOpener = new cHtmlFormOpener(string.Empty, "post", "wb_bdatetime_fs.htm", "mainFrame");
+				cHtmlFormOpener formOpener = new cHtmlFormOpener(string.Empty, "post", "wb_datetime_fs.htm", "mainFrame");
 				return formOpener.ToHtmlString();
 			}
 		}
