@@ -1383,7 +1383,7 @@ namespace nWebBox.Webserver.Html
         {
             if (s == null)
                 return string.Empty;
-            return s.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+            return s.Replace("&amp;", "&").Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
         }
 
         public override string ToHtmlString()
