@@ -145,7 +145,8 @@ namespace nWbRas
 
 		/// <summary>
 		/// Does nothing while a test is running. Otherwise it blocks until the worker thread has
-		/// set _running, so an immediate status read does not see the previous run's values.
+		/// set _running (or has already ended, a quick test), so an immediate status read does not
+		/// see the previous run's values.
 		/// </summary>
 		public static void Start()
 		{
@@ -165,7 +166,7 @@ namespace nWbRas
 			
 			_thread.Start();
 
-			while(false == _running)
+			while(false == _running && _thread.IsAlive)
 			{
 				Thread.Sleep(100);
 			}

@@ -131,8 +131,8 @@ namespace Tests.WebBox
         }
 
         /// <summary>
-        /// Starts the WebBox; true once it answers JSON-RPC (its communication is up, the rest of
-        /// the start follows within a moment).
+        /// Starts the WebBox (with the Device settings); true once it answers JSON-RPC (its
+        /// communication is up, the rest of the start follows within a moment).
         /// </summary>
         public bool StartWebBox()
         {
@@ -148,8 +148,8 @@ namespace Tests.WebBox
         }
 
         /// <summary>
-        /// Device settings of the next StartWebBox (WEBBOX_* variables of the README, e.g.
-        /// "WEBBOX_SERIAL=2130012345 WEBBOX_REVISION=B1").
+        /// Environment of the next StartWebBox: device settings (WEBBOX_* variables of the README,
+        /// e.g. "WEBBOX_SERIAL=2130012345 WEBBOX_REVISION=B1") and others (NAME=value ...).
         /// </summary>
         public string Device = "";
 

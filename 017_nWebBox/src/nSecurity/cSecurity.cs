@@ -35,11 +35,23 @@ namespace nSecurity
     }
 
     /// <summary>
+    /// The passwords of the service and developer levels are the maker's, not in the
+    /// configuration: here the settings WEBBOX_SERVICEPASSWORD and WEBBOX_DEVELOPERPASSWORD
+    /// (none when empty).
+    /// </summary>
+    private static readonly string ServicePassword = Environment.GetEnvironmentVariable("WEBBOX_SERVICEPASSWORD");
+    private static readonly string DeveloperPassword = Environment.GetEnvironmentVariable("WEBBOX_DEVELOPERPASSWORD");
+
+    /// <summary>
     /// The level a password gives: the installer password is tested first, so that with both
     /// passwords alike (as by default) the installer can log in.
     /// </summary>
     private static AccessLevels LevelOf(string password)
     {
+      if (!string.IsNullOrEmpty(DeveloperPassword) && password == DeveloperPassword)
+        return AccessLevels.DEVELOPER;
+      if (!string.IsNullOrEmpty(ServicePassword) && password == ServicePassword)
+        return AccessLevels.SERVICE;
       if (password == InstallerPassword)
         return AccessLevels.INSTALLER;
       if (password == UserPassword)

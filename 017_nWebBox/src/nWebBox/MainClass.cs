@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Specialized;
 using System.Threading;
 
 using nFileManager;
@@ -9,6 +10,7 @@ using nPortalExchange;
 using nScheduler;
 using WebBox.PlantControl.BroadcastUpdate;
 using nWbLogging;
+using nWbRas;
 using nWebBox.Communication;
 using nWebBox.Config;
 using nWebBox.Configuration;
@@ -68,6 +70,7 @@ namespace nWebBox
 			Info.cWebBox.Language_Version = cLanguage.Version;
 
 			ApplyNetworkSettings();
+			ApplyModemSettings();
 			cWebExchange.FtpServerUsage = cWebExchange.FtpServerUsage;
 			ApplyStorageSettings();
 			nDebug.Debug.Start();
@@ -129,6 +132,21 @@ namespace nWebBox
 		}
 
 		/// <summary>
+		/// The dial-up of the modem: the provider's number, user and password, the SIM's PIN and
+		/// the GPRS access point (nothing without a modem).
+		/// </summary>
+		private static void ApplyModemSettings()
+		{
+			ListDictionary settings = new ListDictionary();
+			settings[RasParam.PhoneNumber] = Config.Get(CfgKey.Modem_IspPhone);
+			settings[RasParam.User] = Config.Get(CfgKey.Modem_IspId);
+			settings[RasParam.Password] = Config.Get(CfgKey.Modem_IspPw);
+			settings[RasParam.Pin] = Config.Get(CfgKey.Modem_GsmPin);
+			settings[RasParam.Apn] = Config.Get(CfgKey.Modem_GprsApn);
+			RasManager.Configure(settings);
+		}
+
+		/// <summary>
 		/// The mean interval (minutes) and the export of the stored values (CSV/XML, SD card).
 		/// </summary>
 		private static void ApplyStorageSettings()
@@ -173,6 +191,8 @@ namespace nWebBox
 		{
 			if (Config.NW_Changed)
 				ApplyNetworkSettings();
+			if (Config.Modem_Changed)
+				ApplyModemSettings();
 			ApplyStorageSettings();
 			// Rebinds the LAN address of the bus, the web server and Modbus; takes the device count.
 			ComManager.Refresh();

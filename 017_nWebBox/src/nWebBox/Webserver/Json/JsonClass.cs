@@ -306,7 +306,7 @@ namespace nWebBox.Webserver.Json
 				if(name != null)
 					colname = name.Replace("\"","\\\"");
 				if(values[0] != null)
-					script = values[0].ToString().Replace("\"","\\\"");
+					script = values[0].ToString().Replace("\\","\\\\").Replace("\"","\\\"").Replace("\t","\\t").Replace("\r","\\r").Replace("\n","\\n");
 
 				// A null value with no name still comes out quoted, as "null". A named null value
 				// comes out as a bare null.

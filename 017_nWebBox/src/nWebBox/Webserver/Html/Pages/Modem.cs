@@ -15,6 +15,11 @@ namespace nWebBox.Webserver.Html.Pages
 	public class Modem : WebPage
 	{
 		/// <summary>
+		/// Message of the last save: names a value that was refused
+		/// </summary>
+		private static string _message = string.Empty;
+
+		/// <summary>
 		/// Link back to this page, under the results of the modem tests
 		/// </summary>
 		public static string ButtonBack
@@ -69,8 +74,13 @@ namespace nWebBox.Webserver.Html.Pages
 
 		protected override void ReplaceFields(ref HttpProcessorWebRequest httpReq, ref StringBuilder template)
 		{
+			// Back on this page the tests end: the signal test gives the modem free, and the next
+			// visit of a test page starts its test anew.
+			ModemTest.IsTesting = false;
+			ModemSignalTest.IsTesting = false;
 			_metaTags["wb_modem.Form"] = new cHtmlFormOpener(string.Empty, "post", "wb_modem.htm", string.Empty).ToHtmlString();
 			_metaTags["wb_modem.SettingsTable"] = SettingsTable;
+			_metaTags["wb_modem.Message"] = _message;
 			_metaTags["wb_modem.ButtonSave"] = Button("BSave", "Buttons.Save");
 			_metaTags["wb_modem.ButtonTest"] = new cHtmlLink("wb_modem_test.htm", cLanguage.t("wb_modem.ButtonTest")).ToHtmlString();
 			_metaTags["wb_modem.ButtonSignalTest"] = new cHtmlLink("wb_modem_signaltest.htm", cLanguage.t("wb_modem.ButtonSignalTest")).ToHtmlString();
@@ -78,6 +88,7 @@ namespace nWebBox.Webserver.Html.Pages
 
 		protected override void ProcessPostData(ref HttpProcessorWebRequest httpReq)
 		{
+			_message = string.Empty;
 			try
 			{
 				if (cAsp.GetPostValue(null, "BSave") != null)
@@ -90,7 +101,11 @@ namespace nWebBox.Webserver.Html.Pages
 					cWebExchange.GprsAlwayOn = cAsp.GetPostValue("off", "GprsAlwaysOn") == "on";
 					cWebExchange.RasDialInEnabled = cAsp.GetPostValue("off", "DialIn") == "on";
 					cWebExchange.PortalNumberOfRings = cAsp.GetPostValue(cWebExchange.PortalNumberOfRings, "NumberOfRings");
-					cWebExchange.PortalRasStaticIPAddrStart = cAsp.GetPostValue(cWebExchange.PortalRasStaticIPAddrStart, "StaticIPAddrStart");
+					string ipAddrStart = cAsp.GetPostValue(cWebExchange.PortalRasStaticIPAddrStart, "StaticIPAddrStart");
+					// The setter keeps the old address when the new one is not valid.
+					if (!Tools.IsValidIpAddr(ipAddrStart))
+						_message = cLanguage.t("wb_modem.StaticIPAddrStartInvalid");
+					cWebExchange.PortalRasStaticIPAddrStart = ipAddrStart;
 					cWebExchange.StoreConfig();
 				}
 			}
