@@ -8,7 +8,9 @@ namespace OpenNETCF.IO
     public static class FileEx
     {
         public static DateTime GetCreationTime(string fileName) { return File.GetCreationTime(fileName); }
-        public static void SetCreationTime(string fileName, DateTime time) { File.SetCreationTime(fileName, time); }
+        // Linux keeps no creation time that can be set: Mono reads it as the older of the change and
+        // the write time, so the write time is set too, and the time set is read back.
+        public static void SetCreationTime(string fileName, DateTime time) { File.SetCreationTime(fileName, time); File.SetLastWriteTime(fileName, time); }
     }
 }
 

@@ -225,13 +225,22 @@ namespace Tests.WebBox
         /// </summary>
         public string Http(string request)
         {
-            string answer = null;
+            byte[] answer = HttpBytes(request);
+            return answer == null ? null : new StreamReader(new MemoryStream(answer)).ReadToEnd();
+        }
+
+        /// <summary>Http, the answer as its bytes (a download).</summary>
+        public byte[] HttpBytes(string request)
+        {
+            byte[] answer = null;
             net.Inside(net.WebBox, () => {
                 try {
                     using (TcpClient client = new TcpClient("127.0.0.1", 8080)) {
                         byte[] bytes = Encoding.GetEncoding(28591).GetBytes(request);
                         client.GetStream().Write(bytes, 0, bytes.Length);
-                        answer = new StreamReader(client.GetStream()).ReadToEnd();
+                        MemoryStream read = new MemoryStream();
+                        client.GetStream().CopyTo(read);
+                        answer = read.ToArray();
                     }
                 }
                 catch (SocketException) {

@@ -543,14 +543,14 @@ namespace nWebBox.Export
             else if (cFileManager.cFile.Exists(expDrive, fileExportPath, UsedCsvFilename))
             {
                 // When the file is kept, its creation time is the time of the last exported log.
-                // Logs not newer than that plus one minute are skipped, so the same log is not
-                // appended twice.
+                // Logs less than one minute newer than that are skipped, so the same log is not
+                // appended twice; the log of the next one-minute mean interval is appended.
                 fileModDateTime = cFileManager.cFile.GetCreationTime(expDrive, fileExportPath, UsedCsvFilename);
                 fileModDateTime += new TimeSpan(0, 1, 0);   // to prevent identical filetimes
             }
 
             // After a reset fileModDateTime stays MinValue, so the log is always exported.
-            if (fileModDateTime < fileDateTime)
+            if (fileModDateTime <= fileDateTime)
             {
                 MemoryStream xmlDataStream = new MemoryStream();
 
@@ -578,7 +578,7 @@ namespace nWebBox.Export
                     }
                 }
             }
-            // Also returned when the log is not newer than the file or the zip cannot be read.
+            // Also returned when the log is less than a minute newer than the file or the zip cannot be read.
             return 1;
         }
     }

@@ -642,7 +642,7 @@ namespace nWebBox.Webserver.HtmlModule
                             
                             if ("application/x-compressed" == httpReq.Response.ContentType)
                             {
-                                byteFileContents = Encoding.Default.GetBytes(sbPage.ToString());
+                                byteFileContents = Encoding.GetEncoding(28591).GetBytes(sbPage.ToString());
                             }
                             else
                             {

@@ -490,10 +490,9 @@ namespace nWebBox.Webserver.Html.Pages
             {
                 // Replace Template with zipped file
                 sbTemplate.Remove(0, sbTemplate.Length);
-                // Bytes become chars through the platform default code page, one char per byte
-                // only for single-byte code pages. The response writer has to encode the chars
-                // back the same way for the archive to arrive intact.
-                char[] fileChars = UnicodeEncoding.Default.GetChars(zip);
+                // Bytes become chars through Latin-1, one char per byte. The response writer
+                // encodes the chars back the same way, so the archive arrives intact.
+                char[] fileChars = Encoding.GetEncoding(28591).GetChars(zip);
                 sbTemplate.Insert(0, fileChars, 0, fileChars.Length);
             }
             return zipFile;
