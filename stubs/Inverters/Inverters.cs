@@ -42,7 +42,7 @@ static class Inverters
             new cChInfo { bNo = 0, usType = 0x0901, usFormat = 0x0101, usLevel = 15, Name = "Pac", Unit = "W", fGain = 1 },
             new cChInfo { bNo = 1, usType = 0x0904, usFormat = 0x0102, usLevel = 15, Name = "E-Total", Unit = "kWh", fGain = 0.001f },
             new cChInfo { bNo = 2, usType = 0x0908, usFormat = 0x0100, usLevel = 15, Name = "Status", StatTxt = "Mpp|Stop|Error" },
-            new cChInfo { bNo = 3, usType = 0x0401, usFormat = 0x0101, usLevel = 0x01, Name = "Plimit", Unit = "W", fParaLo = 0, fParaHi = 5000 } };
+            new cChInfo { bNo = 3, usType = 0x0401, usFormat = 0x0101, usLevel = 0x01, Name = "Plimit", Unit = "W", fParaLo = 0, fParaHi = 5000 }, Fault.Channel };
         slave.GetChannelList += (s, e) => slave.AddChannelList(e.DevInfo, channels);
         slave.GetChannelData += GetChannelData;
         slave.SetChannelData += (s, e) => {
@@ -73,7 +73,8 @@ static class Inverters
         else {
             values.Write(Pac);                                 // Pac in W
             values.Write((uint)(5000000 + 300 * seconds));     // E-Total in Wh
-            values.Write((byte)0);                             // Status Mpp
+            values.Write((byte)(Fault.Of(e.DevInfo.uiDevSn) ? 2 : 0));  // Status Mpp or Error
+            values.Write((byte)(Fault.Of(e.DevInfo.uiDevSn) ? 1 : 0));  // Error --- or Riso
         }
         slave.AddChannelData(e.DevInfo, data);
     }

@@ -550,13 +550,13 @@ namespace nWebBox.Diagnostic
 
 		
 		/// <summary>
-		/// Loads the newest and second-newest "Mean." archives from flash into the two priming
-		/// tables, ordered by creation-time stamp. Files with the same stamp overwrite each other
-		/// in the hashtable, so only one is kept.
+		/// Loads the newest and second-newest "Mean." archives of the file log (where
+		/// cArchives.StoreData writes them) into the two priming tables, ordered by creation-time
+		/// stamp. Files with the same stamp overwrite each other in the hashtable, so only one is kept.
 		/// </summary>
 		public static void InitData()
 		{
-			cPathInfo publicPath = new cPathInfo( Drive.Flash, "\\public");
+			cPathInfo publicPath = new cPathInfo( Drive.FileSystem, "\\public");
 			
 			cFileInfo[] files = publicPath.GetFileInfos();
 			
@@ -585,7 +585,7 @@ namespace nWebBox.Diagnostic
 				if( timestamps.Length > 0 )
 				{
 					//===== get last one
-					if(cFileManager.ReadXmlFromZip(Drive.Flash,"\\public", 
+					if(cFileManager.ReadXmlFromZip(Drive.FileSystem,"\\public", 
 													(csFileNames[timestamps[timestamps.Length-1]]).ToString(),
 													ref csXMLStream) == 0)
 					{
@@ -593,7 +593,7 @@ namespace nWebBox.Diagnostic
 					}
 					//===== get before last one
 					if( timestamps.Length > 1 && 
-						cFileManager.ReadXmlFromZip(Drive.Flash, "\\public",
+						cFileManager.ReadXmlFromZip(Drive.FileSystem, "\\public",
 													(csFileNames[timestamps[timestamps.Length-2]]).ToString(),
 													ref csXMLStream) == 0) 
 					{
