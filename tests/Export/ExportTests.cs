@@ -36,12 +36,12 @@ namespace Tests.Export
                 DateTime now = DateTime.Now;
                 string data = Path.Combine(card, "DATA", now.ToString("yyyy"));
                 string csvFile = Path.Combine(data, now.ToString("yyyy-MM-dd") + ".csv");
-                Regex full = new Regex("^\\d\\d:(\\d\\d)(,[^,\r]+){6}\r$", RegexOptions.Multiline);
+                Regex full = new Regex("^\\d\\d:(\\d\\d)(,[^,\r]+){8}\r$", RegexOptions.Multiline);
                 string csv = "";
                 for (int i = 0; i < 200 && full.Matches(csv).Count < 2; i++, Thread.Sleep(1000))
                     csv = File.Exists(csvFile) ? File.ReadAllText(csvFile) : "";
-                Assert.StartsWith("CSV-Export,Version: 1.01,Separator: Comma\r\n\r\n,SIMINV01,SIMINV01,SIMINV01,SIMINV01,SIMINV01,SIMINV01\r\n"
-                    + ",2001,2001,2001,2002,2002,2002\r\nTimeStamp,E-Total,Pac,Status,E-Total,Pac,Status\r\n", csv);
+                Assert.StartsWith("CSV-Export,Version: 1.01,Separator: Comma\r\n\r\n,SIMINV01,SIMINV01,SIMINV01,SIMINV01,SIMINV01,SIMINV01,SIMINV01,SIMINV01\r\n"
+                    + ",2001,2001,2001,2001,2002,2002,2002,2002\r\nTimeStamp,Error,E-Total,Pac,Status,Error,E-Total,Pac,Status\r\n", csv);
                 // One row per mean interval: the rows follow minute by minute.
                 int[] minutes = Regex.Matches(csv, "^\\d\\d:(\\d\\d),", RegexOptions.Multiline).Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();
                 Assert.True(minutes.Length >= 2, csv);

@@ -33,7 +33,7 @@ namespace Tests.Rpc
                 Assert.Matches("\"GriPwr\",\"value\":\"[2-9]\\d{3}\"", Rpc(plant, "GetPlantOverview", null, null));
                 string devices = Rpc(plant, "GetDevices", null, null);
                 Assert.Matches("\"key\":\"SIMINV01:2001\".*\"key\":\"SIMINV01:2002\".*\"totalDevicesReturned\":2", devices);
-                Assert.Contains("\"SIMINV01:2002\":[\"E-Total\",\"Pac\",\"Status\"]", Rpc(plant, "GetProcessDataChannels", "{\"device\":\"SIMINV01:2002\"}", null));
+                Assert.Contains("\"SIMINV01:2002\":[\"Error\",\"E-Total\",\"Pac\",\"Status\"]", Rpc(plant, "GetProcessDataChannels", "{\"device\":\"SIMINV01:2002\"}", null));
                 Assert.Contains("\"SIMINV01:2001\":[\"Plimit\"]", Rpc(plant, "GetParameterChannels", Inverter, null));
 
                 string plimit = "{\"devices\":[{\"key\":\"SIMINV01:2001\",\"channels\":[{\"meta\":\"Plimit\",\"value\":\"500\"}]}]}";
