@@ -14,10 +14,10 @@ namespace Tests.Ftp
     {
         /// <summary>
         /// J19, FTP push: Debian's FTP server (pyftpdlib, user wb/secret, loopback of the WebBox's
-        /// namespace); the daily upload, its window starting now, pushes the Mean/Log files as a zip
-        /// into the configured path. The FTP test button of the portal page uploads a zip of
-        /// Info.xml, removes its local copy and reports success; with a wrong password it reports
-        /// the server's refusal.
+        /// namespace); the daily upload, its window starting in two minutes (after the first mean
+        /// values), pushes the Mean/Log files as a zip into the configured path. The FTP test
+        /// button of the portal page uploads a zip of Info.xml, removes its local copy and reports
+        /// success; with a wrong password it reports the server's refusal.
         /// </summary>
         [Fact]
         public void PushesTheFilesAndTheTestButtonReports()
@@ -26,7 +26,7 @@ namespace Tests.Ftp
                 "UploadSettings_FTPPushServerUrl", "127.0.0.1", "UploadSettings_FTPPushServerPort", "2121",
                 "UploadSettings_FTPPushServerAuthenticationUse", "True", "UploadSettings_FTPPushServerAuthenticationUser", "wb",
                 "UploadSettings_FTPPushServerAuthenticationPassword", "secret", "UploadSettings_FTPPushServerPath", "/plant/data",
-                "PortalSettings_UploadStartTime", DateTime.Now.ToString("HH:mm"), "PortalSettings_UploadEndTime", DateTime.Now.AddHours(1).ToString("HH:mm"))) {
+                "PortalSettings_UploadStartTime", DateTime.Now.AddMinutes(2).ToString("HH:mm"), "PortalSettings_UploadEndTime", DateTime.Now.AddHours(1).ToString("HH:mm"))) {
                 string server = Program.NewRoot(), data = Path.Combine(server, "plant", "data");
                 Directory.CreateDirectory(data);
                 plant.Network.Start(plant.Network.WebBox, server, "/usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -w -d " + server + " -u wb -P secret");
@@ -34,7 +34,7 @@ namespace Tests.Ftp
                 Assert.True(plant.StartWebBox(), plant.Output);
 
                 Func<string[]> zips = () => Directory.GetFiles(data, "wb0.*.zip").Select(File.ReadAllText).ToArray();
-                for (int i = 0; i < 150 && !zips().Any(z => z.Contains("Mean.")); i++)
+                for (int i = 0; i < 240 && !zips().Any(z => z.Contains("Mean.")); i++)
                     Thread.Sleep(1000);
                 Assert.Contains(zips(), z => z.Contains("Mean.") && z.Contains("Info.xml"));
 
