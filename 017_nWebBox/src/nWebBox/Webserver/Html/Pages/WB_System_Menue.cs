@@ -4,16 +4,29 @@ using nWebBox.Webserver.Html.Menue;
 namespace nWebBox.Webserver.Html.Pages
 {
 	/// <summary>
-	/// Menue of the WebBox settings page system: WebBox, Settings and System are marked.
+	/// Menue of the WebBox settings page system: WebBox, Settings and System are marked. The
+	/// menues of the other settings tabs differ only in their location and marked tab.
 	/// </summary>
 	public class WB_System_Menue : WebMenue
 	{
+		/// <summary>Catalogue key of the location shown above the menue.</summary>
+		protected virtual string Location
+		{
+			get { return "wb_system.Location"; }
+		}
+
+		/// <summary>True when the Network tab is marked rather than System.</summary>
+		protected virtual bool NetworkMarked
+		{
+			get { return false; }
+		}
+
 		protected override string menueTable
 		{
 			get
 			{
 				int column;
-				DynMenue menue = new DynMenue(cLanguage.t("wb_system.Location"));
+				DynMenue menue = new DynMenue(cLanguage.t(Location));
 				//1st Row
 				menue[0,menue.HomeCol] = new DynMenue.MenueItem(new cHtmlLink(string.Empty, "home_frameset.htm", "mainFrame", cLanguage.t("Menue.Home")).ToHtmlString());
 				menue[0,menue.HomeCol + 1] = new DynMenue.MenueItem(new cHtmlLink(string.Empty, "wb_settings_fs.htm", "mainFrame", cLanguage.t("Menue.WebBox")).ToHtmlString(), true);
@@ -27,8 +40,8 @@ namespace nWebBox.Webserver.Html.Pages
 
 				//3rd Row: without a modem the tabs start one column further right
 				column = nWebExchange.cWebExchange.ModemInstalled ? menue.HomeCol - 1 : menue.HomeCol;
-				menue[2,column] = new DynMenue.MenueItem(new cHtmlLink(string.Empty, "wb_system_fs.htm", "mainFrame", cLanguage.t("Menue.WebBox.Settings.System")).ToHtmlString(), true);
-				menue[2,++column] = new DynMenue.MenueItem(new cHtmlLink(string.Empty, "wb_network_fs.htm", "mainFrame", cLanguage.t("Menue.WebBox.Settings.Network")).ToHtmlString(), false);
+				menue[2,column] = new DynMenue.MenueItem(new cHtmlLink(string.Empty, "wb_system_fs.htm", "mainFrame", cLanguage.t("Menue.WebBox.Settings.System")).ToHtmlString(), !NetworkMarked);
+				menue[2,++column] = new DynMenue.MenueItem(new cHtmlLink(string.Empty, "wb_network_fs.htm", "mainFrame", cLanguage.t("Menue.WebBox.Settings.Network")).ToHtmlString(), NetworkMarked);
 				if (nWebExchange.cWebExchange.ModemInstalled)
 				{
 					menue[2,++column] = new DynMenue.MenueItem(new cHtmlLink(string.Empty, "wb_modem_fs.htm", "mainFrame", cLanguage.t("Menue.WebBox.Settings.Modem")).ToHtmlString());
