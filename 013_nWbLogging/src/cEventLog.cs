@@ -367,9 +367,6 @@ namespace nWbLogging
 		static readonly RawEventLog _publicActive = new RawEventLog((uint)0, (uint)1);
 		static readonly RawEventLog _privateActive = new RawEventLog((uint)2, (uint)3);
 
-		// The reset of the device stand-in (cHardware.Reset) is noted in the log.
-		static cEventLog() { nHardware.cHardware.Resetting += delegate { User.Information(EventCode.SYSTEM_Shutdown); }; }
-
 		class ReverseSort : IComparer
 		{
 			int IComparer.Compare(object x, object y)

@@ -5,18 +5,10 @@
 // keep the firmware of broadcast updates in bu_<serial>.bin (BroadcastUpdate.cs) and answer the bin
 // data requests with their error log and event log (BinData.cs).
 //   mono Inverters.exe 2001 2002
-// Mode "master" runs the tree's RenmenoDataMaster over UdpSock as the WebBox does with interface
-// ETHERNET, bound to the given address of a /24 network, and prints what it gets; once every
-// device has sent spot values twice it writes the value and then the bad value into Plimit of
-// every device and ends:
-//   mono Inverters.exe master 10.77.0.1 2 4000 6000
-// Both broadcast: run them only inside network namespaces of their own.
+// They broadcast: run them only inside a network namespace of their own.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
-using nRenmenoData.Master;
 using nRenmenoData.Slave;
 using nWbProtocolStack;
 using nWebBox.Communication;
@@ -31,10 +23,6 @@ static class Inverters
 
     static void Main(string[] args)
     {
-        if (args[0] == "master") {
-            Master(args[1], byte.Parse(args[2]), decimal.Parse(args[3]), decimal.Parse(args[4]));
-            return;
-        }
         UdpSock adapter = new UdpSock("RENMENO-NEToUDP", 24272);
         slave = new RenmenoNetStack(adapter).NewSlave().StartRenmenoDataSlave();
         adapter.Open();
@@ -82,45 +70,5 @@ static class Inverters
     static ushort Pac
     {
         get { return (ushort)(1000 + (int)(DateTime.Now - start).TotalSeconds); }
-    }
-
-    static void Master(string address, byte devices, decimal value, decimal badValue)
-    {
-        UdpSock adapter = new UdpSock("RENMENO-NEToUDP", address + ";24272");
-        adapter.SubnetMask = "255.255.255.0";
-        RenmenoNetMaster net = new RenmenoNetStack(adapter).StartMaster();
-        adapter.Open();
-        RenmenoDataMaster master = net.StartRenmenoData();
-        master.Devices = devices;
-        Dictionary<string, int> spots = new Dictionary<string, int>();
-        master.EvComMessage += (m, a) => Console.WriteLine("msg " + m + " " + string.Join(" ", a));
-        master.EvNewParameterValues += (t, key, values) => Print("parameter " + key, values);
-        master.EvNewSpotValues += (t, key, values) => { lock (spots) spots[key] = spots.ContainsKey(key) ? spots[key] + 1 : 1; return Print("spot " + key, values); };
-        master.SetDownloadParameterHandler((string key, ref ArrayList changes) => {
-            changes.Add(new RenmenoDataMaster.ChannelDataArray { ChName = "Plimit", decArr = new[] { value } });
-            changes.Add(new RenmenoDataMaster.ChannelDataArray { ChName = "Plimit", decArr = new[] { badValue } });
-            return true;
-        });
-        master.EvComMessage += (m, a) => { if (m == nRenmenoData.msg.SetParameter_Finished) Environment.Exit(0); };
-        net.Start();
-        for (int i = 0; i < 240 && (spots.Count < devices || new List<int>(spots.Values).Exists(n => n < 2)); i++)
-            Thread.Sleep(500);
-        foreach (string type in master.DevTypeList) {
-            cChInfo[] channels;
-            master.GetDeviceType(type, out channels);
-            Console.WriteLine("channels " + type + string.Join("", Array.ConvertAll(channels, c => " " + c.Name + "[" + c.Unit + c.StatTxt + "]")));
-        }
-        Console.WriteLine("devices " + string.Join(" ", master.DeviceList));
-        master.ForceSetParameter();
-        Thread.Sleep(120000);
-        Environment.Exit(1);
-    }
-
-    static bool Print(string what, ArrayList values)
-    {
-        foreach (RenmenoDataMaster.ChannelDataArray channel in values)
-            what += " " + channel.ChName + "=" + string.Join(",", channel.decArr);
-        Console.WriteLine(what);
-        return true;
     }
 }

@@ -9,6 +9,5 @@ namespace OpenNETCF
         public static string[] GetNames(Type enumType) { return Enum.GetNames(enumType); }
         public static Enum[] GetValues(Type enumType) { return Enum.GetValues(enumType).Cast<Enum>().ToArray(); }
         public static object Parse(Type enumType, string value) { return Enum.Parse(enumType, value); }
-        public static object Parse(Type enumType, string value, bool ignoreCase) { return Enum.Parse(enumType, value, ignoreCase); }
     }
 }

@@ -20,7 +20,7 @@ namespace OpenNETCF.WindowsCE
     {
         public struct DiskFreeSpace
         {
-            public long FreeBytesAvailable, TotalBytes, TotalFreeBytes;
+            public long TotalBytes, TotalFreeBytes;
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace OpenNETCF.WindowsCE
             foreach (DriveInfo d in DriveInfo.GetDrives())
                 if (path.StartsWith(d.RootDirectory.FullName) && (drive == null || d.RootDirectory.FullName.Length > drive.RootDirectory.FullName.Length))
                     drive = d;
-            return new DiskFreeSpace { FreeBytesAvailable = drive.AvailableFreeSpace, TotalBytes = drive.TotalSize, TotalFreeBytes = drive.TotalFreeSpace };
+            return new DiskFreeSpace { TotalBytes = drive.TotalSize, TotalFreeBytes = drive.TotalFreeSpace };
         }
     }
 }

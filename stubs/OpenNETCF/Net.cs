@@ -5,7 +5,7 @@ using System.Net.Sockets;
 
 namespace OpenNETCF.Net
 {
-    public enum AdapterType { Other, Ethernet, Loopback }
+    public enum AdapterType { Other, Ethernet }
 
     public class Adapter
     {
@@ -18,14 +18,7 @@ namespace OpenNETCF.Net
 
         public AdapterType Type
         {
-            get
-            {
-                switch (nic.NetworkInterfaceType) {
-                    case NetworkInterfaceType.Ethernet: return AdapterType.Ethernet;
-                    case NetworkInterfaceType.Loopback: return AdapterType.Loopback;
-                    default: return AdapterType.Other;
-                }
-            }
+            get { return nic.NetworkInterfaceType == NetworkInterfaceType.Ethernet ? AdapterType.Ethernet : AdapterType.Other; }
         }
 
         public string CurrentIpAddress

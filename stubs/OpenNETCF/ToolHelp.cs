@@ -29,14 +29,11 @@ namespace OpenNETCF.Win32
 {
     public enum RegistryValueKind
     {
-        String = Microsoft.Win32.RegistryValueKind.String,
-        DWord = Microsoft.Win32.RegistryValueKind.DWord,
-        MultiString = Microsoft.Win32.RegistryValueKind.MultiString
+        DWord = Microsoft.Win32.RegistryValueKind.DWord
     }
 
     public static class RegistryKeyValues
     {
         public static void SetValue(this RegistryKey key, string name, object value, RegistryValueKind kind) { key.SetValue(name, value); }
-        public static object GetValue(this RegistryKey key, string name, object defaultValue) { return key.GetValue(name) ?? defaultValue; }
     }
 }

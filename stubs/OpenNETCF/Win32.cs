@@ -9,7 +9,6 @@ namespace OpenNETCF.Win32
     public static class Registry
     {
         public static readonly RegistryKey LocalMachine = new RegistryKey(Microsoft.Win32.Registry.LocalMachine);
-        public static readonly RegistryKey CurrentUser = new RegistryKey(Microsoft.Win32.Registry.CurrentUser);
     }
 
     public class RegistryKey

@@ -185,24 +185,11 @@ namespace PortalServer
 		static object Handle(string operation, object[] v, IPAddress caller)
 		{
 			switch (operation) {
-				// (deviceClass, version, mac, serial, user, plant, [plant name,] language, key...)
-				case "MelroBexWebBoxBaseService.RegisterWebBox":
+				// (deviceClass, version, mac, serial, user, plant, plant name, language, key...)
 				case "MelroBexWebBoxBaseService.RegisterWebBox1":
-					bool named = operation.EndsWith("1");
-					Write("plants/" + Safe((string)v[5]) + ".txt", Lines("serial", v[3], "mac", Mac(v[2]), "user", v[4], "name", named ? v[6] : "",
-						"deviceClass", v[0], "version", v[1], "language", v[named ? 7 : 6]));
+					Write("plants/" + Safe((string)v[5]) + ".txt", Lines("serial", v[3], "mac", Mac(v[2]), "user", v[4], "name", v[6],
+						"deviceClass", v[0], "version", v[1], "language", v[7]));
 					return new WebBoxServiceResult { ReturnCode = 0, IP = caller.GetAddressBytes(), Description = "registered" };
-				// (mac, serial, user, password, plant name, language, key..., version): a new plant
-				case "MelroBexWebBoxBaseService.RegisterWebBox2":
-					string plant = Guid.NewGuid().ToString();
-					Write("plants/" + plant + ".txt", Lines("serial", v[1], "mac", Mac(v[0]), "user", v[2], "name", v[4], "language", v[5], "version", v[9]));
-					return new WebBoxRegistrationResult { ReturnCode = 0, IP = caller.GetAddressBytes(), PlantIdentifier = plant };
-				// (mac, serial, user, password, plant, key..., version): a plant registered before
-				case "MelroBexWebBoxBaseService.RegisterWebBoxOnPlant":
-					if (!File.Exists(Path.Combine(dir, "plants/" + Safe((string)v[4]) + ".txt")))
-						return new WebBoxServiceResult { ReturnCode = ParameterError, Description = "unknown plant" };
-					File.AppendAllText(Path.Combine(dir, "plants/" + Safe((string)v[4]) + ".txt"), Lines("serial", v[1], "mac", Mac(v[0]), "user", v[2], "version", v[8]));
-					return new WebBoxServiceResult { ReturnCode = 0, IP = caller.GetAddressBytes() };
 				case "MelroBexWebBoxBaseService.GetUtcNow":
 					return DateTime.UtcNow.ToString("s");
 				// (plant, user, mac, serial, SUSy id or device class, installed binaries)

@@ -57,8 +57,6 @@ namespace Tests.Ftp
                 Assert.Contains("Value=\"2121\"", page);
                 string save = "BSave=1&UploadStartHour=1&UploadEndHour=2&PlantName=";
                 page = web.Post("/wb_portal.htm", save + "Shed&DeviceMonitoringEMailAddress=alarm@@example&FTPPushServerPort=70000");
-                Assert.Contains("The e-mail address is not valid", page);
-                Assert.Contains("The FTP port must be a number from 1 to 65535.", page);
                 Assert.Contains("Value=\"2121\"", page);
                 web.Post("/wb_portal.htm", save + "Garage&DeviceMonitoringEMailAddress=a@example.org;b@example.org");
 

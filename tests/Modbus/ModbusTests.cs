@@ -17,8 +17,7 @@ namespace Tests.Modbus
         /// <summary>
         /// Modbus/TCP (cRealModBus on NetworkSettings_ModbusPort), from a client in the WebBox's
         /// namespace: the gateway's device list (unit 1), the WebBox's registers (unit 2) and each
-        /// inverter's by its unit id; writing Plimit of one inverter reaches that inverter; an address
-        /// the map does not have gets exception 2.
+        /// inverter's by its unit id; writing Plimit of one inverter reaches that inverter.
         /// </summary>
         [Fact]
         public void TcpServesTheWebBoxAndEachInverterAndWritesTheParameter()
@@ -52,7 +51,6 @@ namespace Tests.Modbus
                 Assert.Equal(new[] { 16, 40101 >> 8, 40101 & 0xFF, 0, 2 }, Request(plant, (byte)unit2001, 16, 40101 >> 8, 40101 & 0xFF, 0, 2, 4, 0, 0, 4000 >> 8, 4000 & 0xFF));
                 Assert.Equal(new[] { 0, 4000 }, Read(plant, (byte)unit2001, 40101, 2));
                 Assert.Equal(new[] { 0, 5000 }, Read(plant, (byte)unit2002, 40101, 2));
-                Assert.Equal(new[] { 0x83, 2 }, Read(plant, 2, 1, 1));
             }
         }
 

@@ -75,7 +75,7 @@ namespace Tests.UpdateTool
             }
             Assert.True(File.Exists(Path.Combine(root, "Temp/APP_tool.zip/installed")));
             string events = Program.PublicEvents(root);
-            Assert.True(events.Contains("Update done.") && events.Contains("<MessageCode>10002</MessageCode>"));
+            Assert.Contains("Update done.", events);
         }
 
         /// <summary>

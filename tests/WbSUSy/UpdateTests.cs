@@ -20,7 +20,7 @@ namespace Tests.WbSUSy
             Assert.Equal("NK-IMAGE", Encoding.ASCII.GetString(File.ReadAllBytes(ok + "/flash.bin"), 16 + 8 * 128 * 1024, 8));   // OS image from flash block 8
             Assert.Equal(new[] { "OS_2.00.0.zip", "PACKET.zip", "APP_test.zip" }, File.ReadAllLines(ok + "/IPSM/Install.log").Select(l => l.Split(' ')[0]));
             string events = Program.PublicEvents(ok);
-            Assert.True(events.Contains("Update done.") && events.Contains("<MessageCode>10002</MessageCode>"));   // and the reset
+            Assert.Contains("Update done.", events);
 
             Assert.False(File.Exists(unmet + "/IPSM/Install.log") || File.Exists(empty + "/IPSM/Install.log"));   // nothing installed
             Assert.Contains("<MessageCode>10008</MessageCode>", Program.PublicEvents(unmet));

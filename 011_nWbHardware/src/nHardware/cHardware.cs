@@ -88,11 +88,9 @@ namespace nHardware
         }
 
         /// <summary>
-        /// Restarts the device; here the program ends, after the handlers of Resetting have run
-        /// (the event log notes the reset there).
+        /// Restarts the device; here the program ends.
         /// </summary>
-        public static void Reset() { if (Resetting != null) Resetting(); Environment.Exit(0); }
-        public static event Action Resetting;
+        public static void Reset() { Environment.Exit(0); }
     }
 
     /// <summary>

@@ -272,15 +272,12 @@ namespace Modbus.Data
 
         /// <summary>
         /// Builds Size registers starting at Address. Each known channel is filled with its type's
-        /// placeholder, and every other register is 0xFFFF. A range without any known channel
-        /// is not in the map: it throws ArgumentOutOfRangeException, which the slave answers with
-        /// the exception response "illegal data address".
+        /// placeholder, and every other register is 0xFFFF.
         /// </summary>
         public ushort[] CreateResponseData(ushort Address, ushort Size)
         {
             ushort[] Data = new ushort[Size];
             ushort index = 0;
-            bool known = false;
 
             while (index < Size)
             {
@@ -308,10 +305,7 @@ namespace Modbus.Data
                     // channel matches.
                     WriteRegisters((ulong)UInt16.MaxValue, 1, Data, ref index);
                 }
-                known |= written;
             }
-            if (!known)
-                throw new ArgumentOutOfRangeException("Address", Address, "no register of the range is in the map");
             return Data;
         }
 

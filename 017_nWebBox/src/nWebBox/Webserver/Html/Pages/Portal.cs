@@ -591,11 +591,6 @@ namespace nWebBox.Webserver.Html.Pages
         {
           cWebExchange.DM_EMailAddress = value;
         }
-
-        else
-        {
-          _inputErrors += cLanguage.t("wb_portal.DeviceMonitoringEMailAddress_invalid") + "<br>";
-        }
       }
     }
 
@@ -877,7 +872,6 @@ namespace nWebBox.Webserver.Html.Pages
     {
       // Form
       _metaTags["wb_portal.Form"] = Form;
-      _metaTags["wb_portal.InputErrors"] = _inputErrors;
 
       // Settings
       _metaTags["wb_portal.lblSettingsCaption"] = cLanguage.t("wb_portal.lblSettingsCaption");
@@ -1282,8 +1276,6 @@ namespace nWebBox.Webserver.Html.Pages
     private string _ftpTestResult = string.Empty;
     private string _emailTestResult = string.Empty;
     private string _smsTestResult = string.Empty;
-    // The messages of the entries the last post refused.
-    private string _inputErrors = string.Empty;
 
     private void GetProxySettings(bool restore)
     {
@@ -1392,11 +1384,6 @@ namespace nWebBox.Webserver.Html.Pages
         if (Tools.IsValidPort(tempPort))
         {
           FtpPushServerPort = tempPort;
-        }
-
-        else
-        {
-          _inputErrors += cLanguage.t("wb_portal.FTPPushServerPort_invalid") + "<br>";
         }
 
         if (cAsp.GetPostValue("off", "RadioButtonFTPPushServerAuthenticationUsage") == "on")
@@ -1515,8 +1502,6 @@ namespace nWebBox.Webserver.Html.Pages
       _emailTestResult = string.Empty;
       _smsTestResult = string.Empty;
       _restoreMonitorSettings = false;
-
-      _inputErrors = string.Empty;
     }
 
     private bool _oldSP_ProxyServerUsage;
