@@ -12,8 +12,9 @@ namespace Tests.WebServer
         /// J11: the web server of the running WebBox (two simulated inverters) over HTTP, as a browser
         /// uses it: the frameset; the home page with the plant's power and energy and the login form;
         /// login with the user password of the configuration (sid cookie, level raised: an installer
-        /// page is served), a page above the level gives the home frameset, logout; an unknown page
-        /// gives the error page with 404; four wrong passwords lock the login (15 minutes).
+        /// page is served), a page above the level gives the home frameset, logout; after a wrong
+        /// password, a reload and a login every page of the menu opens; an unknown page gives the
+        /// error page with 404; four wrong passwords lock the login (15 minutes).
         /// </summary>
         [Fact]
         public void ServesTheHomePagesLoginLogoutLockAndErrors()
@@ -45,6 +46,16 @@ namespace Tests.WebServer
                 Assert.Contains("src=\"home_menue.htm\"", web.Get("/service.htm"));
                 Assert.Contains("src=\"home_menue.htm\"", web.Post("/logout", "ButtonLogin=Logout"));
                 Assert.Contains("<form method=\"post\" action=\"login\"", web.Get("/home.htm"));
+
+                // A wrong password, a reload and the right password: every page of the menu opens
+                web.Post("/login", "Password=wrong&ButtonLogin=Login");
+                web.Get("/home.htm");
+                web.Post("/login", "Password=" + password + "&ButtonLogin=Login");
+                string pages = web.Get("/wb_system_menue.htm");
+                foreach (Match link in Regex.Matches(pages, "href=\"(?!home_)([^\"]+)\" target=\"mainFrame\""))
+                    pages += web.Get("/" + link.Groups[1].Value);
+                Assert.DoesNotContain("src=\"home_menue.htm\"", pages);
+                web.Post("/logout", "ButtonLogin=Logout");
 
                 string missing = web.Get("/missing.htm");
                 Assert.StartsWith("HTTP/1.1 404 ", missing);

@@ -22,8 +22,6 @@ namespace nWebBox.Webserver.CompactListener
             this.headers = headers;
             this.networkStream = networkStream;
             this.postData = new Hashtable();
-            // The response reads the URI and the headers, so it is made after them.
-            this.httpResponse = new HttpProcessorWebResponse(this);
         }
 
         public CustomUri RequestUri
@@ -37,9 +35,13 @@ namespace nWebBox.Webserver.CompactListener
             get { return headers; }
         }
 
+        /// <summary>
+        /// The response, made at its first use: by then the request has set its session, whose id
+        /// the response's Set-Cookie carries.
+        /// </summary>
         public HttpProcessorWebResponse Response
         {
-            get { return httpResponse; }
+            get { return httpResponse ?? (httpResponse = new HttpProcessorWebResponse(this)); }
             set { httpResponse = value; }
         }
 

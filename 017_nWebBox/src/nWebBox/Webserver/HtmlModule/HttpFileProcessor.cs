@@ -1077,6 +1077,7 @@ namespace nWebBox.Webserver.HtmlModule
 
                 // cancel stored cookie(s)
                 cSession.PeerManager.SessionState = cSession.SidState.delete;
+                cSession.PeerManager.SessionId = string.Empty;
 
                 // disable login stored data
                 cSession.PostData.Clear();
