@@ -87,6 +87,7 @@ namespace Tests.SettingsPages
                 }
                 page = web.Get("/wb_eventlog.htm");
                 Assert.Equal(20, Regex.Matches(page, "<td class=\"tdcol0\">").Count);
+                Assert.Contains("Login of 127.0.0.1 as ", page);
                 Assert.Contains("<b>1</b>", page);
                 Assert.DoesNotContain("System start", page);
                 Assert.Contains("System start", web.Get("/wb_eventlog.htm?Page=last"));
