@@ -40,7 +40,10 @@ namespace Tests.FileManager
             table.WriteXml(new StreamWriter(xml, Encoding.UTF8));
             result += "zip " + cFileManager.WriteXmlToZip(Drive.FILELOG, "\\public", "Mean", xml);
             MemoryStream back = null;
-            result += " " + cFileManager.ReadXmlFromZip(Drive.FILELOG, "\\public", cFileManager.cDirectory.GetFiles(Drive.FILELOG, "\\public", "Mean.*")[0], ref back);
+            string mean = cFileManager.cDirectory.GetFiles(Drive.FILELOG, "\\public", "Mean.*")[0];
+            // behind the 73 bytes of a.txt the Mean file's 2-byte flags lie at an odd address
+            cFileManager.SetArchiveFlag(Drive.FILELOG, "\\public", mean);
+            result += " " + cFileManager.ReadXmlFromZip(Drive.FILELOG, "\\public", mean, ref back);
             string text = new StreamReader(back).ReadToEnd();
             result += " " + text.Substring(text.IndexOf("<Pac>"), 15);
             cFileManager.cFile.Write(Drive.BAK_CONFIG, "", "Config.xml", Encoding.ASCII.GetBytes("config"));

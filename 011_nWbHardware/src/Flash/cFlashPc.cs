@@ -186,10 +186,14 @@ namespace nWbHardware.Flash
             {
                 lock (_fs)
                 {
-                    // Overwrites bytes directly. Unlike real flash, no prior erase is needed and
-                    // bits can go from 0 back to 1.
+                    // Programs like the device's flash: a write can only clear bits (only an
+                    // erase sets them), so a pad byte of 0xFF leaves the byte as it is.
+                    byte[] flash = new byte[uiNumBytes];
+                    FlashRead(uiBlockNo, uiAddress, uiNumBytes, flash);
+                    for (int i = 0; i < flash.Length; i++)
+                        flash[i] &= pData[i];
                     _fs.Seek(uiBlockNo * block_size + uiAddress + _headerSize, SeekOrigin.Begin);
-                    _fs.Write(pData, 0, (int)uiNumBytes);
+                    _fs.Write(flash, 0, flash.Length);
                     _fs.Flush();
                 }
                 retVal = 0;
