@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using nFileManager;
 using Tests.WebBox;
@@ -41,6 +42,11 @@ namespace Tests.Ftp
                 Browser web = new Browser(plant);
                 web.Post("/login", "Password=renmeno&ButtonLogin=Login");
                 string test = "BFTPTest=1&RadioButtonFTPPushUsage=on&RadioButtonFTPPushServerAuthenticationUsage=on&FTPPushServerAuthenticationPassword=";
+                // A push at once after the daily one sends no file twice.
+                Thread.Sleep(1000);
+                web.Post("/wb_info.htm", "BFtpUploadNow=1");
+                string[] pushed = zips().SelectMany(z => Regex.Matches(z, @"(Mean|Log)\.\d{8}_\d{6}").Cast<Match>().Select(m => m.Value).Distinct()).ToArray();
+                Assert.Equal(pushed.Distinct(), pushed);
                 int before = zips().Length;
                 // The zips are named by the second: the test zip must not replace the pushed one.
                 Thread.Sleep(1000);

@@ -389,7 +389,8 @@ namespace nWebBox.Config
 		//#################################################################
 		internal bool Set(CfgKey CfgKey, DateTime Value)
 		{
-			return (Set(CfgKey, Value.ToString("s")));
+			// Round trip to the tick: the FTP push compares file times with its stored last time.
+			return (Set(CfgKey, Value.ToString("o")));
 		}
 		//#################################################################
 		public bool SEC_Changed
