@@ -281,8 +281,7 @@ namespace nWebBox.Interfaces.FtpUpload
 		{
 			public int Compare(cFileInfo x, cFileInfo y)
 			{
-				return cFileManager.FileTimeStamp(x.CreationTime)
-					.CompareTo(cFileManager.FileTimeStamp(y.CreationTime));
+				return x.CreationTime.CompareTo(y.CreationTime);
 			}
 		}
 		#endregion
