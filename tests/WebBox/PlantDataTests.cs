@@ -15,7 +15,8 @@ namespace Tests.WebBox
         /// J9: the WebBox (interface ETHERNET) detects the two simulated inverters, stores the plant
         /// file and their channel list, and polls them: Pac in cDataBase (JSON-RPC GetProcessData)
         /// changes. Inverter 2002 stopped: after the master's offline time (10 minutes) it is offline
-        /// in the database (no value) and the event log says so (12006).
+        /// in the database (no value) and the event log says so (12006). Inverter 2001 restarted (it
+        /// answers from address 0): the master's search gives it its address again and reads it.
         /// </summary>
         [Fact]
         public void FindsPollsAndLosesTheInverters()
@@ -30,6 +31,8 @@ namespace Tests.WebBox
                 plant.StopInverters();
                 plant.StartInverters("2001");
                 Assert.NotNull(Pac(plant, "2002", pac => pac == "", 900));
+                string stale = Pac(plant, "2001", null, 0);
+                Assert.NotNull(Pac(plant, "2001", pac => pac != "" && pac != stale, 120));
                 Assert.True(plant.StopWebBox(), plant.Output);
 
                 string data = Path.Combine(plant.Root, "IPSM", "data");

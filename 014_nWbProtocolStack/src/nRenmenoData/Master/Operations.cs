@@ -178,12 +178,15 @@ namespace nRenmenoData.Master
 
         #region Update DevInfos
 
+        ushort usAnswerAdr = Prototype.usNetAdr;
         Pdb.DeviceList.VerifyNetAdr(ref Prototype);
 
-        // If type and address are unchanged, only the access time is refreshed.
+        // If type and address are unchanged, only the access time is refreshed. A device that
+        // answered from another address (0 after a restart) is given its address again.
         if (DevItem.cDevInfo.DevType == Prototype.DevType &
           DevItem.cDevInfo.usNetAdr == Prototype.usNetAdr)
         {
+          if (usAnswerAdr != Prototype.usNetAdr && !Prototype.HasParent) { PRenmenoData.Request.CfgNetAdr(Prototype); }
           DevItem.UpdateAccessTime();
           return;
         }
