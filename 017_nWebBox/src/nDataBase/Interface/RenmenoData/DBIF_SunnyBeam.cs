@@ -35,7 +35,7 @@ namespace nDataBase.Interface.RenmenoData
 
 		public void HdlEvt_GetChannelList(object sender, SlaveEventArgs seArgs)
 		{
-			mysds.AddChannelList(myDevInfo, myChInfoList);
+			mysds.AddChannelList(seArgs.DevInfo, myChInfoList);
 		}
 		
 		public void HdlEvt_GetChannelData(object sender, SlaveEventArgs seArgs)
@@ -43,7 +43,7 @@ namespace nDataBase.Interface.RenmenoData
 			// When no device is online no channel data is added, so the virtual inverter gives no
 			// spot values.
 			if (IsPlantOnline())
-				mysds.AddChannelData(myDevInfo, mySpotData);
+				mysds.AddChannelData(seArgs.DevInfo, mySpotData);
 		}
 
 		private bool IsPlantOnline()
