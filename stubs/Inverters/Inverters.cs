@@ -3,7 +3,7 @@
 // serial number given. Channels: Pac and E-Total, which grow with time, the status text Status and
 // the parameter Plimit (0..5000 W), which keeps the value written to it. The inverters (SUSy id 128)
 // keep the firmware of broadcast updates in bu_<serial>.bin (BroadcastUpdate.cs) and answer the bin
-// data requests with their error log and event log (BinData.cs).
+// data requests with their error log, event log and a writable memory area (BinData.cs).
 //   mono Inverters.exe 2001 2002
 // They broadcast: run them only inside a network namespace of their own.
 using System;

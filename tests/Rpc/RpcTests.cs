@@ -18,9 +18,10 @@ namespace Tests.Rpc
         /// J17 and E1's bin data, on one start of the WebBox with the two simulated inverters: every
         /// JSON-RPC procedure over UDP answers with the plant's and the inverters' data, SetParameter
         /// with the installer password's MD5 writes Plimit (a wrong password writes nothing), SetLimit
-        /// takes a P limit of type 0, GetBInfo/GetBin read the inverter's event log, SetBin and an
-        /// unknown procedure get the code's errors; /rpc answers as UDP does. The error and event logs
-        /// requested on the recording page end up in the event log with the devices' own times.
+        /// takes a P limit of type 0, GetBInfo/GetBin read the inverter's event log, SetBin of a
+        /// read-only area and an unknown procedure get the code's errors, SetBin writes the inverter's
+        /// memory area and GetBin reads the bytes back; /rpc answers as UDP does. The error and event
+        /// logs requested on the recording page end up in the event log with the devices' own times.
         /// </summary>
         [Fact]
         public void AnswersEveryProcedureAndFetchesTheDeviceLogs()
@@ -58,6 +59,9 @@ namespace Tests.Rpc
                 Assert.DoesNotContain("error", Rpc(plant, "ClearCache", null, null));
                 Assert.Contains("\"status\":\"pending\"", Rpc(plant, "GetBin", EventLog, null));
                 Assert.Equal(log, Until(plant, "GetBin", EventLog, null, "\"data\"", 30));
+                string memory = "{\"device\":\"SIMINV01:2001\",\"index\":4,\"start\":8,\"size\":3";
+                Assert.NotNull(Until(plant, "SetBin", memory + ",\"data\":\"AQID\"}", null, "\"result\":\\{\"SIMINV01:2001\"", 30));
+                Assert.NotNull(Until(plant, "GetBin", memory + "}", null, "\"data\":\"AQID\"", 30));
                 Assert.Contains("\"error\":{\"message\":\"Not supported procedure: NoSuchProc\"}", Rpc(plant, "NoSuchProc", null, null));
 
                 string http = new Browser(plant).Post("/rpc", "RPC=" + Uri.EscapeDataString("{\"version\":\"1.0\",\"proc\":\"GetDevices\",\"id\":\"1\",\"format\":\"JSON\"}"));

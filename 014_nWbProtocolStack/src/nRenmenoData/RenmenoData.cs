@@ -105,7 +105,7 @@ namespace nRenmenoData
             }
         }
 
-        private const ushort MAX_DATA_SIZE = 255;
+        internal const ushort MAX_DATA_SIZE = 255;
         private const ushort HDR_LEN = 7;
         /// <summary>
         /// The 7-byte header plus at most 255 data bytes makes 262 bytes.
@@ -1593,8 +1593,7 @@ namespace nRenmenoData
                         TxCmd.Data.DataPos = 0;
                         TxCmd.Data.DataWrite.Write(index);
                         TxCmd.Data.DataWrite.Write((UInt32)start);
-                        // Size is sent as 4 bytes here, while GetBinData sends it as 2 bytes.
-                        TxCmd.Data.DataWrite.Write((UInt32)size);
+                        TxCmd.Data.DataWrite.Write((UInt16)size);
                         TxCmd.Data.DataWrite.Write(binData);
                         SendRequest(TxCmd);
 

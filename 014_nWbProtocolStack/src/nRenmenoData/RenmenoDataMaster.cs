@@ -403,7 +403,7 @@ namespace nRenmenoData
 				}
 				return Started;
 			}
-			public bool SetBinData(string devKey, byte index, int start, int size)
+			public bool SetBinData(string devKey, byte index, int start, int size, byte[] data)
 			{
 				bool Started=false;
 				lock(cmd.BinDataDevice)
@@ -412,6 +412,7 @@ namespace nRenmenoData
 					{
 						cmd.BinDataDevice=new Operations.BinDataPollDevice(devKey);
 						cmd.BinDataDevice.ConfigGetBin(index, start, size);
+						cmd.BinDataDevice.Data=data;
 							cmd.BinDataDevice.StartOperation(Operations.BinDataPollDevice.Cmd.SET_BIN);
 						Started=true;
 					}

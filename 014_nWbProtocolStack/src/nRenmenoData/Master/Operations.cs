@@ -380,15 +380,20 @@ namespace nRenmenoData.Master
       return false;
     }
 
+    /// <summary>
+    /// Reads one chunk of an area, or writes binDataPart there when the job is a SET_BIN.
+    /// </summary>
     bool GetBinData(DataBase.cDeviceItem devItem, byte index, int start, ref int size, ref byte[] binDataPart)
     {
       bool bRet = true;
+      bool write = BinDataDevice.Command == BinDataPollDevice.Cmd.SET_BIN;
       PRenmenoData.Request.UseProxy = devItem.cDevInfo.HasParent;
 
-      bRet = PRenmenoData.Request.GetBinData(devItem.cDevInfo, index, start, ref size, out binDataPart);
+      bRet = write ? PRenmenoData.Request.SetBinData(devItem.cDevInfo, index, start, size, binDataPart)
+        : PRenmenoData.Request.GetBinData(devItem.cDevInfo, index, start, ref size, out binDataPart);
       if (!bRet)
       {
-        if (binDataPart.Length != 0)
+        if (binDataPart.Length != 0 && !write)
         {
           Messages.Exception("RenmenoDataMaster:GetBinData", string.Format("Device {0}:{1} response is faulty!", devItem.cDevInfo.DevType, devItem.cDevInfo.uiDevSn));
         }
@@ -563,6 +568,7 @@ namespace nRenmenoData.Master
               PollBinInfo(DevItem);
               break;
             case BinDataPollDevice.Cmd.GET_BIN:
+            case BinDataPollDevice.Cmd.SET_BIN:
               PollBinData(DevItem);
               break;
           }
@@ -661,18 +667,21 @@ namespace nRenmenoData.Master
     /// <summary>
     /// Fetches one chunk of the current area, starting at Start + Position and at most
     /// SUBPACKETSIZE long. For example, with Size 2500 and Position 2048 the request is 452 bytes.
-    /// Retrying works as in PollBinInfo.
+    /// A SET_BIN job writes its data the same way, in chunks of one packet (the data after index,
+    /// start and size). Retrying works as in PollBinInfo.
     /// </summary>
     private void PollBinData(DataBase.cDeviceItem DevItem)
     {
       bool again = false;
+      bool write = BinDataDevice.Command == BinDataPollDevice.Cmd.SET_BIN;
       int start = BinDataDevice.Start + BinDataDevice.Position;
-      int reqSize = BinDataPollDevice.SUBPACKETSIZE;
+      int reqSize = write ? RenmenoData.MAX_DATA_SIZE - 7 : BinDataPollDevice.SUBPACKETSIZE;
       if (BinDataDevice.Size - BinDataDevice.Position < reqSize)
       {
         reqSize = BinDataDevice.Size - BinDataDevice.Position;
       }
       byte[] binData = new byte[reqSize];
+      if (write) { Array.Copy(BinDataDevice.Data, BinDataDevice.Position, binData, 0, reqSize); }
       do
       {
         if (BinDataDevice.ForceAbort)
@@ -684,7 +693,7 @@ namespace nRenmenoData.Master
           // The device may shorten the chunk; reqSize then holds the length actually received.
           if (GetBinData(DevItem, BinDataDevice.Index, start, ref reqSize, ref binData))
           {
-            if (EvNewBinDataValues != null && reqSize > 0){EvNewBinDataValues(_localSyncTime, DevItem.DevKey, BinDataDevice.Index, start, reqSize, binData);}
+            if (EvNewBinDataValues != null && reqSize > 0 && !write){EvNewBinDataValues(_localSyncTime, DevItem.DevKey, BinDataDevice.Index, start, reqSize, binData);}
             // True when the area is complete or an empty chunk arrived. Only then are the manual
             // states closed and the text marked as received.
             if (BinDataDevice.UpdatePosition(reqSize))
@@ -1062,6 +1071,7 @@ namespace nRenmenoData.Master
       int _Position;
       int _Start;
       int _Size;
+      byte[] _Data;
       private bool _forceAbort = false;
       int _Progress;
       Cmd _Command;
@@ -1156,6 +1166,15 @@ namespace nRenmenoData.Master
       {
         get { return _Size; }
         set { _Size = value; }
+      }
+
+      /// <summary>
+      /// The bytes of a SET_BIN job, Size long.
+      /// </summary>
+      public byte[] Data
+      {
+        get { return _Data; }
+        set { _Data = value; }
       }
 
       public bool ForceAbort

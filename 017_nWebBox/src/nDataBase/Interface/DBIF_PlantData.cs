@@ -468,9 +468,9 @@ namespace nDataBase.Interface
     {
       return nNetMaster.GetBinData(devKey, index, start, size);
     }
-    public bool SetBinData(string devKey, byte index, int start, int size)
+    public bool SetBinData(string devKey, byte index, int start, int size, byte[] data)
     {
-      return nNetMaster.SetBinData(devKey, index, start, size);
+      return nNetMaster.SetBinData(devKey, index, start, size, data);
     }
     /// <summary>
     /// All devices are written first, then the master propagates once, then values are read back so

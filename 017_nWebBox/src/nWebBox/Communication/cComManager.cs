@@ -861,9 +861,9 @@ namespace nWebBox.Communication
 				return PLANT_MASTER.RenmenoData.GetBinData (devKey, index, start, size);
 			}
 
-			public bool SetBinData (string devKey, byte index, int start, int size)
+			public bool SetBinData (string devKey, byte index, int start, int size, byte[] data)
 			{
-				return PLANT_MASTER.RenmenoData.SetBinData (devKey, index, start, size);
+				return PLANT_MASTER.RenmenoData.SetBinData (devKey, index, start, size, data);
 			}
 
 			public void SetAutoGetBinData (bool value)
