@@ -1114,11 +1114,8 @@ namespace nWebBox.Interfaces.Json
 					throw new ApplicationException("SetBin: Wrong data size.");
 				}
 
-				if(!_dataBase.SetBinData(jsDeviceKey.Content, index, (int) jsStart.Value, 
-					(int) jsSize.Value, data))
-				{
-					throw new ApplicationException("SetBin: busy");
-				}
+				_dataBase.SetBinData(jsDeviceKey.Content, index, (int) jsStart.Value, 
+					(int) jsSize.Value, data);
 				cDataBase.ClearBinDB(index);
 
 				Json_Object jo2= new Json_Object();
