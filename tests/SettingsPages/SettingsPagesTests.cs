@@ -36,6 +36,7 @@ namespace Tests.SettingsPages
                 string page = web.Get("/wb_datetime.htm");
                 Assert.Contains("name=\"RadioButtonObserveDaylightSaving\" Value=\"on\" checked", page);
                 Assert.Contains("<option Value=\"" + DateTime.Now.Year + "\" selected>", page);
+                Assert.Matches("<option Value=\"-?[0-9]+\" selected>", page.Substring(page.IndexOf("name=\"TimeZone\"")));
                 string zone = Regex.Matches(page.Substring(page.IndexOf("name=\"TimeZone\"")), "<option Value=\"(-?[0-9]+)\"")[3].Groups[1].Value;
                 DateTime time = DateTime.Now.AddHours(-2);
                 web.Post("/wb_settings_fs.htm", string.Format("RadioButtonObserveDaylightSaving=off&DateMonth={0:MM}&DateDay={0:dd}&DateYear={0:yyyy}&TimeHour={0:%H}&TimeMinute={0:mm}&TimeZone={1}&BSaveDateTime=Save", time, zone));

@@ -12,6 +12,7 @@ using nWbLogging;
 using nHardware;
 using nWebBox.Export;
 using nFileManager;
+using nWebBox.Configuration.TimeZone;
 using nConfigDB;
 using SettingsXml = nFileManager.SettingsXml;
 
@@ -214,10 +215,9 @@ namespace nWebBox.Config
 			Set(CfgKey.NativeSettings_Plantname, string.Empty);
             Set(CfgKey.NativeSettings_Operator, string.Empty);
 
-			// Key and name must describe the same zone; they are stored as two separate strings
-			// and are never checked against each other.
-			Set(CfgKey.NativeSettings_TimezoneKey, "1079622975");
-			Set(CfgKey.NativeSettings_TimezoneName, "(UTC+01:00) Amsterdam, Berlin, Bern, Niestetal, Rom, Stockholm");
+			// The zone of the machine's clock, the one the device runs in (cTimeZones lists it).
+			Set(CfgKey.NativeSettings_TimezoneKey, new cTimeZoneInformationEx(TimeZoneInfo.Local).Key);
+			Set(CfgKey.NativeSettings_TimezoneName, TimeZoneInfo.Local.DisplayName);
 			Set(CfgKey.NativeSettings_DaylightSaving, "true");
 			Set(CfgKey.NativeSettings_IsDaylightSavingTime, "false");
 

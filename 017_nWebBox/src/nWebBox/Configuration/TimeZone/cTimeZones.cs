@@ -64,11 +64,14 @@ namespace nWebBox.Configuration.TimeZone
         public static cTimeZoneInformationEx[] AvailableTimeZones { get { return _available; } }
 
         /// <summary>
-        /// The display names are the framework's, whatever the language.
+        /// The display names are the framework's, whatever the language. The machine's zone (the
+        /// default) is listed too where the framework's list lacks it (Etc/UTC under Mono).
         /// </summary>
         public static void LoadTimezones(string language)
         {
-            System.Collections.ObjectModel.ReadOnlyCollection<TimeZoneInfo> zones = TimeZoneInfo.GetSystemTimeZones();
+            System.Collections.Generic.List<TimeZoneInfo> zones = new System.Collections.Generic.List<TimeZoneInfo>(TimeZoneInfo.GetSystemTimeZones());
+            if (!zones.Exists(zone => zone.Id == TimeZoneInfo.Local.Id))
+                zones.Add(TimeZoneInfo.Local);
             cTimeZoneInformationEx[] available = new cTimeZoneInformationEx[zones.Count];
             for (int i = 0; i < zones.Count; i++)
                 available[i] = new cTimeZoneInformationEx(zones[i]);
