@@ -63,6 +63,7 @@ namespace Tests.PlantPages
                 Assert.Matches("id=\"SIMINV01_colon_2002_Dyn0\">[1-9][0-9.]*&nbsp;k?W<", multi);
                 Assert.Matches("\\{\"ID\":\"SIMINV01_colon_2001_Dyn0\",\"Value\":\"[1-9][0-9.]*&nbsp;k?W\"\\}", multi);
                 web.Get("/plant_devices_treefrm.htm?group=PARENT");
+                Assert.Contains("id=\"SIMINV01_colon_2001_Dyn0\"", web.Get("/plant_devices_devfrm_multi.htm?DevKey=SIMINV01&DevClass=SIMINV01&group=CLASS"));
 
                 // current values and their ajax call
                 string key1 = "SIMINV01:2001";

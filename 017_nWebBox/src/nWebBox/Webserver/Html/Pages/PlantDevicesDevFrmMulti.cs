@@ -182,7 +182,7 @@ namespace nWebBox.Webserver.Html.Pages
         /// </summary>
         private static void RefreshFilter()
         {
-            switch (cTreeDevice.GroupCriterion)
+            switch (cSession.CurrentGroupCriterion)
             {
                 case cTreeDevice.GroupCriteria.CLASS:
 
@@ -207,9 +207,8 @@ namespace nWebBox.Webserver.Html.Pages
                 default:
                     filter = PlantDevicesTreeFrm.GetChildren(cSession.CurrentDeviceKey);
                     // A leaf node has no children, so the selected device is shown as a single row
-                    // instead of an empty table. GetSingleDevice may return null here, leaving a
-                    // null entry in filter.
-                    if (filter.Length == 0)
+                    // instead of an empty table.
+                    if (filter.Length == 0 && PlantDevicesTreeFrm.GetSingleDevice(cSession.CurrentDeviceKey) != null)
                     {
                         filter = new cTreeDevice[1];
                         filter[0] = PlantDevicesTreeFrm.GetSingleDevice(cSession.CurrentDeviceKey);

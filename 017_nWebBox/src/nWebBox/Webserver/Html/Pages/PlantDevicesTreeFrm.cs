@@ -109,8 +109,7 @@ namespace nWebBox.Webserver.Html.Pages
 		}
 		public static cTreeDevice[] GetMembers(string group)
 		{
-			// Takes the grouping criterion from cTreeDevice, not from the session.
-			cTreeDevice[] members = _treeStructure.GetMembers(cTreeDevice.GroupCriterion, group);
+			cTreeDevice[] members = _treeStructure.GetMembers(Session.cSession.CurrentGroupCriterion, group);
 			Array.Sort(members);
 			return members;
 		}
