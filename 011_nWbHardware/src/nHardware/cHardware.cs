@@ -95,7 +95,8 @@ namespace nHardware
 
     /// <summary>
     /// The serial devices of the device, from the setting WEBBOX_COMDEVICES: entries
-    /// "Id=type;baudrate;port" separated by '|' (e.g. "SbeamComDev=SBEAMPB;1200;COM2").
+    /// "Id=type;baudrate;port" separated by '|' (e.g. "SbeamComDev=SBEAMPB;1200;COM2"). Without
+    /// a MODEM entry, the modem of WEBBOX_MODEM is the MODEM device (on COM1 at 115200 baud).
     /// </summary>
     class ComDevices : IComDevices
     {
@@ -109,6 +110,8 @@ namespace nHardware
                 ComDeviceId id = (ComDeviceId)Enum.Parse(typeof(ComDeviceId), idAndValues[0]);
                 devices[id] = new ComDevice(id, values[0], values[1], values[2]);
             }
+            if (devices[ComDeviceId.MODEM] == null && cHardware.GetModem() != null)
+                devices[ComDeviceId.MODEM] = new ComDevice(ComDeviceId.MODEM, cHardware.GetModem().UserInfo, "115200", "COM1");
         }
 
         public ComDevice this[ComDeviceId id] { get { return (ComDevice)devices[id]; } }
