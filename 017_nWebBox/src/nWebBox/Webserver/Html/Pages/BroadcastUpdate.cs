@@ -345,7 +345,7 @@ namespace nWebBox.Webserver.Html.Pages
       _metaTags["plant_devices_bu.FormRight"] = FormRight;
       // The upload controls are only offered when the SD card directory exists and is not locked;
       // otherwise their meta tags are emptied so the template shows nothing.
-      if (Directory.Exists("SDMMC") && !cHardware.SDCard.IsLocked())
+      if (Directory.Exists(nFileManager.cFileManager.cDirectory.GetRootPath(nFileManager.Drive.SDCARD)) && !cHardware.SDCard.IsLocked())
       {
         _metaTags["plant_devices_bu.inputBoxBUFile"] = InputBoxBuFile;
         _metaTags["plant_devices_bu.inputButtonSearchBUFile"] = InputButtonSearchBuFile;

@@ -324,7 +324,7 @@ namespace nWebBox.Webserver.Html.Pages {
                 table.Tbody.Add(row);
 
                 if ((cWebExchange.AccessLevel >= nSecurity.AccessLevels.DEVELOPER)) {
-                    if (System.IO.Directory.Exists("SDMMC") && !cHardware.SDCard.IsLocked()) {
+                    if (System.IO.Directory.Exists(cFileManager.cDirectory.GetRootPath(Drive.SDCARD)) && !cHardware.SDCard.IsLocked()) {
                         row.Clear();
                         row.Add(new cHtmlFormOpener() { Method = "post", ID = "UploadApp", EncType = "multipart/form-data" });
                         row.Add(new cHtmlTableData("td0").Add(new cHtmlText(cLanguage.t("wb_info.UploadApplication"))));
