@@ -62,6 +62,7 @@ namespace Tests.Export
                 Assert.Contains("Value=\"xml\" checked>", page);
                 Assert.Contains("<option Value=\"" + now.ToString("yyyyMM") + "\" selected>" + now.ToString("MM/yyyy") + "</option>", page);
                 Assert.Contains("Value=\"xml\">", Post(plant, web, "Averaging=5&RadioButtonFileFormat=csv&BSave=Save"));
+                Assert.Matches("<Key>Export_Data1Recorder</Key>\\s*<Value>[Tt]rue</Value>", File.ReadAllText(Path.Combine(plant.Root, "Temp", "BACKUP", "Config", "Config.xml")));
 
                 byte[] answer = plant.HttpBytes(Request(web, "DownloadMonth=" + now.ToString("yyyyMM") + "&BDownload=Download"));
                 string head = Encoding.ASCII.GetString(answer).Split(new[] { "\r\n\r\n" }, 2, StringSplitOptions.None)[0];

@@ -188,9 +188,8 @@ namespace nWebBox.Webserver.Html.Pages
                 table.AddBodyRow(2, string.Empty, new string[] { string.Format("{0}:", cLanguage.t("wb_recording.FileStorageTable.FileDownload")), string.Format("{0}&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;{1}", DownloadMonths, ButtonDownload) });
                 if (cWebExchange.AccessLevel >= nSecurity.AccessLevels.AdvancedUser)
                 {
-                    // This row is built only for AdvancedUser and up, but the save handler reads
-                    // its radio button for every level. A lower-level save posts no value and so
-                    // turns the recorder off.
+                    // This row is built only for AdvancedUser and up; the save handler reads it
+                    // only then.
                     table.AddBodyRow(2, string.Empty, new string[] { "Vendor-Service Recorder:", string.Format("{0}&nbsp;on&nbsp;&nbsp;&nbsp;&nbsp;{1}&nbsp;off", RadioButtonExternalRecorderOn, RadioButtonExternalRecorderOff) });
                 }
                 return table.ToHtmlString();
@@ -527,13 +526,17 @@ namespace nWebBox.Webserver.Html.Pages
                             cWebExchange.Recording_CsvUsage = false;
                             cWebExchange.Recording_XmlUsage = true;
                         }
-                        if (cAsp.GetPostValue("off", "RadioButtonExternalRecorder") == "on")
+                        // The recorder row is shown from AdvancedUser up, as the data reduction table.
+                        if (cWebExchange.AccessLevel >= nSecurity.AccessLevels.AdvancedUser)
                         {
-                            cWebExchange.Recording_ExternalRecorder = true;
-                        }
-                        else
-                        {
-                            cWebExchange.Recording_ExternalRecorder = false;
+                            if (cAsp.GetPostValue("off", "RadioButtonExternalRecorder") == "on")
+                            {
+                                cWebExchange.Recording_ExternalRecorder = true;
+                            }
+                            else
+                            {
+                                cWebExchange.Recording_ExternalRecorder = false;
+                            }
                         }
                         if (cAsp.GetPostValue("off", "RadioButtonBin2LogEnabled") == "on")
                         {
