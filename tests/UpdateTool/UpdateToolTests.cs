@@ -21,8 +21,8 @@ namespace Tests.UpdateTool
     {
         /// <summary>
         /// J21: a wrong password is refused and the WebBox keeps running; the installer password
-        /// opens the secure port of SUSy: the WebBox writes WbSUSy.exe.config (mode SUSY), ends, and
-        /// WbSUSy runs in its place.
+        /// opens the secure port of SUSy: the WebBox (started in its terminal, as the README does)
+        /// writes WbSUSy.exe.config (mode SUSY), ends, and WbSUSy answers the tool in its place.
         /// </summary>
         [Fact]
         public void InstallerPasswordOpensTheSecurePortAndTheWebBoxHandsOverToWbSUSy()
@@ -30,23 +30,20 @@ namespace Tests.UpdateTool
             string bin = Plant.CopyOfBin(), config = Path.Combine(bin, "WbSUSy.exe.config");
             using (Plant plant = new Plant(1, "Security_InstallerPassword", "sesame")) {
                 NetworkPair net = plant.Network;
-                Process webBox = net.Start(net.WebBox, plant.Root, "sh -c \"exec mono " + Path.Combine(bin, "nWebBox.exe") + " > webbox.log 2>&1\"");
-                for (int i = 0; i < 30 && plant.Rpc("GetPlantOverview", null) == null; i++)
-                    Thread.Sleep(1000);
+                // WbSUSy answers GET_DEVICE to 255.255.255.255: that needs a route.
+                NetworkPair.Ip("-n " + net.WebBox + " route add default dev wbm");
+                Assert.True(plant.StartWebBox(bin));
 
                 Assert.Contains("refused WRONG_PWD", Tool(net, bin, "10.77.0.1", "wrong"));
                 Assert.NotNull(plant.Rpc("GetPlantOverview", null));
                 Assert.Contains("value=\"EXTERNAL_MEMORY\"", File.ReadAllText(config));
 
                 Assert.Contains("open\nexit 0", Tool(net, bin, "10.77.0.1", "sesame"));
-                Assert.True(webBox.WaitForExit(90000));
+                Assert.True(plant.WebBoxEnded(90000));
                 string written = File.ReadAllText(config);
                 Assert.Contains("<add key=\"updateMode\" value=\"SUSY\" />", written);
                 Assert.Contains("<add key=\"installerPwd\" value=\"sesame\" />", written);
-                bool wbSUSy = false;
-                for (int i = 0; i < 30 && !wbSUSy; i++, Thread.Sleep(1000))
-                    wbSUSy = Runs(net.WebBox, "WbSUSy.exe");
-                Assert.True(wbSUSy);
+                Assert.Contains("open\nexit 0", Tool(net, bin, "10.77.0.1", "sesame"));
             }
         }
 
@@ -88,19 +85,6 @@ namespace Tests.UpdateTool
                 tool.WaitForExit();
                 return output.Replace("\r", "") + "exit " + tool.ExitCode;
             }
-        }
-
-        static bool Runs(string ns, string program)
-        {
-            using (Process pids = Process.Start(new ProcessStartInfo("ip", "netns pids " + ns) { UseShellExecute = false, RedirectStandardOutput = true }))
-                foreach (string pid in pids.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
-                    try {
-                        if (File.ReadAllText("/proc/" + pid + "/cmdline").Contains(program))
-                            return true;
-                    }
-                    catch (IOException) {
-                    }
-            return false;
         }
 
         /// <summary>

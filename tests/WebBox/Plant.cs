@@ -132,11 +132,11 @@ namespace Tests.WebBox
 
         /// <summary>
         /// Starts the WebBox (with the Device settings); true once it answers JSON-RPC (its
-        /// communication is up, the rest of the start follows within a moment).
+        /// communication is up, the rest of the start follows within a moment); from bin/ or the given copy of it.
         /// </summary>
-        public bool StartWebBox()
+        public bool StartWebBox(string bin = null)
         {
-            webBox = net.Start(net.WebBox, Root, "env " + Device + " script -qfec \"exec mono " + Path.Combine(Program.Bin, "nWebBox.exe") + "\" /dev/null");
+            webBox = net.Start(net.WebBox, Root, "env " + Device + " script -qfec \"exec mono " + Path.Combine(bin ?? Program.Bin, "nWebBox.exe") + "\" /dev/null");
             webBox.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
             webBox.BeginOutputReadLine();
             for (int i = 0; i < 30 && !webBox.HasExited; i++)

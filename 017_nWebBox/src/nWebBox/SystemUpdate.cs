@@ -72,10 +72,12 @@ namespace nWebBox
 			cEventLog.Installer.Information("WebBox", "SYSUPD", "SystemUpdate", evt.FREE_MESSAGE, "Switch to update mode " + mode);
 
 			// The program ends after the shut-down (MainClass.Main); as the device boots into WbSUSy
-			// then, WbSUSy starts as the WebBox's process ends.
+			// then, WbSUSy starts as the WebBox's process ends; on this machine in a session of its own
+			// (setsid), so that it outlives the terminal the WebBox ran in.
 			AppDomain.CurrentDomain.ProcessExit += delegate
 			{
-				ProcessStartInfo wbSUSy = new ProcessStartInfo(cHardware.GetCurrentDir() + "/WbSUSy.exe");
+				string program = cHardware.GetCurrentDir() + "/WbSUSy.exe";
+				ProcessStartInfo wbSUSy = cHardware.IsWebBox ? new ProcessStartInfo(program) : new ProcessStartInfo("setsid", "mono \"" + program + "\"");
 				wbSUSy.UseShellExecute = false;
 				Process.Start(wbSUSy);
 			};
