@@ -21,18 +21,21 @@ namespace Tests.WbSUSy
             Assert.Equal(new[] { "OS_2.00.0.zip", "PACKET.zip", "APP_test.zip" }, File.ReadAllLines(ok + "/IPSM/Install.log").Select(l => l.Split(' ')[0]));
             string events = Program.PublicEvents(ok);
             Assert.Contains("Update done.", events);
+            File.Delete(ok + "/SDMMC/UPDATE/PACKET.UPD");
+            Assert.Contains("PACKET2.zip", File.ReadAllText(Update("<RequiredSW>1.00.0</RequiredSW>", ok, "PACKET2") + "/IPSM/Install.log"));   // J5: a second packet after the first
 
             Assert.False(File.Exists(unmet + "/IPSM/Install.log") || File.Exists(empty + "/IPSM/Install.log"));   // nothing installed
             Assert.Contains("<MessageCode>10008</MessageCode>", Program.PublicEvents(unmet));
         }
 
         /// <summary>
-        /// Runs WbSUSy (its shipped config: EXTERNAL_MEMORY) on a new root whose SD card holds in
-        /// \UPDATE a packet with the given requirement, or nothing (null).
+        /// Runs WbSUSy (its shipped config: EXTERNAL_MEMORY) on a new root (or the given one) whose SD
+        /// card holds in \UPDATE a packet with the given requirement, or nothing (null).
         /// </summary>
-        static string Update(string requirement)
+        static string Update(string requirement, string root = null, string name = "PACKET")
         {
-            string root = Program.NewRoot(), dir = Directory.CreateDirectory(root + "/packet").FullName + "/";
+            root = root ?? Program.NewRoot();
+            string dir = Directory.CreateDirectory(root + "/packet").FullName + "/";
             Directory.CreateDirectory(root + "/SDMMC/UPDATE");
             if (requirement != null) {
                 File.WriteAllText(dir + "nk.bin", "NK-IMAGE");
@@ -43,7 +46,7 @@ namespace Tests.WbSUSy
                 cFileZip.PutFilesToZip(new[] { dir + "Update.exe" }, dir + "APP_test.zip");
                 cFileZip.PutFilesToZip(new[] { dir + "Requirements.xml", dir + "OS_2.00.0.zip", dir + "APP_test.zip" }, dir + "packet.zip");
                 // .upd: header, length of the (empty) packet name, the zip
-                File.WriteAllBytes(root + "/SDMMC/UPDATE/PACKET.UPD", new UpdateFileHeader(10000000).ToByteArray().Concat(new byte[2]).Concat(File.ReadAllBytes(dir + "packet.zip")).ToArray());
+                File.WriteAllBytes(root + "/SDMMC/UPDATE/" + name + ".UPD", new UpdateFileHeader(10000000).ToByteArray().Concat(new byte[2]).Concat(File.ReadAllBytes(dir + "packet.zip")).ToArray());
             }
             Program.Run(root, "WbSUSy.exe", "");
             return root;

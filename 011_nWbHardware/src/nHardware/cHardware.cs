@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Net;
 
 using nWbHardware.Flash;
@@ -88,9 +89,16 @@ namespace nHardware
         }
 
         /// <summary>
-        /// Restarts the device; here the program ends.
+        /// Restarts the device; here the program ends. The reset empties the device's TEMP drive (a
+        /// RAM drive); here that is a folder that outlives the reset, so the update packets WbSUSy
+        /// unwrapped into it (*.zip) are deleted, and the next update finds only its own.
         /// </summary>
-        public static void Reset() { Environment.Exit(0); }
+        public static void Reset()
+        {
+            foreach (string packet in Directory.Exists(RootPath + "/Temp") ? Directory.GetFiles(RootPath + "/Temp", "*.zip") : new string[0])
+                File.Delete(packet);
+            Environment.Exit(0);
+        }
     }
 
     /// <summary>
