@@ -52,6 +52,9 @@ namespace Tests.Mlc
                                 Rpc("GetProcessDataChannels", "{\"device\":\"0080:77359401\"}"));
                 Assert.Matches("\"meta\":\"Fac\",[^}]*\"value\":\"49.99\".*\"key\":\"0080:77359401\".*\"meta\":\"Fac\",[^}]*\"value\":\"49.98\".*\"key\":\"0080:77359402\"",
                                Rpc("GetProcessData", "{\"devices\":[{\"key\":\"0080:77359401\",\"channels\":[\"Fac\"]},{\"key\":\"0080:77359402\",\"channels\":[\"Fac\"]}]}"));
+                string one = Rpc("GetProcessData", "{\"devices\":[{\"key\":\"0080:77359402\",\"channels\":[\"E-Total\"]}]}", "8");
+                Assert.Matches("\"meta\":\"E-Total\".*\"key\":\"0080:77359402\".*\"id\":\"8\"", one);
+                Assert.DoesNotContain("0080:77359401", one);
 
                 Assert.Contains("{\"error\":\"Unknown proc!\"", Rpc("GetWeather", null));
                 Assert.Contains("{\"error\":\"Version is not supported\"", MlcPlant.Get("/rpc?RPC=" + Uri.EscapeDataString(
@@ -83,9 +86,9 @@ namespace Tests.Mlc
             }
         }
 
-        static string Rpc(string proc, string param)
+        static string Rpc(string proc, string param, string id = "7")
         {
-            return MlcPlant.Get("/rpc?RPC=" + Uri.EscapeDataString("{\"version\":\"1.0\",\"proc\":\"" + proc + "\",\"id\":\"7\",\"format\":\"JSON\"" +
+            return MlcPlant.Get("/rpc?RPC=" + Uri.EscapeDataString("{\"version\":\"1.0\",\"proc\":\"" + proc + "\",\"id\":\"" + id + "\",\"format\":\"JSON\"" +
                                                                    (param == null ? "" : ",\"param\":" + param) + "}"));
         }
     }

@@ -305,16 +305,14 @@ namespace RENMENO.Mlc.Interfaces.Rpc
 		
 	    private static string GetProcessData(string id, JsonGetProcessDataDevice[] devices)
 	    {
-			// Within the ten second window a matching request gets the cached body unchanged,
-			// including the id of the request that filled the cache.
+			// Within the ten second window a matching request gets the cached body with its own id.
 			if(_lastGetProcessDataResponse != null && !RpcUtils.OdbCanBeAccessed(_lastGetProcessDataRequestTime, OdbAccessTimeSpan))
 			{
-				bool match = true;
+				bool match = devices.Length == _lastGetProcessDataResponse.result.devices.Length;
 
 				// The cache is reused only when the same device keys appear in the same order with
-				// equal channel lists; a different device count leaves match true and skips the
-				// comparison.
-				if(devices.Length == _lastGetProcessDataResponse.result.devices.Length)
+				// equal channel lists.
+				if(match)
 				{
 					for(int i = 0; i < devices.Length; i++)
 					{
@@ -342,6 +340,7 @@ namespace RENMENO.Mlc.Interfaces.Rpc
 
 				if(match)
 				{
+					_lastGetProcessDataResponse.id = id;
 					return JsonMapper.ToJson(_lastGetProcessDataResponse);
 				}
 			}
