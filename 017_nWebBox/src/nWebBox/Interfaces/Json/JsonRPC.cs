@@ -1114,8 +1114,11 @@ namespace nWebBox.Interfaces.Json
 					throw new ApplicationException("SetBin: Wrong data size.");
 				}
 
-				_dataBase.SetBinData(jsDeviceKey.Content, index, (int) jsStart.Value, 
-					(int) jsSize.Value, data);
+				if(!_dataBase.SetBinData(jsDeviceKey.Content, index, (int) jsStart.Value, 
+					(int) jsSize.Value, data))
+				{
+					throw new ApplicationException("SetBin: busy");
+				}
 				cDataBase.ClearBinDB(index);
 
 				Json_Object jo2= new Json_Object();
