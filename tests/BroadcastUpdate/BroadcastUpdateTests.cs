@@ -26,6 +26,14 @@ namespace Tests.BroadcastUpdate
             using (Plant plant = new Plant(2)) {
                 plant.StartInverters("2001", "2002");
                 Assert.True(plant.StartWebBox(), plant.Output);
+                web = new Browser(plant);
+                web.Get("/home.htm");
+                web.Post("/login", "Password=renmeno&ButtonLogin=Login");
+                // The telegrams wait for the bus between the master's requests, which follow one
+                // another until the plant is detected: the update is queued on a detected plant.
+                string log = "";
+                for (int i = 0; i < 60 && !((log = web.Get("/wb_eventlog.htm")).Contains("SIMINV01:2001 is online") && log.Contains("SIMINV01:2002 is online")); i++)
+                    Thread.Sleep(1000);
                 string bu = Path.Combine(plant.Root, "SDMMC", "BU"), upload = Path.Combine(plant.Root, "upload");
                 Directory.CreateDirectory(bu);
                 Directory.CreateDirectory(upload);
@@ -37,9 +45,6 @@ namespace Tests.BroadcastUpdate
                 File.WriteAllText(Path.Combine(upload, "inverter.bu!"), "<Updates version=\"2.0\">" + Update("SIMINV01", 128, "inverter.up2", "1.2", 3, start) + "</Updates>");
                 File.WriteAllText(Path.Combine(bu, "other.bu!"), "<Updates version=\"2.0\">" + Update("OTHER", 129, "other.up2", "1.3", 20, start) + "</Updates>");
                 new FastZip().CreateZip(Path.Combine(plant.Root, "inverter.zip"), upload, false, @"\.(bu!|up2)$");
-                web = new Browser(plant);
-                web.Get("/home.htm");
-                web.Post("/login", "Password=renmeno&ButtonLogin=Login");
 
                 Assert.Equal(new[] { "OTHER|1.3|HIGH" }, Rows(Page("BCheckBU=x"), "PendUpds").Select(r => string.Join("|", r.Take(3))));
                 Upload(plant, "inverter.zip", File.ReadAllBytes(Path.Combine(plant.Root, "inverter.zip")));
