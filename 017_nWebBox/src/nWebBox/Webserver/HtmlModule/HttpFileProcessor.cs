@@ -456,7 +456,7 @@ namespace nWebBox.Webserver.HtmlModule
                                     string strLog = string.Format("starting manual update with '{0}", filename);
                                     cEventLog.Add(cEventLog.EvType.DEBUG_EV, cEventLog.AccessLevel.USER_PLUS_3, "DEBUG", "WebBox", "Webserver", evt.TestEvent, strLog);
 
-                                    filename = String.Format("{0}\\Update\\{1}", cFileManager.cDirectory.GetRootPath(Drive.SDMMC_CARD), filename);
+                                    filename = cFileManager.cDirectory.GetFullPath(Drive.SDMMC_CARD, "Update\\" + filename);
 
                                     System.IO.Directory.CreateDirectory(cFileManager.cDirectory.GetFullPath(Drive.SDMMC_CARD, "Update"));
 

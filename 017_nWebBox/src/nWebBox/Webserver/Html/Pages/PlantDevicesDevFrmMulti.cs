@@ -208,10 +208,11 @@ namespace nWebBox.Webserver.Html.Pages
                     filter = PlantDevicesTreeFrm.GetChildren(cSession.CurrentDeviceKey);
                     // A leaf node has no children, so the selected device is shown as a single row
                     // instead of an empty table.
-                    if (filter.Length == 0 && PlantDevicesTreeFrm.GetSingleDevice(cSession.CurrentDeviceKey) != null)
+                    cTreeDevice single = filter.Length == 0 ? PlantDevicesTreeFrm.GetSingleDevice(cSession.CurrentDeviceKey) : null;
+                    if (single != null)
                     {
                         filter = new cTreeDevice[1];
-                        filter[0] = PlantDevicesTreeFrm.GetSingleDevice(cSession.CurrentDeviceKey);
+                        filter[0] = single;
                     }
 
                     break;
