@@ -50,6 +50,7 @@ namespace Tests.Mlc
                                 Rpc("GetDevices", null));
                 Assert.Contains("{\"0080:77359401\":[\"Upv-Ist\",\"Fac\",\"Pac\",\"h-Total\",\"E-Total\"]}",
                                 Rpc("GetProcessDataChannels", "{\"device\":\"0080:77359401\"}"));
+                Assert.Contains("\"id\":\"9\"", Rpc("GetProcessDataChannels", "{\"device\":\"0080:77359401\"}", "9"));
                 Assert.Matches("\"meta\":\"Fac\",[^}]*\"value\":\"49.99\".*\"key\":\"0080:77359401\".*\"meta\":\"Fac\",[^}]*\"value\":\"49.98\".*\"key\":\"0080:77359402\"",
                                Rpc("GetProcessData", "{\"devices\":[{\"key\":\"0080:77359401\",\"channels\":[\"Fac\"]},{\"key\":\"0080:77359402\",\"channels\":[\"Fac\"]}]}"));
                 string one = Rpc("GetProcessData", "{\"devices\":[{\"key\":\"0080:77359402\",\"channels\":[\"E-Total\"]}]}", "8");

@@ -396,6 +396,7 @@ namespace RENMENO.Mlc.Interfaces.Rpc
 			{
 				if(!RpcUtils.OdbCanBeAccessed(LastGetProcessDataChannelsRequestTimes[device], OdbAccessTimeSpan))
 				{
+					LastGetProcessDataChannelsResponses[device].id = id;
 					return JsonMapper.ToJson(LastGetProcessDataChannelsResponses[device]);
 				}
 
