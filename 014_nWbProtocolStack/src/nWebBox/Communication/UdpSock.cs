@@ -25,7 +25,6 @@ namespace nWebBox.Communication
 		private IPAddress		ipAddress = IPAddress.None; // not specified any input
 		private UdpClient		client;
 		private Thread			recvThread;
-		private IPEndPoint		remoteEndPoint;
 		private bool			isOpen=false;
 		private int				recvPort=0,sendPort=0;
 		private int				iLastRx = Environment.TickCount;
@@ -97,8 +96,8 @@ namespace nWebBox.Communication
 					}
 					client.EnableBroadcast = true;
 					
-					recvThread = new Thread(new ThreadStart(ReceiveThread));
-					recvThread.Start();
+					recvThread = new Thread(new ParameterizedThreadStart(ReceiveThread));
+					recvThread.Start(client);
 				}
 				stopped = false;
 				isOpen = true;
@@ -171,24 +170,25 @@ namespace nWebBox.Communication
 		}
 
 
-		private void ReceiveThread()
+		// A receive thread serves only the socket it was started for: it ends when that socket is
+		// closed or replaced by ChangeConfig.
+		private void ReceiveThread(object socket)
 		{
 			try
 			{
-				remoteEndPoint = new IPEndPoint(IPAddress.Any, recvPort);
 				blThreadRun = true;
-				while (blThreadRun)
+				while (blThreadRun && socket == client)
 				{
           try
           {
             if (!stopped)
             {
               byte[] data = null;
+              IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, recvPort);
 
-              lock (client)
+              lock (socket)
               {
-                remoteEndPoint = new IPEndPoint(IPAddress.Any, recvPort);
-                data = client.Receive(ref remoteEndPoint);
+                data = ((UdpClient)socket).Receive(ref remoteEndPoint);
                 remoteEndPoint.Address.Address &= 0xffffffff;
               }
 
