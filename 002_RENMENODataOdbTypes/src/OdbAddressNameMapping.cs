@@ -203,14 +203,17 @@ namespace RENMENO.Data.Odb.Types
             OdbAddress odbAddress = new OdbAddress((ushort)(objectOffset & OdbAddressNameMapping.ObjectOffsetFilter), lri);
             // First mapping wins in both directions: a repeated address keeps its old name and a
             // repeated name keeps its old address.
-            if (!_lriMapTable.ContainsKey(odbAddress))
+            lock (_syncRoot)
             {
-                _lriMapTable.Add(odbAddress, name);
-            }
-            // A null name throws here, from the Dictionary key check.
-            if (!_nameMapTable.ContainsKey(name))
-            {
-                _nameMapTable.Add(name, odbAddress);
+                if (!_lriMapTable.ContainsKey(odbAddress))
+                {
+                    _lriMapTable.Add(odbAddress, name);
+                }
+                // A null name throws here, from the Dictionary key check.
+                if (!_nameMapTable.ContainsKey(name))
+                {
+                    _nameMapTable.Add(name, odbAddress);
+                }
             }
 
             // Always returns OK, even when both entries already existed.
@@ -303,7 +306,10 @@ namespace RENMENO.Data.Odb.Types
         /// <returns>true if name is stored</returns>
         public bool ExistsName(string name)
         {
-            return this._nameMapTable.ContainsKey(name);
+            lock (_syncRoot)
+            {
+                return this._nameMapTable.ContainsKey(name);
+            }
 
         }
 
@@ -316,7 +322,10 @@ namespace RENMENO.Data.Odb.Types
         public bool ExistsOdbAddress(ushort objectOffset, uint lri)
         {
             OdbAddress odbAddrress = new OdbAddress((ushort)(objectOffset & OdbAddressNameMapping.ObjectOffsetFilter), lri);
-            return this._lriMapTable.ContainsKey(odbAddrress);
+            lock (_syncRoot)
+            {
+                return this._lriMapTable.ContainsKey(odbAddrress);
+            }
         }
 
         /// <summary>
@@ -333,7 +342,12 @@ namespace RENMENO.Data.Odb.Types
             OdbAddress odbAddr = new OdbAddress((ushort)(objectOffset & OdbAddressNameMapping.ObjectOffsetFilter), lri);
             result = LriMapResult.Error;
 
-            if (this._lriMapTable.TryGetValue(odbAddr, out name))
+            bool found;
+            lock (_syncRoot)
+            {
+                found = this._lriMapTable.TryGetValue(odbAddr, out name);
+            }
+            if (found)
             {
                 result = LriMapResult.OK;
             }
@@ -358,7 +372,12 @@ namespace RENMENO.Data.Odb.Types
             LriMapResult result = LriMapResult.Error;
             OdbAddress odbAddr;
             
-            if (this._nameMapTable.TryGetValue(name, out odbAddr))
+            bool found;
+            lock (_syncRoot)
+            {
+                found = this._nameMapTable.TryGetValue(name, out odbAddr);
+            }
+            if (found)
             {
                 // Returns the masked offset that was stored, which can differ from the one passed
                 // to AddMapping.
