@@ -224,9 +224,10 @@ namespace RENMENO.Data.Odb.Types
 		/// <returns>0 if success, less than 0 otherwise</returns>
 		public Int16 EndUpdate()
 		{
+			Int16 ret = this._Write(this._recStartIdx, this._recEndIdx);
 			this._lockMode = LockMode.NONE;
 
-			return this._Write(this._recStartIdx, this._recEndIdx);
+			return ret;
 		}
 
 		/// <summary>
@@ -555,7 +556,7 @@ namespace RENMENO.Data.Odb.Types
 				break;
 			}
 			
-			for (UInt32 i = this._recAbsStartIdx; i <= this._recAbsEndIdx; i++)
+			for (UInt32 i = this._recAbsStartIdx; i <= this._recAbsEndIdx && pos < recBuff.Length; i++)
 			{
 				// Saves the record's start offset so the list index can be taken from its first
 				// bytes after Deserialize has moved pos forward.
@@ -602,12 +603,12 @@ namespace RENMENO.Data.Odb.Types
 					}
 					else
 					{
-						due++;
-						// Records of an index already present go to slot due+1 onward. An index
-						// that comes back after another index restarts at slot 1 and overwrites
+						// Records of an index already present go to slot due onward. An index
+						// that comes back after another index restarts at slot 0 and overwrites
 						// earlier entries.
 						this._sibling[ldx].Set(due, record);
 					}
+					due++;
 				}
 			}
 
@@ -654,6 +655,7 @@ namespace RENMENO.Data.Odb.Types
 					// no entry adds nothing.
 					len = len + (UInt32)(records.Length * records[0].Size());
 				}
+				if (i == endIndex) break;
 			}
 
 			byte[] recbuff = new byte[len];
@@ -672,6 +674,7 @@ namespace RENMENO.Data.Odb.Types
 					// written span.
 					asubIdx = asubIdx + 1;
 				}
+				if (i == endIndex) break;
 			}
 
 			// adjust endIndex
