@@ -17,8 +17,12 @@ namespace RENMENO.Data.Odb.Types
         public void Add(OdbRecord record)
         {
             // Uses the current count as the next key. If keys were added out of order through Set,
-            // this key may already exist, and that record is replaced rather than appended.
+            // this key may already exist, so the next free key after it is used instead.
             UInt32 index = (UInt32)this._records.Count;
+            while (this._records.ContainsKey(index))
+            {
+                index++;
+            }
 
             if (!this._records.ContainsKey(index))
             {
@@ -56,9 +60,13 @@ namespace RENMENO.Data.Odb.Types
         {
             OdbRecord[] records = new OdbRecord[this._records.Count];
 
-            // Values come in the dictionary's enumeration order, which is not guaranteed to be key
-            // order. Writers serialize records in this order.
-            this._records.Values.CopyTo(records, 0);
+            // Values are returned in ascending key order. Writers serialize records in this order.
+            List<UInt32> keys = new List<UInt32>(this._records.Keys);
+            keys.Sort();
+            for (int i = 0; i < keys.Count; i++)
+            {
+                records[i] = this._records[keys[i]];
+            }
 
             return records;
         }
