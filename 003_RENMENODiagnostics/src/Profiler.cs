@@ -32,9 +32,9 @@ namespace RENMENO.Diagnostics {
             {
                 Monitor.Enter(_marks);
                 try {
+                    _textBuilder.Remove(0, _textBuilder.Length);
                     foreach (var mark in _marks) {
-                        // Appends to the shared builder without clearing it, so calling this twice
-                        // repeats every line; Reset is what empties it.
+                        // Rebuilds the shared builder from the current marks on every call.
                         _textBuilder.Append(string.Format("\r\n {0}\t{1}", mark.Value, GetIndentionString(mark.Value.Name.Length)));
                     }
                 }
@@ -99,11 +99,12 @@ namespace RENMENO.Diagnostics {
 
         [System.Diagnostics.Conditional("PROFILING")]
         public void SetEndMark(string name) {
-            // An end without a matching SetMark is ignored. Reads and writes _marks without taking
-            // the lock.
-            if (_marks.ContainsKey(name)) {
-                _marks[name].TimeStampEnd = DateTime.Now;
-                Logging.WriteLine(_marks[name].ToString());
+            // An end without a matching SetMark is ignored.
+            lock (_marks) {
+                if (_marks.ContainsKey(name)) {
+                    _marks[name].TimeStampEnd = DateTime.Now;
+                    Logging.WriteLine(_marks[name].ToString());
+                }
             }
         }
 
@@ -111,7 +112,9 @@ namespace RENMENO.Diagnostics {
         public void SetMark(string name) {
             var mark = new Mark(name, DateTime.Now);
             // Reusing a name replaces the earlier mark, discarding its start time.
-            _marks[name] = mark;
+            lock (_marks) {
+                _marks[name] = mark;
+            }
         }
 
 
