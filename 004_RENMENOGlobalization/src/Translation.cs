@@ -34,11 +34,15 @@ namespace RENMENO.Globalization
         /// </summary>
         ~Translation()
         {
-            foreach (FileInfo catalog in _catalog)
+            lock (_instances)
             {
-                if(_instances.ContainsKey(catalog.Name))
+                foreach (FileInfo catalog in _catalog)
                 {
-                    _instances.Remove(catalog.Name);
+                    Translation registered;
+                    if(_instances.TryGetValue(catalog.Name, out registered) && ReferenceEquals(registered, this))
+                    {
+                        _instances.Remove(catalog.Name);
+                    }
                 }
             }
         }
@@ -49,9 +53,12 @@ namespace RENMENO.Globalization
         /// </summary>
         public static void UpdateDictionaries()
         {
-            foreach (KeyValuePair<string, Translation> instance in _instances)
+            lock (_instances)
             {
-                instance.Value.LoadDictionary();
+                foreach (KeyValuePair<string, Translation> instance in _instances)
+                {
+                    instance.Value.LoadDictionary();
+                }
             }
         }
 
@@ -67,7 +74,10 @@ namespace RENMENO.Globalization
             // file leaves it out of the registry, and a parse error propagates to the caller.
             if (LoadDictionary())
             {
-                _instances[_catalog[_catalog.Count - 1].Name] = this;
+                lock (_instances)
+                {
+                    _instances[_catalog[_catalog.Count - 1].Name] = this;
+                }
             }
         }
 
@@ -145,11 +155,14 @@ namespace RENMENO.Globalization
                         }
                         // A catalog with no Item elements leaves Items null, so this loop throws
                         // and the error is logged and rethrown.
-                        for (int i = 0; i < catalog.Items.Count; i++)
+                        lock (_dictionary)
                         {
-                            // Writes happen without the lock Translate takes, so reloading while
-                            // another thread translates is not synchronized.
-                            _dictionary[catalog.Items[i].Meta] = catalog.Items[i].Text;
+                            for (int i = 0; i < catalog.Items.Count; i++)
+                            {
+                                // Writes take the same lock as Translate, so reloading while
+                                // another thread translates is synchronized.
+                                _dictionary[catalog.Items[i].Meta] = catalog.Items[i].Text;
+                            }
                         }
                     }
                 }
