@@ -95,19 +95,27 @@ namespace RENMENO.Mlc.Interfaces.Matrix
             _timeOutThread = new Thread(RefreshTimeoutSignal);
             _timeOutThread.Start();
 
-            switch (consumer)
+            try
             {
-                case Consumer.Public:
-            _port = 34266;
-            _socket.Bind(new IPEndPoint(IPAddress.Any, _port));
-                    WaitForReceive(OnPublicReceive);
-                    break;
-                case Consumer.RENMENO:
-                    _port = 502;
-                    _socket.Bind(new IPEndPoint(IPAddress.Any, _port));
-                    WaitForReceive(OnRenmenoReceive);
-                    break;
-            }            
+                switch (consumer)
+                {
+                    case Consumer.Public:
+                        _port = 34266;
+                        _socket.Bind(new IPEndPoint(IPAddress.Any, _port));
+                        WaitForReceive(OnPublicReceive);
+                        break;
+                    case Consumer.RENMENO:
+                        _port = 502;
+                        _socket.Bind(new IPEndPoint(IPAddress.Any, _port));
+                        WaitForReceive(OnRenmenoReceive);
+                        break;
+                }
+            }
+            catch
+            {
+                Close();
+                throw;
+            }
         }
 
         internal void Close()
