@@ -130,7 +130,11 @@ namespace RENMENO.Mlc.Web
             {
                 string result = string.Empty;
 
-                part[0] = byte.Parse(queryString.Substring(begin + 1, 2), NumberStyles.HexNumber);
+                if (!TryParseEscape(queryString, begin + 1, out part[0]))
+                {
+                    begin = queryString.IndexOf("%", begin + 1);
+                    continue;
+                }
 
                 if ((part[0] >= 0xC0 && part[0] <= 0xC1) || // 1100 000x 
                     (part[0] >= 0xF5 && part[0] <= 0xF7) || // 1111 01xx
@@ -150,23 +154,38 @@ namespace RENMENO.Mlc.Web
                 }
                 else if ((part[0] & 0xF0) == 0xF0 && (part[0] | 0xF7) == 0xF7) // 1111 0xxx
                 {
-                    part[1] = byte.Parse(queryString.Substring(begin + 4, 2), NumberStyles.HexNumber);
-                    part[2] = byte.Parse(queryString.Substring(begin + 7, 2), NumberStyles.HexNumber);
-                    part[3] = byte.Parse(queryString.Substring(begin + 10, 2), NumberStyles.HexNumber);
+                    if (!TryParseEscape(queryString, begin + 4, out part[1]) ||
+                        !TryParseEscape(queryString, begin + 7, out part[2]) ||
+                        !TryParseEscape(queryString, begin + 10, out part[3]))
+                    {
+                        queryString = queryString.Remove(begin, 3);
+                        begin = queryString.IndexOf("%", begin);
+                        continue;
+                    }
                     result = Encoding.UTF8.GetString(part, 0, 4);
 
                     queryString = queryString.Remove(begin, 12);
                 }
                 else if ((part[0] & 0xE0) == 0xE0 && (part[0] | 0xEF) == 0xEF) // 1110 xxxx
                 {
-                    part[1] = byte.Parse(queryString.Substring(begin + 4, 2), NumberStyles.HexNumber);
-                    part[2] = byte.Parse(queryString.Substring(begin + 7, 2), NumberStyles.HexNumber);
+                    if (!TryParseEscape(queryString, begin + 4, out part[1]) ||
+                        !TryParseEscape(queryString, begin + 7, out part[2]))
+                    {
+                        queryString = queryString.Remove(begin, 3);
+                        begin = queryString.IndexOf("%", begin);
+                        continue;
+                    }
                     result = Encoding.UTF8.GetString(part, 0, 3);
                     queryString = queryString.Remove(begin, 9);
                 }
                 else if ((part[0] & 0xC0) == 0xC0 && (part[0] | 0xDF) == 0xDF) // 110x xxxx
                 {
-                    part[1] = byte.Parse(queryString.Substring(begin + 4, 2), NumberStyles.HexNumber);
+                    if (!TryParseEscape(queryString, begin + 4, out part[1]))
+                    {
+                        queryString = queryString.Remove(begin, 3);
+                        begin = queryString.IndexOf("%", begin);
+                        continue;
+                    }
                     result = Encoding.UTF8.GetString(part, 0, 2);
                     queryString = queryString.Remove(begin, 6);
                 }
@@ -179,6 +198,13 @@ namespace RENMENO.Mlc.Web
                 queryString = queryString.Insert(begin, result);
                 begin = queryString.IndexOf("%", begin + 1);
             }
+        }
+
+        private static bool TryParseEscape(string text, int index, out byte value)
+        {
+            value = 0;
+            return index > 0 && index + 2 <= text.Length && text[index - 1] == '%' &&
+                   byte.TryParse(text.Substring(index, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value);
         }
     }
 }
