@@ -253,7 +253,7 @@ namespace RENMENO.Mlc.Web
                     }
                 }
 
-                if (resourceArgs.QueryItems.ContainsKey(SaveButton))
+                if (resourceArgs.QueryItems.ContainsKey(SaveButton) && _session.Valid)
                 {
                     var redirect = GetRedirectString(resourceArgs);
                     if (redirect != null)
@@ -539,9 +539,15 @@ namespace RENMENO.Mlc.Web
                 }
             }
 
-            _accessHandler.SetParameter(new DeviceAddress(queryItems["__deviceKey"]), items.ToArray());
-            _accessHandler.SetParameter(new DeviceAddress(queryItems["__deviceKey"]), countrySettingItems.ToArray());
-            _accessHandler.ForceWrite = false;
+            try
+            {
+                _accessHandler.SetParameter(new DeviceAddress(queryItems["__deviceKey"]), items.ToArray());
+                _accessHandler.SetParameter(new DeviceAddress(queryItems["__deviceKey"]), countrySettingItems.ToArray());
+            }
+            finally
+            {
+                _accessHandler.ForceWrite = false;
+            }
         }
 
         private void ReturnRedirect(ResourceArgs resourceArgs, HttpProcessorWebRequest httpReq, string newIp)
