@@ -131,7 +131,7 @@ namespace RENMENO.Net.IPC
 			}
 			set
 			{
-				if( _data.Length < value.Length + HeaderLength )
+				if( _data.Length != value.Length + HeaderLength )
 				{
 					byte[] data = new byte[value.Length + HeaderLength];
 					Array.Copy( _data, 0, data, 0, HeaderLength );
