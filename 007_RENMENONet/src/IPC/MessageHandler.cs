@@ -278,7 +278,11 @@ namespace RENMENO.Net.IPC
                         bool pending = true;
                         while (pending)
                         {
-                            _responseReceived.WaitOne();
+                            if (!_responseReceived.WaitOne(TimeSpan.FromSeconds(ResponseTimeout), false))
+                            {
+                                InfoMsg("WARNING: No response received ({0})!\n", cmd);
+                                break;
+                            }
                             lock (_response)
                             {
                                 // is this the expected response?
@@ -362,7 +366,15 @@ namespace RENMENO.Net.IPC
                 // select
                 if (readSockets.Count != 0)
                 {
-                    Socket.Select(readSockets, null, null, SelectTimeout);
+                    try
+                    {
+                        Socket.Select(readSockets, null, null, SelectTimeout);
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // a socket was closed meanwhile, rebuild the list
+                        continue;
+                    }
                 }
                 else Thread.Sleep(20);
 
@@ -502,13 +514,19 @@ namespace RENMENO.Net.IPC
                 byte[] buffer = message.RawMessage;
 
                 pos = 0;
-                while (pos < msgSize)
+                try
                 {
-                    int cnt = socket.Receive(buffer, preamble.Length + pos, msgSize - pos, SocketFlags.None);
-                    // connection lost?
-                    if (cnt == 0) break;
+                    while (pos < msgSize)
+                    {
+                        int cnt = socket.Receive(buffer, preamble.Length + pos, msgSize - pos, SocketFlags.None);
+                        // connection lost?
+                        if (cnt == 0) break;
 
-                    pos += cnt;
+                        pos += cnt;
+                    }
+                }
+                catch (System.Exception)
+                {
                 }
 
                 if (pos != msgSize)
