@@ -36,7 +36,7 @@ namespace RENMENO.Net.IPC
 			Message msg;
 			lock (_queue)
 			{				
-				msg = _queue.Dequeue() as Message;
+				msg = _queue.Count > 0 ? _queue.Dequeue() as Message : null;
 			}
 			return msg;
 		}
