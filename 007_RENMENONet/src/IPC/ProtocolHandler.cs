@@ -140,7 +140,11 @@ namespace RENMENO.Net.IPC
 				{
 					retParam = info.Invoke( this, new object[]{ param } ) as Parameter;
 				}
-				catch( Exception ) {}				
+				catch( Exception ex )
+				{
+					MessageHandler.InfoMsg( "ERROR: Method {0} of protocol {1} failed: {2}\n", message.CommandId, message.ProtocolId, ex.InnerException ?? ex );
+					Statistics.OnRequestHandleFailed();
+				}
 
 				if( retParam != null )
 				{
