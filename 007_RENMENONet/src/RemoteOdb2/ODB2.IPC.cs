@@ -154,10 +154,13 @@ namespace RENMENO.Net.RemoteOdb2
 		/// </summary>
 		public static bool Connect(string serverAddress, int serverPort)
 		{
-			_odbClient = new ODBClient();
+			ODBClient client = new ODBClient();
 
-			if (_odbClient.Connect(serverAddress, serverPort))
+			if (client.Connect(serverAddress, serverPort))
 			{
+				if (_odbClient != null)
+					_odbClient.Disconnect();
+				_odbClient = client;
 				_odb = _odbClient.GetODB() as ODB2;
 				_lastServerAddress = serverAddress;
 				_lastServerPort = serverPort;
@@ -168,7 +171,7 @@ namespace RENMENO.Net.RemoteOdb2
 			{
 				// A failed connection is disconnected at once. _odb and the last address and port
 				// keep their earlier values.
-				_odbClient.Disconnect();
+				client.Disconnect();
 				return false;
 			}
 		}
