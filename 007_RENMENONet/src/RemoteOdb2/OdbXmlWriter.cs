@@ -188,7 +188,7 @@ namespace RENMENO.Net.RemoteOdb2
 		/// <returns>true if the writing was successful, false otherwise</returns>
 		protected virtual bool WriteDevice(XmlTextWriter writer, UInt16 devSId, UInt32 devSN)
 		{
-			Boolean result = false;
+			Boolean result = true;
 			try
 			{
 				// Start device node
@@ -214,8 +214,8 @@ namespace RENMENO.Net.RemoteOdb2
                         }
                     }
 
-					// Stays false for a device with an empty object list, which makes WriteOdb
-					// stop at that device.
+					// Stays true for a device with an empty object list, so WriteOdb
+					// continues with the next device.
 					result = true;
 				} // for j
 			} // try
