@@ -152,7 +152,7 @@ namespace RENMENO.Web.Server
             }
             else
             {
-                _file = pathAndQueryParams;
+                _file = _path.Substring(_path.LastIndexOf('/') + 1);
                 _action = string.Empty;
                 _isAction = false;
 
@@ -167,7 +167,7 @@ namespace RENMENO.Web.Server
                     _dir = string.Empty;
                 }
                 // The extension keeps its leading dot, as in ".html".
-                _extension = _file.Substring(_file.LastIndexOf('.'));
+                _extension = _file.IndexOf('.') < 0 ? string.Empty : _file.Substring(_file.LastIndexOf('.'));
             }
         }
 
@@ -182,7 +182,8 @@ namespace RENMENO.Web.Server
                 return null;
             }
 
-            int index = uriString.IndexOf("http://", 0);
+            int queryStart = uriString.IndexOf(QuerySeparator);
+            int index = uriString.IndexOf("http://", 0, queryStart < 0 ? uriString.Length : queryStart);
             _absoluteUri = uriString;
             if (index >= 0)
             {
