@@ -163,6 +163,7 @@ namespace RENMENO.Web.Server
                 }
                 catch (Exception)
                 {
+                    Running = false;
                 }
                 finally
                 {
