@@ -26,6 +26,9 @@ namespace RENMENO.Web.Server
         public HttpProcessorWebResponse(SocketManager socketManager, HttpStatusCode code, string description)
         {
             _socketManager = socketManager;
+            headerValue["Server"] = _serverName;
+            headerValue["HttpVersion"] = "HTTP/1.1";
+            headerValue["Cache-Control"] = "no-store, no-cache, max-age=0";
             headerValue["StatusDescription"] = description;
             headerValue["StatusCode"] = (int)code;
             headerValue["ContentLength"] = "0";
