@@ -92,10 +92,12 @@ namespace RENMENO.Web.Server
                 int j = lines[i].IndexOf(":");
                 if (j > -1)
                 {
-                    request.Headers.Add(
-                        lines[i].Substring(0, j).ToLower(),
-                        lines[i].Substring(j + 2).TrimEnd('\r')
-                    );
+                    string name = lines[i].Substring(0, j).ToLower();
+                    string value = lines[i].Substring(j + 2).TrimEnd('\r');
+                    if (request.Headers.ContainsKey(name))
+                        request.Headers[name] = request.Headers[name] + (name == "cookie" ? "; " : ", ") + value;
+                    else
+                        request.Headers.Add(name, value);
                 }
             }
 
@@ -150,10 +152,15 @@ namespace RENMENO.Web.Server
                                   for(; queryString.IndexOf("\r\n\r\n") < 0 && count < 10; count++)
                                       queryString = String.Format("{0}{1}",queryString, ReadAvailableData(socketManager.WorkingStream));
 
-                                  int index = queryString.IndexOf("Content-Length: ") + ("Content-Length: ").Length;
-                                  int endIndex = queryString.IndexOf("\r\n",index);
-                                  string bodyLength = queryString.Substring(index, endIndex - index);
-                                  int inBodyLengthInt = Int32.Parse(bodyLength);
+                                  int index = queryString.IndexOf("Content-Length: ", StringComparison.OrdinalIgnoreCase);
+                                  int inBodyLengthInt = 0;
+                                  if (index > -1)
+                                  {
+                                      index += ("Content-Length: ").Length;
+                                      int endIndex = queryString.IndexOf("\r\n",index);
+                                      string bodyLength = queryString.Substring(index, endIndex - index);
+                                      inBodyLengthInt = Int32.Parse(bodyLength);
+                                  }
                                   int indexOfBody = queryString.IndexOf("\r\n\r\n", 0) +4;
                                   int currentBodyLength = Encoding.UTF8.GetBytes(queryString).Length - indexOfBody;
                                   count = 0;
@@ -175,7 +182,7 @@ namespace RENMENO.Web.Server
                     }
 
                     // Handle Expects: 100
-                    if (request.Headers.ContainsKey("expect"))
+                    if (request.Headers.ContainsKey("expect") && String.IsNullOrEmpty(request.Data))
                     {
                         request.Data = request.Data + ExtractData(socketManager);
                     }
