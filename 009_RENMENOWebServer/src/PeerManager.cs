@@ -35,10 +35,13 @@ namespace RENMENO.Web.Server
             get
             {
                 var oBuilder = new StringBuilder(20);
-                foreach (DictionaryEntry oPeer in _peerList)
+                lock (_peerList.SyncRoot)
                 {
-                    oBuilder.Append(oPeer.Key);
-                    oBuilder.Append(", ");
+                    foreach (DictionaryEntry oPeer in _peerList)
+                    {
+                        oBuilder.Append(oPeer.Key);
+                        oBuilder.Append(", ");
+                    }
                 }
                 return oBuilder.ToString().TrimEnd(',', ' ');
             }
@@ -82,7 +85,7 @@ namespace RENMENO.Web.Server
         /// <param name="peer"> Peer to add </param>
         public void Add(Peer peer)
         {
-            _peerList.Add(peer.IpAddress, peer);
+            lock (_peerList.SyncRoot) _peerList.Add(peer.IpAddress, peer);
             peer.OnLeaseTimeout += HandleTimeout;
         }
 
@@ -102,10 +105,13 @@ namespace RENMENO.Web.Server
         /// <param name="peerIpAddress"> IP address of peer to Remove </param>
         public void Remove(string peerIpAddress)
         {
-            if (_peerList.ContainsKey(peerIpAddress))
+            lock (_peerList.SyncRoot)
             {
-                ((Peer)_peerList[peerIpAddress]).Terminate();
-                _peerList.Remove(peerIpAddress);
+                if (_peerList.ContainsKey(peerIpAddress))
+                {
+                    ((Peer)_peerList[peerIpAddress]).Terminate();
+                    _peerList.Remove(peerIpAddress);
+                }
             }
         }
 
@@ -125,7 +131,7 @@ namespace RENMENO.Web.Server
         /// <param name="peer"> Peer </param>
         private void HandleTimeout(object sender, Peer peer)
         {
-            _peerList.Remove(peer.IpAddress);
+            lock (_peerList.SyncRoot) _peerList.Remove(peer.IpAddress);
 
             // Raise OnPeerTimeout Event
             if (OnPeerTimeout != null) OnPeerTimeout(this, peer);
