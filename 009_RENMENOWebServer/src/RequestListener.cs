@@ -74,6 +74,11 @@ namespace RENMENO.Web.Server
                 if (OnReceiveRequest != null)
                 {
                     if (requestcounter < 10) OnReceiveRequest(this, args);
+                    else
+                    {
+                        args.SocketStream.Close();
+                        handler.Close();
+                    }
                 }
                 requestcounter--;
             }
@@ -131,8 +136,13 @@ namespace RENMENO.Web.Server
                     listener.Shutdown(SocketShutdown.Receive);
                 listener.Close();
             }
+            catch (Exception)
+            {
+                active = false;
+            }
             finally
             {
+                listener.Close();
                 Thread.Sleep(100);
             }
         }
