@@ -93,7 +93,7 @@ namespace RENMENO.Web.Server
         {
             // Limits the process-wide thread pool, which runs every GET and POST handler.
             ThreadPool.SetMaxThreads(MaxThreadPoolThreads, MaxThreadPoolThreads);
-            _httpRequestExtractor = new HttpRequestExtractor(WebServerConfiguration.FullRootDirectory);
+            _httpRequestExtractor = new HttpRequestExtractor(_fullRootDirectory);
             _httpRequestExtractor.OnProcessCompletion += ProcessData;
             if (_portIPv4 > 0)
             {
@@ -127,16 +127,34 @@ namespace RENMENO.Web.Server
         /// </summary>
         private static void PerformGetRequest(object state)
         {
-            ((ThreadPoolArgument) state).SiteManager.PerformGetRequest(
-                ((ThreadPoolArgument) state).HttpProcessorRequest);
-            ((ThreadPoolArgument) state).HttpProcessorRequest.WorkingSocketManager.WorkingSocket.Close();
+            try
+            {
+                ((ThreadPoolArgument) state).SiteManager.PerformGetRequest(
+                    ((ThreadPoolArgument) state).HttpProcessorRequest);
+            }
+            catch
+            {
+            }
+            finally
+            {
+                ((ThreadPoolArgument) state).HttpProcessorRequest.WorkingSocketManager.WorkingSocket.Close();
+            }
         }
 
         private static void PerformPostRequest(object state)
         {
-            ((ThreadPoolArgument) state).SiteManager.PerformPostRequest(
-                ((ThreadPoolArgument) state).HttpProcessorRequest);
-            ((ThreadPoolArgument) state).HttpProcessorRequest.WorkingSocketManager.WorkingSocket.Close();
+            try
+            {
+                ((ThreadPoolArgument) state).SiteManager.PerformPostRequest(
+                    ((ThreadPoolArgument) state).HttpProcessorRequest);
+            }
+            catch
+            {
+            }
+            finally
+            {
+                ((ThreadPoolArgument) state).HttpProcessorRequest.WorkingSocketManager.WorkingSocket.Close();
+            }
         }
 
         private void ProcessData(object sender, ExtractorEventArgs e)
