@@ -90,7 +90,9 @@ namespace RENMENO.Web.Server
         /// <returns> File Extension </returns>
         public static string GetFileExtension(string uri)
         {
-            int beginIndex = uri.IndexOf(".") + 1;
+            int pathEnd = uri.IndexOfAny(new[] { '?', ' ' });
+            if (pathEnd < 0) pathEnd = uri.Length;
+            int beginIndex = uri.Substring(0, pathEnd).LastIndexOf('.') + 1;
             int querystringIndex = uri.IndexOf("/", beginIndex);
             if (querystringIndex < 0) querystringIndex = uri.IndexOf("?", beginIndex);
             int endspace = uri.IndexOf(" ", beginIndex);
@@ -129,9 +131,13 @@ namespace RENMENO.Web.Server
                 else lastIndex = endspace;
             }
 
+            int queryStart = uri.IndexOf('?');
+            if (queryStart >= 0 && queryStart < lastIndex) lastIndex = queryStart;
+
             string requestUri = uri.Substring(0, lastIndex).ToLower().Replace('/', '\\');
             if (requestUri.Length > 0) if (requestUri[0].Equals('\\')) requestUri = requestUri.Substring(1, requestUri.Length - 1);
             string originalloc = _fullRootDirectory + requestUri;
+            if (!Path.GetFullPath(originalloc.Trim()).StartsWith(Path.GetFullPath(_fullRootDirectory), StringComparison.OrdinalIgnoreCase)) return _fullRootDirectory;
 
             return originalloc.Trim();
         }
