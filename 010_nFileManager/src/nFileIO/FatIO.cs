@@ -162,11 +162,11 @@ namespace nFileIO
 					FileStream inFile = System.IO.File.OpenRead(driveRoot+"\\"+path+"\\"+fileName);
 					try
 					{
-						// The buffer is sized to the whole file, and count is not used. Any offset
-						// other than zero makes the read go past the end of the buffer, so it
-						// throws and gives FileReadFailed.
-						data=new byte[inFile.Length];
-						inFile.Read(data,offset,data.Length);
+						// The read starts at offset in the file and goes to its end: count is not used,
+						// as callers pass MAX_READ_SIZE and expect the whole file (as the file log gives it).
+						data=new byte[inFile.Length-offset];
+						inFile.Seek(offset,SeekOrigin.Begin);
+						inFile.Read(data,0,data.Length);
 						inFile.Close();
 					}
 					finally 
@@ -318,14 +318,13 @@ namespace nFileIO
 			{
 				try
 				{
-					// A missing root is always reported as DriveNotFound, even where it is created
-					// here as well. The next call then finds the root and goes on to create the
-					// folder.
+					// A missing root is reported as DriveNotFound where it cannot be created here;
+					// otherwise it is created and the folder is created in the same call.
 					if(!Directory.Exists(driveRoot))
 					{
-						if (!cHardware.IsWebBox)
-							Directory.CreateDirectory(driveRoot);
-						return (int)FatIO.FatResult.DriveNotFound;
+						if (cHardware.IsWebBox)
+							return (int)FatIO.FatResult.DriveNotFound;
+						Directory.CreateDirectory(driveRoot);
 					}
 					
 					string fullname=driveRoot+"\\"+path;
