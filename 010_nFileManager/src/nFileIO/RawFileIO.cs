@@ -73,6 +73,7 @@ namespace nFileIO
 							break;
 						}
 					}
+					if (entry == null) return false;
 				}
 			}
 			catch (Exception ex )
