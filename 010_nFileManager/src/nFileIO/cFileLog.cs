@@ -371,9 +371,7 @@ namespace nFileIO
                 lock (typeof(cFileLog))
                 {
                     _WriteLock = value;
-                    // Any change to the write lock also sets IsLocked, so reads and writes return
-                    // -20 until UnLock is called.
-                    IsLocked = true;
+                    // While the write lock is set, FileWrite returns -20; reads are not affected.
                 }
             }
         }
@@ -447,10 +445,10 @@ namespace nFileIO
         /// -20 if the file system is locked, -30 if the data is too big, -10 on any other error</returns>
         public int FileWrite(string path, string fileName, byte[] data, int offset, int count)
         {
-            if (IsLocked) return -20;
-            // The size limit is checked before the lock, and 66 bytes are allowed beyond
-            // DISK_DAT_SIZE.
-            if (count>(RawFileDisk.DISK_DAT_SIZE + 66)) return -30;
+            if (IsLocked || _WriteLock) return -20;
+            // The size limit is checked before the lock, and 66 bytes of each file's space are
+            // kept within DISK_DAT_SIZE.
+            if (count>(RawFileDisk.DISK_DAT_SIZE - 66)) return -30;
 
             lock (typeof(cFileLog))
             {
