@@ -102,8 +102,7 @@ namespace nFileIO
             lock (this)
             {
                 // -4 is the refusal code for a write-locked volume, and FatIO is not called.
-                // Append, directory create and directory delete check the same flag. File delete
-                // does not.
+                // Append, file delete, directory create and directory delete check the same flag.
                 if (_WriteLock)
                 {
                     ret = -4;
@@ -142,7 +141,14 @@ namespace nFileIO
             int ret;
             lock (this)
             {
-                ret = FatIO.FileDelete(_DriveRoot, path, fileName);
+                if (_WriteLock)
+                {
+                    ret = -4;
+                }
+                else
+                {
+                    ret = FatIO.FileDelete(_DriveRoot, path, fileName);
+                }
             }
             return ret;
         }
