@@ -81,7 +81,11 @@ namespace nXmlEncoder
 					XWriter.Flush();
 
 				}
-				catch { }
+				catch
+				{
+					XmlHeader.Close();
+					throw;
+				}
             
 				return XmlHeader;
 			}
