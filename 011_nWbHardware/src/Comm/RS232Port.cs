@@ -217,6 +217,9 @@ namespace nWbHardware.Comm
                     }
                     catch (Exception e)
                     {
+                        if (port != null)
+                            port.Dispose();
+                        port = null;
                         OnError("Open:" + e.Message);
                         return false;
                     }
