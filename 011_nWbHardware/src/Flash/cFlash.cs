@@ -39,9 +39,8 @@ namespace nWbHardware.Flash
 			uint	blockNo = pos / block_size;
 			uint address = pos % block_size;
 			
-			// Uses strict less-than, so a read ending exactly on the block boundary still takes
-			// the split path, with an empty remainder.
-			if (address + data.Length < block_size)
+			// A read ending exactly on the block boundary stays within this block.
+			if (address + data.Length <= block_size)
 			{
 				return Read(blockNo, address, (uint)data.Length, ref data);
 			}
@@ -113,9 +112,8 @@ namespace nWbHardware.Flash
 			uint blockNo = pos / block_size;
 			uint address = pos % block_size;
 			
-			// An odd length counts one extra byte, because the block write pads the range out to
-			// whole buffer chunks.
-			if (address + data.Length + (data.Length & 1) < block_size)
+			// A range that ends at or before the block end is written in one call.
+			if (address + data.Length <= block_size)
 			{
 				return WriteBuffer(blockNo, address, (uint)data.Length, data);
 			}
@@ -153,9 +151,9 @@ namespace nWbHardware.Flash
 					int start = (int)address;
 					int end = (int)(address + length);
 					int start_buffer = start / bufmode_size * bufmode_size;
-					// Always rounds up one chunk past end, even when end is already aligned. For
+					// Rounds end up to the next chunk boundary. For
 					// example, start 10 and end 70 with size 64 give the range 0..128.
-					int end_buffer = (end / bufmode_size + 1) * bufmode_size;
+					int end_buffer = (end + bufmode_size - 1) / bufmode_size * bufmode_size;
 					int length_buffer = end_buffer - start_buffer;
 					byte[] buffer = new byte[length_buffer];
 					
@@ -194,7 +192,7 @@ namespace nWbHardware.Flash
 			uint	blockNo = pos / block_size;
 			uint	address = pos % block_size;
 			
-			if (address + data.Length + (data.Length & 1) < block_size)
+			if (address + data.Length <= block_size)
 			{
 				return WriteWord(blockNo, address, (uint)data.Length, data);
 			}
@@ -338,6 +336,7 @@ namespace nWbHardware.Flash
 			FileStream fs = null;
 			uint blockSize = 0;
 			uint address = flashOffset;
+			bool ok = true;
 			try
 			{
 				fs = new FileStream( file, FileMode.Open);
@@ -353,18 +352,18 @@ namespace nWbHardware.Flash
 					uint    blockNo = address / block_size;
 					uint	addr = address % block_size;
 					
-					// Chunks are block_size long but are not aligned to block boundaries, so a
-					// nonzero flashOffset makes a chunk cross into the next block, which the range
-					// check rejects.
-					blockSize = (block_size < toGo) ? block_size : toGo;
+					// Chunks end at the next block boundary, so a nonzero flashOffset only
+					// shortens the first chunk.
+					blockSize = (block_size - addr < toGo) ? block_size - addr : toGo;
 					
 					byte[] data = new byte[blockSize];
 					fs.Read(data, 0, data.Length);
 					
 					if (0 != this.Write(blockNo, addr, blockSize, data))
 					{
-						// Write and verify errors are only logged; the method still returns 0.
+						// Write and verify errors are logged and make the method return -2.
 						Console.WriteLine("write error at block {0}", blockNo);
+						ok = false;
 					}
 					else
 					{
@@ -375,6 +374,7 @@ namespace nWbHardware.Flash
 							if (data[i] != buffer[i])
 							{
 								Console.WriteLine("verify error at block {0} byte {1}", blockNo, i);
+								ok = false;
 								break;
 							}
 						}
@@ -386,7 +386,8 @@ namespace nWbHardware.Flash
 					Console.Write("\r{0}% done", 100*(address-flashOffset) / fileSize);
 				}while (toGo!=0);
 				
-				retVal = 0;
+				if (ok)
+					retVal = 0;
 			}
 			catch (Exception e)
 			{
