@@ -234,6 +234,7 @@ namespace nWbHardware.Flash
 
                 for (UInt32 i = 0; i < block_cnt; i++)
                     FlashErase(i);
+                _fs.SetLength(block_size * block_cnt + _headerSize);
             }
         }
 
