@@ -223,13 +223,13 @@ namespace nWbHardware.Modems
 			            // plain text.
 			            if(modemComm.Query("AT+CMGF=1", out ret) == 0) {
                             // Waits up to 15 s for the ">" prompt before the body may be sent.
-                            modemComm.Query("AT+CMGS=" + number, out ret, 15000, new string[]{">", "> "});
+                            if (modemComm.Query("AT+CMGS=" + number, out ret, 15000, new string[]{">", "> "}) == 0
                             // Ctrl-Z ends the message and starts the send; the modem answers
                             // "+CMGS" when it is done.
-                            modemComm.Query(body + (char)SpecialChar.cr + (char)SpecialChar.lf + (char)SpecialChar.ctrl_z, out ret, 15000, new string[]{"+CMGS"});
+                                && modemComm.Query(body + (char)SpecialChar.cr + (char)SpecialChar.lf + (char)SpecialChar.ctrl_z, out ret, 15000, new string[]{"+CMGS"}) == 0)
 
-                            // Only the reply to the text-mode command is checked; the replies to
-                            // the two send steps do not change the result.
+                            // The replies to the text-mode command and to both send steps must
+                            // all succeed.
                             modemError = ModemError.NO_ERROR;
 			            }
 		            } 
