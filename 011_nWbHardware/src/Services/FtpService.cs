@@ -177,7 +177,8 @@ namespace nWbHardware.Services
                             return;
                         }
                         // remove the last user (set an empty user list)
-                        key.SetValue("UserList", string.Empty, RegistryValueKind.String);
+                        if (usr[0] == user)
+                            key.SetValue("UserList", string.Empty, RegistryValueKind.String);
                     }
                 }
             }
