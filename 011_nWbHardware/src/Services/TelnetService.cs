@@ -99,8 +99,8 @@ namespace nWbHardware.Services
 					if (userList != null)
 					{
 						string[] users = userList.Split(UserListDelim);
-						// A single-entry list is cleared even if it names a different user.
-						if (users.Length > 1)
+						// A single-entry list is cleared only when it names this user.
+						if (users.Length > 1 || users[0] != user)
 						{
 							System.Text.StringBuilder userListStr
 								= new System.Text.StringBuilder();
