@@ -90,9 +90,11 @@ namespace nWebBoxIPC
 		{
 			if (run)
 			{
+				bool signalled = false;
 				try
 				{
 					int read = server.EndReceiveFrom(result, ref sender);
+					int senderPort = (sender as IPEndPoint).Port;
 					byte[] data = null;
 					if (read != 0)
 					{
@@ -102,17 +104,20 @@ namespace nWebBoxIPC
 					// Signals before dispatch so the next receive is posted while the handler is
 					// still running.
 					dataReceived.Set();
+					signalled = true;
 
 					// Datagrams whose source port equals our own port are ignored, which drops
 					// events this endpoint sent to itself.
-					if ((sender as IPEndPoint).Port != port)
+					if (senderPort != port)
 					{
 						if (data != null && OnDataReceived != null)
-							OnDataReceived((sender as IPEndPoint).Port, data);
+							OnDataReceived(senderPort, data);
 					}
 				}
 				catch (Exception)
 				{
+					if (!signalled)
+						dataReceived.Set();
 				} 
 			}
 		}
