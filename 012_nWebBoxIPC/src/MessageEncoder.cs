@@ -21,8 +21,8 @@ namespace nWebBoxIPC
 		/// </summary>
 		ListDictionary protocolRegister = new ListDictionary();
 		/// <summary>
-		/// Keyed by method id alone, not by protocol, so two protocols sharing a method id
-		/// overwrite each other here.
+		/// Keyed by protocol id and method id together, so each protocol keeps its own
+		/// method ids here.
 		/// </summary>
 		ListDictionary methodRegister = new ListDictionary();
 
@@ -88,9 +88,9 @@ namespace nWebBoxIPC
 			Array.Copy( data, 4, parameterBuffer, 0, parameterBuffer.Length);
 
 			IPCParameter parameter = null;
-			if (protocolRegister.Contains(protocolId) && methodRegister.Contains(messageId))
+			if (protocolRegister.Contains(protocolId) && methodRegister.Contains((protocolId << 8) | messageId))
 			{
-				MethodInfo mi = (methodRegister[messageId] as MethodInfo);
+				MethodInfo mi = (methodRegister[(protocolId << 8) | messageId] as MethodInfo);
 				ParameterInfo[] pis = mi.GetParameters();
 				if (pis != null)
 				{
@@ -159,7 +159,7 @@ namespace nWebBoxIPC
 			IPCParameter parameter = Decode(data, out protocolId, out messageId);
 			if (parameter != null)
 			{
-				(methodRegister[messageId] as MethodInfo).Invoke(protocolRegister[protocolId], new object[1] { parameter});
+				(methodRegister[(protocolId << 8) | messageId] as MethodInfo).Invoke(protocolRegister[protocolId], new object[1] { parameter});
 				data = Encode(protocolId, messageId, parameter);
 			}
 		}
@@ -194,7 +194,7 @@ namespace nWebBoxIPC
 								ushort protocolId        = protocolInstance.ProtocolId;
 								byte   dispatchMethodId  = ipc.MethodId;
 								protocolRegister[protocolId] = protocolInstance;
-								methodRegister[dispatchMethodId] = methodInfos[i];
+								methodRegister[(protocolId << 8) | dispatchMethodId] = methodInfos[i];
 								break;
 							}
 						}
