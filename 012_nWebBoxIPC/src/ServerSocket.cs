@@ -39,11 +39,11 @@ namespace nWebBoxIPC
 			// Backlog is tied to the maximum number of client ports.
 			server.Listen(Transceiver.MaxClients);
 			listener = new Thread(new ThreadStart(Listener));
+			run = true;
 			try
 			{ server.BeginAccept(new AsyncCallback(OnAccept), server); }
 			catch (InvalidOperationException)
 			{ }
-			run = true;
 			listener.Start();
 		}
 
@@ -122,6 +122,17 @@ namespace nWebBoxIPC
 						// segments is delivered as separate buffers.
 						s.Receive(buffer);
 					}
+					else
+					{
+						try
+						{
+							WebBoxService service = GetRequestingService((s.RemoteEndPoint as IPEndPoint).Port);
+							parent.connectionDir.Remove(service);
+							s.Close();
+						}
+						catch (Exception)
+						{ }
+					}
 				}
 				if (buffer != null && OnDataReceived != null)
 				{
@@ -138,9 +149,10 @@ namespace nWebBoxIPC
 			{
 				lock (parent.connectionDir)
 				{
+					Socket socket = null;
 					try
 					{
-						Socket socket = server.EndAccept(result);
+						socket = server.EndAccept(result);
 						IPEndPoint remote = socket.RemoteEndPoint as IPEndPoint;
 						// Only loopback peers are kept; a new connection from a service replaces
 						// its older one.
@@ -161,7 +173,14 @@ namespace nWebBoxIPC
 						{ }
 					}
 					catch (Exception)
-					{}
+					{
+						if (socket != null)
+							socket.Close();
+						try
+						{ server.BeginAccept(new AsyncCallback(OnAccept), server); }
+						catch (Exception)
+						{ }
+					}
 				}
 			}
 
