@@ -258,6 +258,7 @@ namespace nWebBoxIPC
 				}
 				catch (SocketException)
 				{
+					txrxBuffer = null;
 					connectionDir.Remove(service);
 				}
 			}
