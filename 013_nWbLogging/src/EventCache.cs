@@ -128,9 +128,9 @@ namespace nWbLogging
 
 		internal ArrayList GetEvents(cEventLog.AccessLevel level, int maxCount)
 		{
-			// Locks a different object from the other methods, so it does not exclude concurrent
+			// Locks the same object as the other methods, so it excludes concurrent
 			// AddEvent or Sort.
-			lock (_eventCache.SyncRoot)
+			lock (typeof(EventCache))
 			{
 				ArrayList result = new ArrayList();
 
