@@ -81,12 +81,16 @@ namespace nWbLogging
 			// Binary search for the first empty byte; it assumes written bytes are contiguous from
 			// the block start and empty bytes fill the rest.
 			lastFF = FindFirstEmptyByte(block_data);
+			if (lastFF < 0)
+			{
+				lastFF = block_data.Length;
+			}
 			if (lastFF < BLOCK_ID_LEN)
 			{
 				return -1;
 			}
 
-			for (int i = lastFF; i > 0; i--)
+			for (int i = Math.Min(lastFF, block_data.Length - 1); i > 0; i--)
 			{
 				if (block_data[i] == DELIM)
 				{
