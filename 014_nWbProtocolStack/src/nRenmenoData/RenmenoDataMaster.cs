@@ -642,8 +642,8 @@ namespace nRenmenoData
 				// the plant. Otherwise a new thread is started.
 				if (MasterIsAlive)
 				{
-					MasterOpMode=OpMode.INITIALIZE;
-					this.ForceMasterOpMode=OpMode.NONE;
+					this.ForceMasterOpMode=OpMode.INITIALIZE;
+					_HdlRenmenoData.BreakActivity();
 				}
 				else
 				{
