@@ -87,6 +87,7 @@ namespace nRenmenoData.Slave
             PRenmenoData.Response.ReceiveEvent += new RenmenoData.cResponse.EventHandler(Receive_Event);
 
             // Init. HDL-Receive
+            threadIsActive = true;
             ReceiveThread = new Thread(this.Receive);
             ReceiveThread.Start();
 
@@ -98,9 +99,8 @@ namespace nRenmenoData.Slave
             PRenmenoData.Abort();                   // Shut corresponding RenmenoData object
             DevSN.Clear();                      // Clear DevSN-Array
             DevType.Clear();                    // Clear DevType-Array
-            // After this DevReg is null; HDL_GET_NET and DelDeviceInfo index it and throw until
-            // HDL_CFG_NETADR recreates it.
-            DevReg = null;                      // Clear DevReg-Array
+            // All log-on flags are reset, as HDL_CFG_NETADR does after a new address.
+            DevReg = new bool[100];             // Clear DevReg-Array
             NetAdr.Clear();                     // Clear NetAdr-Array
 
             threadIsActive = false;             // Stop endless-loop of thread
@@ -718,8 +718,8 @@ namespace nRenmenoData.Slave
 
         public void SlaveReset()
         {
-            // Abort sets the instance's threadIsActive to false and Start never sets it back, so
-            // the new thread leaves its loop on the first wake-up.
+            // Abort sets the instance's threadIsActive to false; Start sets it back before the
+            // new thread runs.
             SlaveAbort();
             SlaveStart();
         }
