@@ -144,10 +144,6 @@ namespace nRenmenoData
 
         public const char StatusSeparator = '|';
 
-        /// <summary>
-        /// The masks are built from the enum's bit positions, which are not the same as the shifted
-        /// value that cChInfo.ChTypeFlags returns.
-        /// </summary>
         public const ushort MASK_SPOTVAL = (ushort)(ChTypeFlags.INPUT | ChTypeFlags.STATUS | ChTypeFlags.COUNTER | ChTypeFlags.ANALOG | ChTypeFlags.DIGITAL | ChTypeFlags.SPOT);
         public const ushort MASK_PARAMETER = (ushort)(ChTypeFlags.STATUS | ChTypeFlags.COUNTER | ChTypeFlags.ANALOG | ChTypeFlags.DIGITAL | ChTypeFlags.PARAMETER);
         public const ushort MASK_TESTCHAN = (ushort)(ChTypeFlags.INPUT | ChTypeFlags.STATUS | ChTypeFlags.COUNTER | ChTypeFlags.ANALOG | ChTypeFlags.DIGITAL | ChTypeFlags.SPOT | ChTypeFlags.TEST);

@@ -116,10 +116,10 @@ namespace nRenmenoData
             {
                 get
                 {
-                    // The mask keeps only PARAMETER, SPOT and TEST, 0x2C00. Shifting by 8 moves
-                    // them into the low byte, so the result does not compare equal to the
+                    // The mask keeps only PARAMETER, SPOT and TEST, 0x2C00. The bits stay in
+                    // place, so the result compares equal to the
                     // ChTypeFlags members, which sit at 0x0400 and above.
-                    return (ChTypeFlags)((usType & 0x2C00) >> 8); //0010 1100 0000 0000
+                    return (ChTypeFlags)(usType & 0x2C00); //0010 1100 0000 0000
                 }
             }
             public DataGroup DataGroup
