@@ -117,7 +117,7 @@ namespace nSSP
 			}
 			catch {}
 			
-			if (deviceType != null) {
+			if (hwRev != null) {
 				this.hwRevision = hwRev;
 			}
 
@@ -402,10 +402,10 @@ namespace nSSP
                     return (Result.NOK);
                 }
 
-                if (secPort.State != SecPort.SocketState.CLOSED)
+                if (secPort.State == SecPort.SocketState.CLOSED)
                 {
-                    // port already open
-                    req = new NotAcknowlegedInfo(NotAcknowlegedInfo.NACKINFO.SOCKET_ALWAYS_OPEN);
+                    // port not open
+                    req = new NotAcknowlegedInfo(NotAcknowlegedInfo.NACKINFO.SOCKET_NOT_OPEN);
                     return (Result.NOK);
                 }
 
