@@ -429,6 +429,7 @@ namespace nSUSy2
                         if( nextBinArea.DataLength >= size && nextBinArea.StartAddr == addr && nextBinArea.RWMode != cSib.BinArea.Mode.RO )
                         {
                             // Here we are sure flash is allowed.
+                            CloseFileStream(ref this.ms);
                             cmdProgramDataResp = new CmdProgramDataResp(size);
                             resp = cmdProgramDataResp;
                             
