@@ -214,7 +214,7 @@ namespace nWbProtocolStack
         public void InsertWord(int iIndex, ushort usWord)
         {
             Data.Insert(iIndex, (byte)(usWord >> 8));
-            Data.Insert(iIndex, (byte)(usWord & 0xFF));
+            Data.Insert(iIndex + 1, (byte)(usWord & 0xFF));
             iIdx = iIndex + 2;
         }
 
@@ -354,12 +354,19 @@ namespace nWbProtocolStack
         }
 
         /// <summary>
-        /// Determines if there data compares equal by attempting to compare the data
-        /// with the equals method of ArrayList
+        /// Determines if there data compares equal by comparing the data
+        /// byte by byte
         /// </summary>
         public bool Equals(NetBuf nb)
         {
-            return Data.Equals(nb.Data);
+            if (Data.Count != nb.Data.Count)
+                return false;
+            for (int i = 0; i < Data.Count; i++)
+            {
+                if ((byte)Data[i] != (byte)nb.Data[i])
+                    return false;
+            }
+            return true;
         }
 
         /// <summary>
