@@ -402,7 +402,9 @@ namespace nWbRas
 			DebugMsg("RasManager.OnTimer", "Releasing modem due to time-out.");
 			// Passes the current state as the expected one so that the release always passes the
 			// state check.
-			ReleaseModem(Modem.State);
+			IModem M = Modem;
+			if (M != null)
+				ReleaseModem(M.State);
 		}
 
 		/// <summary>
