@@ -66,6 +66,7 @@ namespace nWbRas
 			// With a fake modem nothing is sent and the result is false with NoModemAvailable.
 			if (modem != null && !RasManager.FakeModem)
 			{// we've got one
+				bool sent = true;
 				try
 				{
 					// The timer is armed before the modem state is changed, so a send that hangs
@@ -79,30 +80,28 @@ namespace nWbRas
 					if (RasManager.Modem.SendSMS(phoneNumber, messageBody) != ModemError.NoError)
 					{
 						RasManager.DebugMsg("RasSMS", "SendSMS ERROR");
-						return false;
+						sent = false;
 					}
 					else
 						RasManager.DebugMsg("RasSMS", "SendSMS OK");
 				}
 				catch (ArgumentException )
-				{ }
+				{ sent = false; }
 				finally
 				{
-					// The modem is released on every path, including the early return on a send
-					// error, so a failed send does not keep it locked.
+					// The modem is released on every path, including a send error, so a failed
+					// send does not keep it locked.
 					RasManager.ReleaseModem(ModemState.QueryingGsmNetwork);
 				}
 
 				if (notConnected)
 				{
-					// Redialling runs only after a successful send or an ArgumentException, which
-					// is swallowed, so the method then still returns true. A send error returns
-					// earlier and does not redial.
+					// Redialling runs after every send attempt, whether or not the SMS was sent.
 					RasClient.Connect();
 					modem = RasManager.RequestModem(ModemState.Connected);
 				}
 
-				return true;
+				return sent;
 			}
 			else
 			{
