@@ -308,7 +308,20 @@ namespace nWbRas
                     if (addressParts.Length == 4)
                     {
                         sBufIn = sBufOut;
-                        sBufIn.dwStaticIpAddrStart = (uint)((Byte.Parse(addressParts[0]) << 24) | (Byte.Parse(addressParts[1]) << 16) | (Byte.Parse(addressParts[2]) << 8) | Byte.Parse(addressParts[3]));
+                        try
+                        {
+                            sBufIn.dwStaticIpAddrStart = (uint)((Byte.Parse(addressParts[0]) << 24) | (Byte.Parse(addressParts[1]) << 16) | (Byte.Parse(addressParts[2]) << 8) | Byte.Parse(addressParts[3]));
+                        }
+                        catch (FormatException e)
+                        {
+                            RasManager.DebugMsg("RasServer.SetStaticIPAddress", e.Message);
+                            return;
+                        }
+                        catch (OverflowException e)
+                        {
+                            RasManager.DebugMsg("RasServer.SetStaticIPAddress", e.Message);
+                            return;
+                        }
 
                         RasIOControl(0, 12, ref sBufIn, cbBufOut, ref sBufOut, 0, ref cbBufOut);
                         RasIOControl(0, 10, ref sBufIn, 0, ref sBufOut, 0, ref cbBufOut);
