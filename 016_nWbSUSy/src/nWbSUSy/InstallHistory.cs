@@ -11,6 +11,19 @@ namespace nWbSUSy {
 		private InstallHistory() {
 		}
 
+		private static bool ContainsName(string input, string name) {
+			foreach (string line in input.Split('\n')) {
+				string entry = line.TrimEnd('\r');
+				if (entry.Length > 20) {
+					entry = entry.Substring(0, entry.Length - 20);
+				}
+				if (Path.GetFileNameWithoutExtension(entry.Trim()) == name) {
+					return true;
+				}
+			}
+			return false;
+		}
+
 		public static bool IsInstalled(string path) {
 			try {
 				if (File.Exists(HistoryLogFile)) {
@@ -18,7 +31,7 @@ namespace nWbSUSy {
 						String name = path.Substring(path.LastIndexOf('\\') + 1);
 						name = Path.GetFileNameWithoutExtension(name);
 						String input = sr.ReadToEnd();
-						if (-1 != input.IndexOf(name)) {
+						if (ContainsName(input, name)) {
 							return true;
 						}
 						sr.Close();
