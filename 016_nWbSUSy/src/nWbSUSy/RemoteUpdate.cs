@@ -202,7 +202,7 @@ namespace nWbSUSy
 			{
 				if (bin.Version == version)
 				{
-					fileName = versions.BinaryVersionList[0].Identifier;
+					fileName = bin.Identifier;
 					return this.DownloadUpdate(bin.Version, bin.Length);
 				}
 			}
@@ -217,7 +217,7 @@ namespace nWbSUSy
 		private int DownloadUpdate(string version, int size)
 		{
 			int flashsize = cHardware.GetFlash().BlockSize;
-			byte pktCnt = 0;
+			int pktCnt = 0;
 			int pktOffset = 0;
 			int toRead = 0;
 			int toStore = size;
