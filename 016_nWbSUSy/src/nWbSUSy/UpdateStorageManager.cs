@@ -144,7 +144,8 @@ namespace nWbSUSy {
 						} catch (Exception ex) {
 							cEventLog.Add(cEventLog.EvType.SecurityViolation, cEventLog.AccessLevel.Installer, "SYSUPD", "WebBox", "Update", 0,
 								"Unzip of " + file + " failed: " + ex.Message);
-							break;
+							errMsg = String.Format("Unzip of packet {0} failed. ", installDir);
+							continue;
 						}
 						string installApp = target + @"/Update.exe";
 						res = RunApplication(installApp, 20 * 60 * 1000, target);
@@ -158,7 +159,7 @@ namespace nWbSUSy {
 					try {
 						Directory.Delete(dir, true);
 					} catch { }
-					if (0 != res) {
+					if (0 != errMsg.Length) {
 						throw new ApplicationException(errMsg);
 					}
 				}
@@ -203,7 +204,7 @@ namespace nWbSUSy {
 			int retValue = -1;
 			lock (typeof(Zip)) {
 				string tmpDir = "";
-				ZipInputStream s = new ZipInputStream(File.OpenRead(ZipFile));
+				using (ZipInputStream s = new ZipInputStream(File.OpenRead(ZipFile))) {
 				FileStream streamWriter = null;
 				if (password != null)
 					s.Password = password;
@@ -252,6 +253,7 @@ namespace nWbSUSy {
 						break;
 					}
 				}
+				}
 			}
 			return retValue;
 		}
@@ -260,7 +262,7 @@ namespace nWbSUSy {
 			int retValue = Int32.MinValue;
 			lock (typeof(Zip)) {
 				string tmpDir = "";
-				ZipInputStream s = new ZipInputStream(File.OpenRead(ZipFile));
+				using (ZipInputStream s = new ZipInputStream(File.OpenRead(ZipFile))) {
 				FileStream streamWriter = null;
 				if (password != null)
 					s.Password = password;
@@ -322,6 +324,7 @@ namespace nWbSUSy {
 						break;
 					}
 				}
+				}
 			}
 			return retValue;
 		}
@@ -330,7 +333,7 @@ namespace nWbSUSy {
 			int retValue = Int32.MinValue;
 			lock (typeof(Zip)) {
 				string tmpDir = "";
-				ZipInputStream s = new ZipInputStream(File.OpenRead(ZipFile));
+				using (ZipInputStream s = new ZipInputStream(File.OpenRead(ZipFile))) {
 				FileStream streamWriter = null;
 				if (password != null)
 					s.Password = password;
@@ -386,6 +389,7 @@ namespace nWbSUSy {
 						File.Delete(osFile);
 						break;
 					}
+				}
 				}
 				retValue = 0;
 			}
