@@ -128,7 +128,7 @@ namespace nWbSUSy
       {
         if(bv.Version == version)
         {
-          this.fileName = ret.BinaryI2VersionList[0].Identifier;
+          this.fileName = bv.Identifier;
 
           return this.DownloadUpdate(bv.BinaryVersion, bv.Length);
         }
@@ -139,7 +139,7 @@ namespace nWbSUSy
     {
       int blockSize = nHardware.cHardware.GetFlash().BlockSize;
       int ticks = Environment.TickCount;
-      byte packetNo = 0;
+      int packetNo = 0;
       int offset = 0;
 
       int packetSize = 0;
