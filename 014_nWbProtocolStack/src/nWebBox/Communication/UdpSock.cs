@@ -267,6 +267,12 @@ namespace nWebBox.Communication
 		public void Continue()
 		{
 		  
+			blThreadRun = true;
+			if(isOpen && (recvThread == null || !recvThread.IsAlive))
+			{
+				recvThread = new Thread(new ParameterizedThreadStart(ReceiveThread));
+				recvThread.Start(client);
+			}
 			this.Open();
 
 		}
