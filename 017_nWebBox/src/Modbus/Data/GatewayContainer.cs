@@ -62,7 +62,7 @@ namespace Modbus.Data
 
                 if (this.AutoUnitID)
                 {
-                    // The counter is a byte and never resets, not even in Clear. After 255 it
+                    // The counter is a byte and is reset only in Clear. After 255 it
                     // wraps to 0, and values above 247 are kept out of the unit ID index.
                     device.unitid = AutoUnitIDValue_++;
                 }
@@ -263,6 +263,7 @@ namespace Modbus.Data
             ActiveUnitIDIndex_.Clear();
             RegisterIndex_.Clear();
             Devices_.Clear();
+            AutoUnitIDValue_ = AutoUnitIDStart_;
             Gateway_.Clear();
         }
 
@@ -405,7 +406,10 @@ namespace Modbus.Data
             // with unit ID 255 has no entry there, so it stays active.
             if ((null != Element) && Element.active && ActiveUnitIDIndex_.ContainsKey(Element.DeviceData.unitid))
             {
-                ActiveUnitIDIndex_.Remove(Element.DeviceData.unitid);
+                if (ActiveUnitIDIndex_[Element.DeviceData.unitid] == Element.Index)
+                {
+                    ActiveUnitIDIndex_.Remove(Element.DeviceData.unitid);
+                }
                 Element.active = false;
             }
         }
