@@ -187,7 +187,7 @@ namespace Modbus.Data
             switch (Channel.size)
             {
                 case 1:
-                    Val = (decimal)((short)(Data[Position]));
+                    Val = Channel.signed ? (decimal)((short)(Data[Position])) : (decimal)(Data[Position]);
                     break;
                 case 2:
                     {                    
