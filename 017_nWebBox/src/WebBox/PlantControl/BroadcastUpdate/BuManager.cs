@@ -41,7 +41,7 @@ namespace WebBox.PlantControl.BroadcastUpdate
 
     /// <summary>
     /// Set by Requeue so that the next SolTrk check does not skip an already spread version;
-    /// cleared after a single check.
+    /// cleared by that check.
     /// </summary>
     private bool repeatSolTrkUpdate = false;
 
@@ -188,8 +188,16 @@ namespace WebBox.PlantControl.BroadcastUpdate
             this.enqueueExecutedUpdates(this.currentMaster);
             text = string.Format("Update: {0} finished.", (object)this.currentMaster.Update.ID);
             eventLog.WriteLine(text);
-            // Dequeues the next master; false ends the loop once the queue is drained.
-            this.spreadQueueProcessingOn = this.setCurrentMaster();
+            // Dequeues the next master unless Stop cleared the flag; false ends the loop once the
+            // queue is drained.
+            if (this.spreadQueueProcessingOn)
+            {
+              this.spreadQueueProcessingOn = this.setCurrentMaster();
+            }
+            else
+            {
+              this.currentMaster = null;
+            }
           }
         }
       }
@@ -273,8 +281,11 @@ namespace WebBox.PlantControl.BroadcastUpdate
         string text = string.Format("Skipped SoltTrk update {0}. Last spreaded version was {1}", TestUpd.Version, nWebExchange.cWebExchange.BU_LastSpreadedSolTrkVersion);
         nWbLogging.cEventLog.Add(nWbLogging.cEventLog.EvType.Information, nWbLogging.cEventLog.AccessLevel.Partner, "DEBUG", "WebBox", "EventLOG", evt.DebugString, text);
       }
-      // Any check consumes the repeat request, even one for a non-SolTrk update.
-      this.repeatSolTrkUpdate = false;
+      // Only a check of a SolTrk update consumes the repeat request.
+      if (TestUpd.TargetSusyID == SUSY_ID_SOLTRK)
+      {
+        this.repeatSolTrkUpdate = false;
+      }
       return flag;
     }
 
@@ -408,7 +419,7 @@ namespace WebBox.PlantControl.BroadcastUpdate
     }
 
     /// <summary>
-    /// An automatic start only goes ahead when the first sorted update targets SolTrk; every other
+    /// An automatic start only goes ahead when the first queued update targets SolTrk; every other
     /// target needs ManualStart.
     /// </summary>
     public void Start(bool ManualStart)
@@ -424,9 +435,8 @@ namespace WebBox.PlantControl.BroadcastUpdate
       }
       if (this.queueProcessor == null && this.spreadQueue.Count > 0)
       {
-        // updates[0] is read from the last scan and not from the queue head; the two can differ
-        // when entries were skipped.
-        if (!ManualStart && this.updates[0].TargetSusyID != SUSY_ID_SOLTRK)
+        // The decision uses the head of the spread queue, which is the update that will run first.
+        if (!ManualStart && ((BuMaster)this.spreadQueue.Peek()).Update.TargetSusyID != SUSY_ID_SOLTRK)
         {
           return;
         }
