@@ -24,6 +24,7 @@ namespace nDataBase.BinDataDB
 				{	//no data there
 					// Creates an empty data entry anchored at the requested start.
 					AddData(devKey,index,start,0,(new byte[]{}));
+					binData = GetData(devKey,index);
 				}
 				else if (!binData.IsValid)
 				{	//data is too old, clear it
@@ -548,7 +549,7 @@ namespace nDataBase.BinDataDB
 					{
 						// Offset is measured against the stream length; data is appended only when
 						// it continues exactly where the stream ends, other chunks are dropped.
-						int offset = start - (int)binArea.binAreaInfo.Start - binArea.binAreaData.ValidStart;
+						int offset = start - binArea.binAreaData.ValidStart;
 						if (offset == binArea.binAreaData.Data.Length) // append data
 						{
 							binArea.binAreaData.Write(data,0, size);
