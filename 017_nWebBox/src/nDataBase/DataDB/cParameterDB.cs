@@ -85,7 +85,7 @@ namespace nDataBase.DataDB
 			{
 				// If the stored value is not a string, the cast yields null and the value counts
 				// as changed.
-				if (strValue != (string)value)
+				if (strValue != (value as string))
 				{
 					dtParameter.AddItem(key, devKey, chName, strValue, timeStamp);
 					return true;
