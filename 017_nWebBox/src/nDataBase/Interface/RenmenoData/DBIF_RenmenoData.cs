@@ -254,9 +254,12 @@ namespace nDataBase.Interface.RenmenoData
 		private bool ExportPlant(string name, nRenmenoData.RenmenoData.cDevInfo[] devList)
 		{
             // The Modbus config and gateway are rebuilt before the plant file is written.
-            // MngIpServices is dereferenced here without the null check used elsewhere.
+            // The gateway is only reinitialised when MngIpServices is available.
             nWebBox.Interfaces.ModBus.ModbusPlantConfig.CreateModbusPlantConfig(ref devList);
-            nWebBox.MainClass.ComManager.MngIpServices.RealModBusReInitGateway();
+            if (nWebBox.MainClass.ComManager.MngIpServices != null)
+            {
+                nWebBox.MainClass.ComManager.MngIpServices.RealModBusReInitGateway();
+            }
 			_hdt = new nHashDataBase.HashDataTable("PlantConfig");
 			_hdt.Columns.Add("SerialNo",  typeof(decimal));
 			_hdt.Columns.Add("DevType",   typeof(string));
