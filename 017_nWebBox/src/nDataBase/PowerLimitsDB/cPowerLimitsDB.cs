@@ -33,6 +33,8 @@ namespace nDataBase.PowerLimitsDB
 
     protected eLimitTypes m_ActLimitType;
     protected sLimitItems m_limitItems;
+    protected eLimitTypes m_AcceptedLimitType;
+    protected sLimitItems m_acceptedItems;
 
     public cPowerLimitsDB()
     {
@@ -40,6 +42,8 @@ namespace nDataBase.PowerLimitsDB
       m_ActLimitType = eLimitTypes.Invalid_Limit;
       m_bLimitMasterIsOnline = false;
       m_limitItems = new sLimitItems();
+      m_acceptedItems = m_limitItems;
+      m_AcceptedLimitType = m_ActLimitType;
 
       // reset PowerControl master vars
       m_PLimitMasterID = null;
@@ -405,13 +409,17 @@ namespace nDataBase.PowerLimitsDB
       }
       catch (Exception e)
       {
-        // A rejected batch must not be logged, yet its values are already stored in m_limitItems
-        // by SetItem.
+        // A rejected batch must not be logged, and the values SetItem stored for it are replaced
+        // by the last accepted ones.
         m_bNewValue = false;
+        m_limitItems = m_acceptedItems;
+        m_ActLimitType = m_AcceptedLimitType;
         throw e;
       }
 
       WriteLogEntry(m_bNewValue);
+      m_acceptedItems = m_limitItems;
+      m_AcceptedLimitType = m_ActLimitType;
 
       return true;
     }
