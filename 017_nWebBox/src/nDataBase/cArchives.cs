@@ -100,7 +100,10 @@ namespace nDataBase
 		{
 			string key = BuildParamKey(devKey, chName);
 
-			_db.dtParameterChanges.AddItem(key, objValue, timeStamp);
+			lock (typeof(cArchives))
+			{
+				_db.dtParameterChanges.AddItem(key, objValue, timeStamp);
+			}
 		}
 		#endregion
 
