@@ -51,7 +51,7 @@ namespace nScheduler
 
         /// <summary>
         /// Shared count of operations currently running across all tasks; RunExclusive tasks wait
-        /// while it is non-zero. It is not locked, so two threads can read zero at the same time.
+        /// while it is non-zero. It is read and changed under a lock on _taskList.
         /// </summary>
         private static int _taskCount = 0;
         public delegate int TaskOperation();
@@ -258,7 +258,10 @@ namespace nScheduler
         private void Run()
         {
             
-            _taskList.Add(Name);
+            lock (_taskList)
+            {
+                _taskList.Add(Name);
+            }
             wdTask = cHardware.CreateWatchdog(Name);
             wdTask.StartTask(TaskTimeout);
 
@@ -279,8 +282,16 @@ namespace nScheduler
             }
             // An exclusive task polls every 3 minutes until no other operation is running; a
             // non-exclusive task starts at once.
-            while (_taskCount != 0 && RunExclusive)
+            while (true)
             {
+                lock (_taskList)
+                {
+                    if (_taskCount == 0 || !RunExclusive)
+                    {
+                        _taskCount++;
+                        break;
+                    }
+                }
                 cEventLog.Add(cEventLog.EvType.Information, cEventLog.AccessLevel.Developer, LogCategory, LogDevice, LogModule, evt.Undefined,
                     "{0}: {1} task(s) still active, wait {2}s", Name, _taskCount, TaskRecall);
                 Thread.Sleep(TaskRecall * 1000);
@@ -293,7 +304,6 @@ namespace nScheduler
             LastExecution -= execStart.Millisecond;
             int taskStart = Environment.TickCount;
 
-            _taskCount++;
             cEventLog.Add(cEventLog.EvType.Information, cEventLog.AccessLevel.Debug, LogCategory, LogDevice, LogModule, evt.Undefined,
                 "Execute TaskCnt{0} {1} turn: {2}, total: {3}", _taskCount, Name, CurrentRepeat, TotalTurns);
 
@@ -332,9 +342,12 @@ namespace nScheduler
             {                
                 this.wdTask.StopTask();
                 this.wdTask.DeleteTask();
-                _taskCount--;
-                // Taskliste update
-                _taskList.Remove(Name);
+                lock (_taskList)
+                {
+                    _taskCount--;
+                    // Taskliste update
+                    _taskList.Remove(Name);
+                }
             }
         }
 
@@ -353,7 +366,12 @@ namespace nScheduler
             DateTime dialStart;
             DateTime toTime;
 
-            if (_taskList.Contains(Name))
+            bool active;
+            lock (_taskList)
+            {
+                active = _taskList.Contains(Name);
+            }
+            if (active)
             {
                 cEventLog.Add(cEventLog.EvType.Information, cEventLog.AccessLevel.Debug, LogCategory, LogDevice, LogModule, evt.Undefined,
                     "Task {0} is still active", Name);
