@@ -266,46 +266,55 @@ namespace nScheduler
                 }
 
                 // All callbacks get the same time and table; a callback that throws stops the
-                // later ones and skips the inner watchdog cleanup.
-                if (_minuteCallback != null)
-                    _minuteCallback(now, execTimes);
-                if (now.Minute % 2 == 0 && _twoMinutesCallback != null)
-                    _twoMinutesCallback(now, execTimes);
-                if (now.Minute % 5 == 0 && _fiveMinutesCallback != null)
-                    _fiveMinutesCallback(now, execTimes);
-                if (now.Minute % 10 == 0 && _tenMinutesCallback != null)
-                    _tenMinutesCallback(now, execTimes);
-                if (now.Minute % 15 == 0 && _fifteenMinutesCallback != null)
-                    _fifteenMinutesCallback(now, execTimes);
-                if (now.Minute % 30 == 0 && _thirtyMinutesCallback != null)
-                    _thirtyMinutesCallback(now, execTimes);
-                // Minute % 45 is 0 at minutes 0 and 45, so this fires twice an hour rather than
-                // every 45 minutes.
-                if (now.Minute % 45 == 0 && _fortyFiveMinutesCallback != null)
-                    _fortyFiveMinutesCallback(now, execTimes);
-                if (now.Minute == 0 && _sixtyMinutesCallback != null)
-                    _sixtyMinutesCallback(now, execTimes);
-                // The end-of-day callback fires on the first run after midnight; the date is
-                // updated before the call so an exception cannot make it fire again.
-                if (now.Date != _currentDate && _endOfDayCallback != null)
+                // later ones, but the inner watchdog is still removed.
+                try
                 {
-                    _currentDate = now.Date;
-                    _endOfDayCallback(now, execTimes);
+                    if (_minuteCallback != null)
+                        _minuteCallback(now, execTimes);
+                    if (now.Minute % 2 == 0 && _twoMinutesCallback != null)
+                        _twoMinutesCallback(now, execTimes);
+                    if (now.Minute % 5 == 0 && _fiveMinutesCallback != null)
+                        _fiveMinutesCallback(now, execTimes);
+                    if (now.Minute % 10 == 0 && _tenMinutesCallback != null)
+                        _tenMinutesCallback(now, execTimes);
+                    if (now.Minute % 15 == 0 && _fifteenMinutesCallback != null)
+                        _fifteenMinutesCallback(now, execTimes);
+                    if (now.Minute % 30 == 0 && _thirtyMinutesCallback != null)
+                        _thirtyMinutesCallback(now, execTimes);
+                    // Minute % 45 is 0 at minutes 0 and 45, so this fires twice an hour rather than
+                    // every 45 minutes.
+                    if (now.Minute % 45 == 0 && _fortyFiveMinutesCallback != null)
+                        _fortyFiveMinutesCallback(now, execTimes);
+                    if (now.Minute == 0 && _sixtyMinutesCallback != null)
+                        _sixtyMinutesCallback(now, execTimes);
+                    // The end-of-day callback fires on the first run after midnight; the date is
+                    // updated before the call so an exception cannot make it fire again.
+                    if (now.Date != _currentDate && _endOfDayCallback != null)
+                    {
+                        _currentDate = now.Date;
+                        _endOfDayCallback(now, execTimes);
+                    }
+
+                    // Flags runs that take more than 54 seconds, since they come close to the next
+                    // tick.
+                    if (DateTime.Now > now.AddMinutes(0.9))
+                        cEventLog.Add(cEventLog.EvType.Error, cEventLog.AccessLevel.AdvancedUser, LogCategory, LogDevice, "Scheduler:TimerCallBack", (evt)99999, "Bad performance!");
+
+                    execTimes.Clear();
                 }
-
-                // Flags runs that take more than 54 seconds, since they come close to the next
-                // tick.
-                if (DateTime.Now > now.AddMinutes(0.9))
-                    cEventLog.Add(cEventLog.EvType.Error, cEventLog.AccessLevel.AdvancedUser, LogCategory, LogDevice, "Scheduler:TimerCallBack", (evt)99999, "Bad performance!");
-
-                execTimes.Clear();
-
-                // Watchdog abschalten
-                if (_innerWatchdog != null)
+                catch (Exception ex)
                 {
-                    _innerWatchdog.StopTask();
-                    _innerWatchdog.DeleteTask();
-                    _innerWatchdog = null;
+                    cEventLog.Add(cEventLog.EvType.Error, cEventLog.AccessLevel.AdvancedUser, LogCategory, LogDevice, "Scheduler:TimerCallBack", (evt)99999, ex.Message);
+                }
+                finally
+                {
+                    // Watchdog abschalten
+                    if (_innerWatchdog != null)
+                    {
+                        _innerWatchdog.StopTask();
+                        _innerWatchdog.DeleteTask();
+                        _innerWatchdog = null;
+                    }
                 }
             }
 
