@@ -249,6 +249,7 @@ namespace nWebBox.Communication
 					// adapter change.
 					USBCOM_ADAPTER = new UsbAdapter (usbSerialType, usbSerialPort, usbSerialCfg);
 					USBCOM_STACK = new RenmenoNetStack (USBCOM_ADAPTER);
+					USBCOM_STACK.FrameUsed = Config.Get (CfgKey.RenmenoDataMaster_ProtocolFrame);
 					USBCOM_ADAPTER.Open ();
 				}
 				else
@@ -256,8 +257,8 @@ namespace nWebBox.Communication
 					USBCOM_ADAPTER.AdapterName = Info.cHwCom.USBCOM_Type;
 					USBCOM_ADAPTER.ChangePort (usbSerialPort);
 					USBCOM_ADAPTER.ChangeConfig (usbSerialCfg);
-					// The protocol frame is applied only on reconfiguration. A newly created USB
-					// stack keeps its default frame until the next change event.
+					// The protocol frame is applied again on reconfiguration, as it is when the
+					// USB stack is first created.
 					USBCOM_STACK.FrameUsed = Config.Get (CfgKey.RenmenoDataMaster_ProtocolFrame);
 					USBCOM_ADAPTER.Open ();
 				}
