@@ -76,13 +76,12 @@ namespace nWebBox.DeviceProfiles
 
 		private void SetImagePrefix(string prefix)
 		{
-			// Path is already included in the file name here and the getters prepend it again, so
-			// the result holds the path twice unless Path is empty when this runs.
-			_images.Overview = string.Format("{0}{1}_overview.png", _images.Path, prefix);
-			_images.Neutral = string.Format("{0}{1}_neutral.png", _images.Path, prefix);
-			_images.Ok = string.Format("{0}{1}_ok.png", _images.Path, prefix);
-			_images.Error = string.Format("{0}{1}_error.png", _images.Path, prefix);
-			_images.ComError = string.Format("{0}{1}_comerror.png", _images.Path, prefix);
+			// Only the file name is stored here; the getters prepend the path.
+			_images.Overview = string.Format("{0}_overview.png", prefix);
+			_images.Neutral = string.Format("{0}_neutral.png", prefix);
+			_images.Ok = string.Format("{0}_ok.png", prefix);
+			_images.Error = string.Format("{0}_error.png", prefix);
+			_images.ComError = string.Format("{0}_comerror.png", prefix);
 		}
 
 		private void CheckChannelNames(string[] channelNames)
@@ -349,14 +348,13 @@ namespace nWebBox.DeviceProfiles
 			
 			_virtualChannels.Inherit(parent._virtualChannels);
 
-			// With no aliases of its own the child shares the parent's reverse map object;
-			// otherwise it is built from own aliases only, before parent aliases are merged in, so
-			// parent aliases are not reverse-mapped.
+			// Parent aliases are merged in first; with no aliases at all the child shares the
+			// parent's reverse map object, otherwise it is built from the merged aliases.
+			InheritHashtable(_channelAliases, parent._channelAliases);
 			if (_channelAliases.Count == 0)
 				_reverseChannelAliases = parent._reverseChannelAliases;
 			else
 				InitReverseChannelAliases();
-			InheritHashtable(_channelAliases, parent._channelAliases);
 
 			InheritHashtable(_channelSets, parent._channelSets);
 			// Valid names are merged before checking so the parent's inherited channels and sets
