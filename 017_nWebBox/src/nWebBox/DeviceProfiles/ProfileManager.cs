@@ -175,6 +175,11 @@ namespace nWebBox.DeviceProfiles
                 profile.ReadXml(reader);
 
                 // make sure there is only one profile with a given name
+                DeviceProfile previous = (DeviceProfile)_profiles[profile.Name];
+                if (previous != null && previous.Valid)
+                {
+                  RemoveFromOrder(previous);
+                }
                 _profiles[profile.Name] = profile;
 
                 // make sure we have a syntactically complete profile
@@ -203,6 +208,19 @@ namespace nWebBox.DeviceProfiles
               }
               break;
           }
+        }
+      }
+    }
+
+    private static void RemoveFromOrder(DeviceProfile profile)
+    {
+      object[] items = _profileOrder.ToArray();
+      _profileOrder.Clear();
+      for (int i = items.Length - 1; i >= 0; i--)
+      {
+        if (items[i] != profile)
+        {
+          _profileOrder.Push(items[i]);
         }
       }
     }
