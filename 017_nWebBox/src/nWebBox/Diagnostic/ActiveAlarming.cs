@@ -1094,7 +1094,7 @@ namespace nWebBox.Diagnostic
 		{
 			string[] logData = null;
 			
-			foreach( string log in _lastDeviceAlarmLogs )
+			foreach( string log in _lastDeviceAlarmLogs ?? new string[0] )
 			{
 				try
 				{
