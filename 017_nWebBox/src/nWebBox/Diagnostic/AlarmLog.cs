@@ -101,7 +101,7 @@ namespace nWebBox.Diagnostic
         iMsgLen = BitConverter.ToInt32(cuBlockContent, iOffset + 2);
 
         //check if possible length
-        if ((iMsgLen + iOffset) > iBLOCK_SIZE)
+        if (iMsgLen < HEADER_LENGTH + 1 || iMsgLen > BLOCK_DAT_SIZE - iOffset)
         {
           break;
         }
@@ -167,6 +167,7 @@ namespace nWebBox.Diagnostic
         {
           // Free space only goes down when the flash write reports success (0).
           freeBlockMem = (uint)(BLOCK_DAT_SIZE - ((long)BlockMemUsage + iMsgLen));
+          ValidBlockAddress = BLOCK_DAT_START + (int)BlockMemUsage;
         }
         return iRet;
       }
