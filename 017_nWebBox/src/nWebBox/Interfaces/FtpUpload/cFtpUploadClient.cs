@@ -156,6 +156,10 @@ namespace nWebBox.Interfaces.FtpUpload
 								uploadedPackages++;
 								_lastUploadFileTime = newLastUploadFileTime;
 							}
+							else
+							{
+								i = files.Count; // end while
+							}
 						}
 						catch (Exception ex)
 						{
@@ -182,7 +186,8 @@ namespace nWebBox.Interfaces.FtpUpload
 
 							cFileManager.cFile.Delete(UploadDrive, @"\Upload\out", zipfileName);
 						}
-						Thread.Sleep(100);
+						// Package names have one-second resolution, so the next name must fall in a later second.
+						Thread.Sleep(1000);
 					}
 				}
 				_ftpClient.Close();
