@@ -1106,6 +1106,11 @@ namespace nWebBox.Interfaces.Json
 				{
 					jsSize = new Json_Number((int) binInfo.Size - offset);
 				}
+				if(jsSize.Value < 0 || 
+					jsSize.Value > binInfo.Start + binInfo.Size - jsStart.Value)
+				{
+					throw new ApplicationException("SetBin: size out of range.");
+				}
 				              
 				int size = (int) jsSize.Value;
 				byte[] data = Convert.FromBase64String(((Json_String) jsParams[TagData]).Content);
