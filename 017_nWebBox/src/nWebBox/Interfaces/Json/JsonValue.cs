@@ -64,8 +64,8 @@ namespace nWebBox.Interfaces.Json
                 // A literal null only moves the index past its four letters and yields a null
                 // reference, so callers must accept null entries.
                 case 'n': startIndex += 4; val = null; break;
-                // Minus signs and other characters that the start pattern does not match are
-                // passed over, so a number is only recognised from its first digit.
+                // A minus sign or a digit starts a number; characters that the start pattern does
+                // not match are passed over.
                 default: val = Json_Number.Parse(jstring, ref startIndex); break;
             }
             return val;
@@ -73,9 +73,9 @@ namespace nWebBox.Interfaces.Json
 
         /// <summary>
         /// Characters that can begin a value: brace, bracket, quote, the first letters of true,
-        /// false and null, or a digit.
+        /// false and null, a minus sign or a digit.
         /// </summary>
-        private static Regex valueContent = new Regex("[\\{\\[\"tfn0-9]", RegexOptions.Compiled); // get start tag of object
+        private static Regex valueContent = new Regex("[\\{\\[\"tfn0-9-]", RegexOptions.Compiled); // get start tag of object
 
     }
 
@@ -135,7 +135,7 @@ namespace nWebBox.Interfaces.Json
                     jsonBuilder.Append((property.Value as Json_Value).ToJsonString());
                 }
                 else
-                    jsonBuilder.Append("null;");
+                    jsonBuilder.Append("null");
             }
 
             jsonBuilder.Append(NewLine);
@@ -241,11 +241,16 @@ namespace nWebBox.Interfaces.Json
                 throw new ApplicationException("Parameter must not be null or empty!" + startIndex);
 
             // search start/end tags of array or elements
-            Match m = arrayContent.Match(jstring, startIndex);
+            Match m = arrayContent.Match(jstring, jstring.IndexOf('[', startIndex) + 1);
             // The first match is not checked for success; a failed match has index 0.
             startIndex = m.Index;
             
             Json_Array list = new Json_Array();
+            if (jstring[startIndex] == ']')
+            {
+                startIndex++;
+                return list; // empty array
+            }
             while (-1 != startIndex)
             {
                 // Commas only move the index forward; every other match is parsed as one element.
@@ -279,7 +284,7 @@ namespace nWebBox.Interfaces.Json
         /// <summary>
         /// Characters that can start an element, plus the comma and closing bracket that end one.
         /// </summary>
-        private static Regex arrayContent = new Regex(@"[,""\{\tfn0-9\]]", RegexOptions.Compiled);
+        private static Regex arrayContent = new Regex(@"[,""\{\[tfn0-9\]-]", RegexOptions.Compiled);
 
     }
 
@@ -298,7 +303,7 @@ namespace nWebBox.Interfaces.Json
             // A null content becomes the quoted word null, which reads back as a string, not as a
             // null value.
             if (content != null)
-                jsonBuilder.AppendFormat(CultureInfo.InvariantCulture, @"""{0}""", content);
+                jsonBuilder.AppendFormat(CultureInfo.InvariantCulture, @"""{0}""", Escape(content));
             else
                 jsonBuilder.AppendFormat(CultureInfo.InvariantCulture, @"""{0}""", @"null");
         }
@@ -319,16 +324,31 @@ namespace nWebBox.Interfaces.Json
                 throw new ApplicationException("Parse: No string! " + startIndex.ToString());
 
             string val = m.Value;
-            // Strips the surrounding quotes. Escape sequences are kept as raw text, and an escaped
-            // quote ends the match early.
-            Json_String jstr = new Json_String(val.Substring(1, val.Length - 2)); // remove '"'
+            // Strips the surrounding quotes and resolves the escape sequences, which
+            // BuildJsonString writes again.
+            Json_String jstr = new Json_String(Regex.Unescape(val.Substring(1, val.Length - 2))); // remove '"'
             // Adds the match length to the index the search started from, not to where the match
             // was found, so this is only correct when the quote is at the start index.
             startIndex += val.Length; // increment start index
             return jstr;
         }
 
-        private static string regularChars = @"([^""])";
+        private static string Escape(string s)
+        {
+            StringBuilder sb = new StringBuilder(s.Length);
+            foreach (char c in s)
+            {
+                if (c == '"' || c == '\\')
+                    sb.Append('\\').Append(c);
+                else if (c < ' ')
+                    sb.AppendFormat(CultureInfo.InvariantCulture, "\\u{0:x4}", (int)c);
+                else
+                    sb.Append(c);
+            }
+            return sb.ToString();
+        }
+
+        private static string regularChars = @"([^""\\]|\\.)";
         private static string stringPattern = @"""(" + regularChars + @")*""";
         private static Regex stringMatcher = new Regex(stringPattern, RegexOptions.Compiled); // matches: ".*" (matches spaces and linebreaks)
     }
@@ -349,7 +369,7 @@ namespace nWebBox.Interfaces.Json
 
         protected override void BuildJsonString(ref StringBuilder jsonBuilder)
         { 
-            jsonBuilder.Append(this.Value);
+            jsonBuilder.Append(this.Value.ToString(CultureInfo.InvariantCulture));
         }
 
         public static Json_Number Parse(string jstring, ref int startIndex)
@@ -360,9 +380,9 @@ namespace nWebBox.Interfaces.Json
             {
                // parse int or decimal
                 int subLen = jstring.IndexOfAny(new char[] { ',', ']', '}' }, startIndex) - startIndex;
-                // Parses with the current culture, so the decimal separator depends on the device
-                // settings.
-                val = decimal.Parse(jstring.Substring(startIndex, subLen));    
+                // Parses with the invariant culture, so the decimal separator is always a dot.
+                val = decimal.Parse(jstring.Substring(startIndex, subLen), CultureInfo.InvariantCulture);
+                startIndex += subLen;
             }
             catch (Exception e)
             {
@@ -386,8 +406,8 @@ namespace nWebBox.Interfaces.Json
      
         protected override void BuildJsonString(ref StringBuilder jsonBuilder)
         { 
-            // bool.ToString gives "True" or "False" with a capital letter.
-            jsonBuilder.Append(val); 
+            // Written in lower case, as JSON requires.
+            jsonBuilder.Append(val ? "true" : "false");
         }
 
         public static Json_Bool Parse(string jstring, ref int startIndex)
