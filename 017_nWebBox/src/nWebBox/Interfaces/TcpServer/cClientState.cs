@@ -204,15 +204,21 @@ namespace nWebBox.Interfaces.TcpServer
                 {
                     // Shutting the socket down unblocks the receive thread, which then calls Close
                     // again; that second call finds everything already null.
-                    ClntSocket.Shutdown(SocketShutdown.Both);
+                    try
+                    {
+                        ClntSocket.Shutdown(SocketShutdown.Both);
+                    }
+                    catch (SocketException)
+                    {
+                    }
                     ClntSocket.Close();
                     ClntSocket = null;
                 }
-
-                // This runs even when RemoveFromClientTable is false. cClientTable.Close calls it
-                // while holding the same type lock, which is re-entrant, so no deadlock follows.
-                clients.Remove(this);
             }
+
+            // This runs even when RemoveFromClientTable is false. cClientTable.Close calls it
+            // while holding the same type lock, which is re-entrant, so no deadlock follows.
+            clients.Remove(this);
         }
 
         /// <summary>
