@@ -32,9 +32,14 @@ namespace nWebBox.Interfaces.TcpServer
             clients = new cClientTable(maxConnections);
             servThread = new Thread(new ThreadStart(ThreadServer));
             servThread.Start();
+            started.WaitOne();
+            if (startError != null)
+                throw startError;
         }
 
         private bool ThreadRun = true;
+        private readonly ManualResetEvent started = new ManualResetEvent(false);
+        private Exception startError;
         private Thread servThread;
         private Socket servSock;
         private cClientTable clients;
@@ -84,11 +89,14 @@ namespace nWebBox.Interfaces.TcpServer
 
                 servSock.Bind(new IPEndPoint(IPAddress.Any, servPort));   //Accept any interface
                 servSock.Listen(backLog);
+                started.Set();
             }
-            catch
+            catch (Exception ex)
             {
-              // If binding or listening fails, the thread ends silently and no connections are
-              // ever accepted.
+              // If binding or listening fails, the error is handed to the constructor, which
+              // throws it, and the thread ends.
+              startError = ex;
+              started.Set();
               return;  
             }
 
