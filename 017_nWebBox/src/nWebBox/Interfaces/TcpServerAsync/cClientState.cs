@@ -53,7 +53,11 @@ namespace nWebBox.Interfaces.TcpServerAsync
 
 		public void ResetTimer()
 		{
-			Timer.Change(TimeOut,-1);  // Once
+			lock (this)
+			{
+				if (Timer != null)
+					Timer.Change(TimeOut,-1);  // Once
+			}
 		}
 
 
@@ -69,7 +73,13 @@ namespace nWebBox.Interfaces.TcpServerAsync
 
 				if (ClntSocket != null)
 				{
-					ClntSocket.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+					try
+					{
+						ClntSocket.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+					}
+					catch (SocketException)
+					{
+					}
 					ClntSocket.Close();
 					ClntSocket = null;
 				}
@@ -78,10 +88,11 @@ namespace nWebBox.Interfaces.TcpServerAsync
 
 		public override string ToString()
 		{
+			Socket s = ClntSocket;
 			return "Client: " + GetHashCode().ToString() + 
 				" Last Contact: " + lastContact.ToLongTimeString() +
 				" Expires: "+ ( LastContact + timeout).ToLongTimeString() + 
-				" Connected: " +ClntSocket.Connected.ToString();
+				" Connected: " +(s != null && s.Connected).ToString();
 		}
 	}
 }
