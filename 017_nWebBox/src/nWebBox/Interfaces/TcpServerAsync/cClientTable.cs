@@ -32,7 +32,7 @@ namespace nWebBox.Interfaces.TcpServerAsync
 
 		public void Add(cClientState cs)
 		{
-			if(!clientTable.ContainsKey(cs.HashCode))
+			lock (clientTable) if(!clientTable.ContainsKey(cs.HashCode))
 			{
 				Console.WriteLine("TCP Thread {0} - adding client  : {1}",
 					Thread.CurrentThread.GetHashCode(), cs.HashCode);
@@ -42,7 +42,7 @@ namespace nWebBox.Interfaces.TcpServerAsync
 
 		public void Remove(cClientState cs)
 		{
-			if(clientTable.ContainsKey(cs.HashCode))
+			lock (clientTable) if(clientTable.ContainsKey(cs.HashCode))
 			{
 				Console.WriteLine("TCP Thread {0} - removing client: {1}",
 					Thread.CurrentThread.GetHashCode(), cs.HashCode);
