@@ -174,6 +174,11 @@ namespace nWebBox.Interfaces.TcpServerAsync
 				Console.WriteLine(Name + " TCP Thread {0} - ReceiveCallback(): Client {1} Socket has been closed.", 
 					Thread.CurrentThread.GetHashCode(),cs.GetHashCode());
 			}
+			catch (NullReferenceException)
+			{
+				Console.WriteLine(Name + " TCP Thread {0} - ReceiveCallback(): Client {1} Socket has been closed.", 
+					Thread.CurrentThread.GetHashCode(),cs.GetHashCode());
+			}
 			catch (SocketException e)
 			{
 				if (e.ErrorCode == 10054)
@@ -212,6 +217,16 @@ namespace nWebBox.Interfaces.TcpServerAsync
 				Console.WriteLine(Name +" TCP Thread {0} - SendCallback(): sent {1} Bytes",
 					Thread.CurrentThread.GetHashCode(),sentCount);
 				clients.Print();
+			}
+			catch (ObjectDisposedException)
+			{
+				Console.WriteLine(Name + " TCP Thread {0} - SendCallback(): Client {1} Socket has been closed.", 
+					Thread.CurrentThread.GetHashCode(),cs.GetHashCode());
+			}
+			catch (NullReferenceException)
+			{
+				Console.WriteLine(Name + " TCP Thread {0} - SendCallback(): Client {1} Socket has been closed.", 
+					Thread.CurrentThread.GetHashCode(),cs.GetHashCode());
 			}
 			catch (SocketException e)
 			{
