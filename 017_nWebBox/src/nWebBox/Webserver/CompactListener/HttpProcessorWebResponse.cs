@@ -263,6 +263,7 @@ namespace nWebBox.Webserver.CompactListener
 		/// <param name="description">Additional information</param>
 		public HttpProcessorWebResponse(HttpStatusCode code, string description)
 		{
+			this.headerValue["HttpVersion"] = "HTTP/1.1";
 			this.headerValue["StatusDescription"] = description;
 			this.headerValue["StatusCode"] = (int)code;
 			this.headerValue["ContentLength"] = 0.ToString();
