@@ -89,6 +89,12 @@ namespace nWebBox.Webserver.CompactListener
         string requestStr = Encoding.UTF8.GetString(ms.GetBuffer(), 0, endOfHeader - 4);
         request = ExtractRequest(requestStr);
 
+        // if the request has a header that NEEDS a response...
+        if (request.Headers.Contains("expect"))
+        {
+          AppendData(networkStream, ref ms);
+        }
+
         // If content-length is specified, read content
         if (((string)request.Headers["method"] == "POST") &&
             request.Headers.ContainsKey("content-length"))
@@ -128,12 +134,6 @@ namespace nWebBox.Webserver.CompactListener
               readCounter++;
             }
           }
-        }
-
-        // if the request has a header that NEEDS a response...
-        if (request.Headers.Contains("expect"))
-        {
-          AppendData(networkStream, ref ms);
         }
 
         ProcessCompletion(new CustomUri(request, ms),
@@ -209,7 +209,14 @@ namespace nWebBox.Webserver.CompactListener
       {
         int index = headers[i].IndexOf(":");
         if (index > -1)
-          request.Headers.Add(headers[i].Substring(0, index).ToLower(), headers[i].Substring(index + 2).TrimEnd('\r'));
+        {
+          string name = headers[i].Substring(0, index).ToLower();
+          string value = headers[i].Substring(index + 2).TrimEnd('\r');
+          if (request.Headers.ContainsKey(name))
+            request.Headers[name] = (string)request.Headers[name] + (name == "cookie" ? "; " : ", ") + value;
+          else
+            request.Headers.Add(name, value);
+        }
       }
       return request;
     }
