@@ -93,6 +93,7 @@ namespace nWebBox.Webserver.CompactListener
             }
             finally
             {
+                listenSocket.Close();
                 Thread.Sleep(100);
             }
             nWebExchange.cWebExchange.DebugMsg("RequestListener.StartListening", "StartListening finalized");
@@ -132,6 +133,11 @@ namespace nWebBox.Webserver.CompactListener
 
                     if (this.OnReceiveRequest != null && requestcounter < 10)
                         this.OnReceiveRequest(this, e);
+                    else
+                    {
+                        e.SocketStream.Close();
+                        workingSocket.Close();
+                    }
                     
                     // The decrement follows the synchronous handler call, so the count covers only
                     // handlers that have not yet returned.
