@@ -128,10 +128,9 @@ namespace nWebBox.Webserver
                             option.Text = monthNames[i].ShortName;
                         else
                             option.Text = monthNames[i].LongName;
-                        // Named months use values 00 to 11, so the preselection compared with
-                        // DateTime.Month (1 to 12) and the submitted value both differ from the
+                        // Named months use values 01 to 12, matching DateTime.Month and the
                         // numerical format.
-                        option.Value = i.ToString("00");
+                        option.Value = (i + 1).ToString("00");
                         option.selected = option.IsSelected(date.Month.ToString("00"), option.Value);                        
                         dateSel.AddOption(option.ToHtmlString());                        
                     }
