@@ -351,7 +351,7 @@ namespace nWebBox.Webserver.Html.Pages
 						}
 					}
 
-                    if (pvCommMasterCollisionIdleTimeStr != null)
+                    if (pvCommMasterCollisionIdleTimeStr != null && cWebExchange.AccessLevel >= ePermissionLevel.SERVICE)
                     {
                         cWebExchange.PvComMasterCollisionIdleTime = cAsp.GetPostValue(cWebExchange.PvComMasterCollisionIdleTime, "PvComMasterCollisionIdleTime");
                     }
