@@ -94,13 +94,17 @@ namespace nWebBox.Webserver.Html.Pages
 
                 // The filter holds only tree nodes; each row is looked up again by key in the
                 // current device list so image, profile and overview reflect the live device. A
-                // key missing from the list yields null and the row throws.
+                // null entry or a key missing from the list is skipped.
                 for (row = 0; row < filter.Length; row++)
                 {
                     // reset col to index of first col containing data (0 defaults to none)
                     col = 0;
 
-                    device = (cTreeDevice)devs[filter[row].Key];
+                    device = (filter[row] == null) ? null : (cTreeDevice)devs[filter[row].Key];
+                    if (device == null)
+                    {
+                        continue;
+                    }
 
 
                     // One row object is reused: it is cleared and refilled per device, relying on
@@ -259,7 +263,11 @@ namespace nWebBox.Webserver.Html.Pages
             {
                 JsonArray dynValues = new JsonArray("DynItems");
                 JsonObject data = new JsonObject();
-                device = (cTreeDevice)devs[filter[row].Key];
+                device = (filter[row] == null) ? null : (cTreeDevice)devs[filter[row].Key];
+                if (device == null)
+                {
+                    continue;
+                }
 
                 OverviewItem overviewItem = nWebExchange.PlantControl.GetOverview(device.Key);
                 
