@@ -470,16 +470,16 @@ namespace nWebBox.Webserver.Html.Pages {
                     } else if (cAsp.GetPostValue(null, "BUpdateApp") != null) {
                         cWebExchange.InvokePortalAppUpdate();
                         System.Console.WriteLine("Invoked APP Update");
-                    } else if (cAsp.GetPostValue(null, "BUploadApp") != null) {
+                    } else if (cAsp.GetPostValue(null, "BUploadApp") != null && cWebExchange.AccessLevel >= nSecurity.AccessLevels.DEVELOPER) {
                         cWebExchange.InvokeAppUpload();
                         System.Console.WriteLine("Invoked APP Upload");
-                    } else if (cAsp.GetPostValue(null, "BUpdateOS") != null) {
+                    } else if (cAsp.GetPostValue(null, "BUpdateOS") != null && cWebExchange.AccessLevel >= nSecurity.AccessLevels.DEVELOPER) {
                         System.Console.WriteLine("Invoked OS Update");
                         cWebExchange.InvokePortalOSUpdate();
-                    } else if (cAsp.GetPostValue(null, "BUpdateProfiles") != null) {
+                    } else if (cAsp.GetPostValue(null, "BUpdateProfiles") != null && cWebExchange.AccessLevel >= nSecurity.AccessLevels.SERVICE) {
                         System.Console.WriteLine("Invoked Profile Update");
                         cWebExchange.InvokePortalProfileUpdate();
-                    } else if (cAsp.GetPostValue(null, "BUpdateLanguages") != null) {
+                    } else if (cAsp.GetPostValue(null, "BUpdateLanguages") != null && cWebExchange.AccessLevel >= nSecurity.AccessLevels.SERVICE) {
                         System.Console.WriteLine("Invoked Profile Update");
                         cWebExchange.InvokePortalLanguageUpdate();
                     } else if (cAsp.GetPostValue(null, "BFactoryDefaults") != null) {
