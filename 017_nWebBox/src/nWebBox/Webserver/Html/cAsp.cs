@@ -288,11 +288,11 @@ namespace nWebBox.Webserver.Html
                 for ( int i = 0; i < xargs.Length; i++ )
                     ReplaceAsciiCharacters( ref xargs[ i ] );
 
-                // A parameter with no '=' is skipped. A repeated key makes Hashtable.Add throw,
-                // and the whole parse fails.
+                // A parameter with no '=' is skipped. A repeated key keeps the value that comes
+                // last.
                 if ( xargs.Length > 1 )
                     // Add param to hashtable
-                    ht.Add( xargs[ 0 ], xargs[ 1 ] );
+                    ht[ xargs[ 0 ] ] = xargs[ 1 ];
             }
 
             // return the client querystring values
