@@ -272,7 +272,7 @@ namespace nWebBox.Webserver.Html
             {
                 case 1:
                     colspan_start_col = Int32.Parse(pair[0]);
-                    colspan_end_col = Int32.Parse(pair[1]);
+                    colspan_end_col = colspan_start_col;
                     break;
                 case 2:
                     colspan_start_col = Int32.Parse(pair[0]);
