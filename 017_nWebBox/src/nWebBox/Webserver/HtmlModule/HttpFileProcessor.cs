@@ -276,7 +276,10 @@ namespace nWebBox.Webserver.HtmlModule
 
                 this.SetSessionId(httpReq);
 
-                if (FileUploadActive == false)
+                // important - this is called after setting the requesting peer IP
+                cSession.PeerManager.SetLoginLevel();
+
+                if (FileUploadActive == false && cSession.PeerManager.LoginLevel > AccessLevels.LOGIN)
                 {
                     FileUploadActive = true;
 
@@ -354,7 +357,7 @@ namespace nWebBox.Webserver.HtmlModule
 								}
                             }
 
-                            if( ((string)theDataHashtable["content-type"]).StartsWith("application/") )
+                            if( theDataHashtable["content-type"] != null && ((string)theDataHashtable["content-type"]).StartsWith("application/") )
                             {
                                 string filename = ((string)theDataHashtable["filename"]).ToLower();
 
@@ -708,7 +711,7 @@ namespace nWebBox.Webserver.HtmlModule
         /// <param name="fileLocation">relative path to page</param>
         private byte[] BuildStaticResponse(HttpProcessorWebRequest httpReq, string fileLocation)
         {
-            if (!File.Exists(fileLocation))
+            if (!File.Exists(fileLocation) || !Path.GetFullPath(fileLocation).StartsWith(Path.GetFullPath(WebServerConfiguration.RootDir), StringComparison.OrdinalIgnoreCase))
             {
                 cWebExchange.DebugMsg(
 					"HttpFileProcessor.BuildAndSendResponse",
@@ -858,6 +861,11 @@ namespace nWebBox.Webserver.HtmlModule
                         {
                             forceLogout();
                         }
+                    }
+                    // login is locked after too many failed tries
+                    else if (GetLoginState() == cSession.LOGINSTATE.LOGIN_LOCKED)
+                    {
+                        this.SetHomeFrameset(httpReq);
                     }
                     // login in progress
                     else if (!this.Login(httpReq))
@@ -1097,9 +1105,12 @@ namespace nWebBox.Webserver.HtmlModule
 
             Hashtable peerList = new Hashtable(cSession.PeerManager.Peers.Count);
             
-            foreach(DictionaryEntry peer in cSession.PeerManager.Peers)
+            lock (cSession.PeerManager.Peers.SyncRoot)
             {
-                peerList.Add(peer.Key, peer);
+                foreach(DictionaryEntry peer in cSession.PeerManager.Peers)
+                {
+                    peerList.Add(peer.Key, peer);
+                }
             }
 
             foreach (DictionaryEntry peer in peerList)
@@ -1146,6 +1157,7 @@ namespace nWebBox.Webserver.HtmlModule
             {
                 // default
                 cSession.PeerManager.SessionState = cSession.SidState.accepted;
+                cSession.PeerManager.SessionId = string.Empty;
 
                 if (httpReq.Headers.Contains("cookie2"))
                 {
