@@ -256,7 +256,7 @@ namespace nWebBox.Webserver.Session
 					{
 						// key and value
 						string[] kv = s.Split('=');
-						_queryItems[kv[0]] = kv[1].Replace("%20", " "); // remove blanks
+						_queryItems[kv[0]] = kv.Length > 1 ? kv[1].Replace("%20", " ") : string.Empty; // remove blanks
 					}
 				} 
 				else
@@ -315,7 +315,7 @@ namespace nWebBox.Webserver.Session
 
 				set
 				{
-					lock (typeof(SidState))
+					lock (cSession._thisLock)
 					{
 						if (IsValid(value))
 						{
@@ -352,10 +352,13 @@ namespace nWebBox.Webserver.Session
 				get
 				{
 					StringBuilder sb = new StringBuilder(20);
-					foreach (DictionaryEntry pair in this.Peers)
+					lock (this.Peers.SyncRoot)
 					{
-						sb.Append(pair.Key);
-						sb.Append(", ");
+						foreach (DictionaryEntry pair in this.Peers)
+						{
+							sb.Append(pair.Key);
+							sb.Append(", ");
+						}
 					}
 					char[] charsToTrim = new char[] { ',', ' ' };
 					return sb.ToString().TrimEnd(charsToTrim);
@@ -386,7 +389,7 @@ namespace nWebBox.Webserver.Session
 			// adding a new peer
 			public void Add(cPeer peer)
 			{
-				this.Peers.Add(peer.IpAddress, peer);
+				lock (this.Peers.SyncRoot) this.Peers.Add(peer.IpAddress, peer);
 
 				// provide a time out event from peer
 				peer.OnTimeout += new cPeer.timeoutDelegate(this.HandleTimeout);
@@ -396,21 +399,27 @@ namespace nWebBox.Webserver.Session
 			public void Remove(string peerIpAddress)
 			{
 				// logout peer
-				if (this.Peers.ContainsKey(peerIpAddress))
+				lock (this.Peers.SyncRoot)
 				{
-					((cPeer)this.Peers[peerIpAddress]).Terminate();
-					this.Peers.Remove(peerIpAddress);
-
-					// reset session-Id
-					if (this.PeerCount == 0)
+					if (this.Peers.ContainsKey(peerIpAddress))
 					{
-						lock (cSession._thisLock)
+						((cPeer)this.Peers[peerIpAddress]).Terminate();
+						this.Peers.Remove(peerIpAddress);
+
+						// reset session-Id
+						if (this.PeerCount == 0)
 						{
-							cSession._sessionList.Clear();
+							lock (cSession._thisLock)
+							{
+								cSession._sessionList.Clear();
+							}
 						}
 					}
 				}
-				cSession._sessionList.Remove(peerIpAddress); // remove peer version of SID
+				lock (cSession._thisLock)
+				{
+					cSession._sessionList.Remove(peerIpAddress); // remove peer version of SID
+				}
 			}
 
 			// processing a peer's request of login level
