@@ -118,7 +118,7 @@ namespace nWebExchange
             tValue *= 1000;
           }
         else
-          while (theTarget <= (int)multiples.TERA && tValue > 10000)
+          while (theTarget < (int)multiples.TERA && tValue > 10000)
           {
             ++theTarget;
             tValue /= 1000;
