@@ -95,7 +95,8 @@ namespace nWebExchange
         public static void AbortDetection()
         {
             // All shared state here is guarded by a lock on typeof(cWebExchange), except in
-            // GetSpotValues, which uses _thisLock, and PvComMessage, which takes no lock.
+            // GetSpotValues, which uses _thisLock, and the progress log, which is locked on itself:
+            // the master thread writes it, so its lock is never held while waiting for the master.
             lock (typeof (cWebExchange))
             {
                 _detectPlantState = ProcessStates.FINISHED;
@@ -103,7 +104,8 @@ namespace nWebExchange
                 // The log is muted while the master is restarted. Messages sent during the restart
                 // are dropped, except for the explicit abort line.
                 _showPvComLog = false;
-                PvComLog.Add(Translation.TLowLevelMsg("SetParameter_abort"));
+                lock (PvComLog)
+                    PvComLog.Add(Translation.TLowLevelMsg("SetParameter_abort"));
 
                 nWebBox.MainClass.ComManager.MngMaster.Abort();
                 nWebBox.MainClass.ComManager.MngMaster.Start();
@@ -121,8 +123,11 @@ namespace nWebExchange
                 _detectPlantState = ProcessStates.INVOKED;
 				_showPvComLog = false;
 
-				PvComLog.Clear();
-				PvComLog.Add(Translation.TLowLevelMsg(msg.Detection_Start));
+				lock (PvComLog)
+				{
+					PvComLog.Clear();
+					PvComLog.Add(Translation.TLowLevelMsg(msg.Detection_Start));
+				}
 
                 // The device count is stored before the restart. This assumes the restart reads
                 // the stored configuration.
@@ -738,8 +743,11 @@ namespace nWebExchange
 				// PvComMessage drops messages while this flag is false, so the log can be cleared
 				// and seeded without outside entries mixed in.
 				_showPvComLog = false;
-				PvComLog.Clear();
-				PvComLog.Add(Translation.TLowLevelMsg(msg.SetParameter_Start));
+				lock (PvComLog)
+				{
+					PvComLog.Clear();
+					PvComLog.Add(Translation.TLowLevelMsg(msg.SetParameter_Start));
+				}
 				
 				_setParamState = ProcessStates.INVOKED;
 
@@ -749,7 +757,8 @@ namespace nWebExchange
 				{
 					foreach (System.Collections.DictionaryEntry entry in ErrorList)
 					{
-						PvComLog.Add(entry.Value.ToString());
+						lock (PvComLog)
+							PvComLog.Add(entry.Value.ToString());
 					}
 				}
 
@@ -934,7 +943,7 @@ namespace nWebExchange
 		/// <summary>
 		/// Appends a translated line to the progress log, or replaces the last line when newLine is
 		/// false, and keeps at most MaxPvComLog (30) lines. Messages are ignored while
-		/// _showPvComLog is false. This method takes no lock, unlike the log readers.
+		/// _showPvComLog is false. This method takes the same lock as the log readers.
 		/// </summary>
 		public static void PvComMessage(bool newLine, string format, params object[] args)
 		{
@@ -943,6 +952,8 @@ namespace nWebExchange
 
 			string message = String.Format(Translation.TLowLevelMsg(format), args);
 
+			lock (PvComLog)
+			{
 			// With an empty log there is no last line to replace, so the message is appended even
 			// when newLine is false.
 			if (newLine || (PvComLog.Count == 0))
@@ -959,11 +970,12 @@ namespace nWebExchange
 			// line.
 			if (PvComLog.Count > MaxPvComLog)
 				PvComLog.RemoveAt(0);
+			}
 		}
 
 		public static void ClearLog()
 		{
-			lock (typeof(cWebExchange))
+			lock (PvComLog)
 			{
 				PvComLog.Clear();
 			}
@@ -976,7 +988,7 @@ namespace nWebExchange
 		/// </summary>
 		public static string[] GetDetectionInfo(int maxLines)
 		{
-			lock(typeof(cWebExchange))
+			lock(PvComLog)
 			{
 				int linesCount = PvComLog.Count;
 
@@ -998,7 +1010,7 @@ namespace nWebExchange
 
 		public static string[] GetParamSetInfo(int maxLines)
 		{
-			lock (typeof(cWebExchange))
+			lock (PvComLog)
 			{
 				int linesCount = PvComLog.Count;
 				if (linesCount > maxLines)
