@@ -405,15 +405,16 @@ namespace nWbHardware.Modems
                         modemComm.Query("AT+IPR=115200", out response);
 
                         // GPRS could be attached by isdn client
-                        RegisterStateGPRS(modemComm);
+                        retVal = RegisterStateGPRS(modemComm);
 
                         switch (retVal)
                         {
                             case nHardware.ModemError.REGISTRED_HOME :
                             case nHardware.ModemError.REGISTRED_ROAMING:
+                                retVal = nHardware.ModemError.NO_ERROR;
                             break;
                             default:
-                                AttachGPRS(modemComm);                        
+                                retVal = AttachGPRS(modemComm);
                             break;
                         }
                         
@@ -578,9 +579,10 @@ namespace nWbHardware.Modems
                         }
 
                         mainCED.Initialize();
-                        // Copies 13 fields, one less than mainCED holds. This throws if the reply
-                        // has fewer than 13 fields, and the exception propagates to the caller.
-                        Array.Copy(lines, 0, mainCED, 0, mainCED.Length - 1);
+                        // Copies up to 13 fields, one less than mainCED holds. A shorter reply
+                        // leaves the remaining fields null.
+                        Array.Clear(mainCED, 0, mainCED.Length);
+                        Array.Copy(lines, 0, mainCED, 0, Math.Min(lines.Length, mainCED.Length - 1));
 
                         #region Check main cell
                         // Filter proper individual lines of response
