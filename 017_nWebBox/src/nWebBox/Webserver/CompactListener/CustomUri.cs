@@ -69,7 +69,8 @@ namespace nWebBox.Webserver.CompactListener
 		/// <returns>The uriString without the host</returns>
 		private string GrabHost(string uriString)
 		{
-			int startOfHost = uriString.IndexOf("http://", 0);
+			int queryStart = uriString.IndexOf('?');
+			int startOfHost = uriString.IndexOf("http://", 0, queryStart < 0 ? uriString.Length : queryStart);
 			AbsoluteUri = uriString;
 			if (startOfHost >= 0) {
 				uriString = uriString.Substring(startOfHost + 7, uriString.Length - (startOfHost + 7));
