@@ -224,7 +224,9 @@ namespace Tests.Portal
 
             static void WriteMeanFile()
             {
-                cFileManager.WriteXmlToZip(Drive.Ftp, "\\public", "Mean", new MemoryStream(Encoding.UTF8.GetBytes("<MeanPublic />")));
+                // As the archives write it: after the preamble of UTF-8, in a stream whose buffer is exposed.
+                byte[] xml = Encoding.UTF8.GetBytes("\uFEFF<MeanPublic />");
+                cFileManager.WriteXmlToZip(Drive.Ftp, "\\public", "Mean", new MemoryStream(xml, 0, xml.Length, false, true));
             }
 
             /// <summary>
@@ -240,10 +242,10 @@ namespace Tests.Portal
                 if (withStandIn)
                     StartStandIn();
                 // Its output goes to a file: WbSUSy, which it starts, writes there too after the WebBox ended.
-                webBox = net.Start(net.WebBox, Root, "env WEBBOX_SERIAL=2000123 sh -c \"exec mono " + Path.Combine(Bin, "nWebBox.exe") + " > webbox.log 2>&1\"");
+                webBox = net.Start(net.WebBox, Root, "env WEBBOX_SERIAL=2000123 WEBBOX_SERVICEPASSWORD=service sh -c \"exec mono " + Path.Combine(Bin, "nWebBox.exe") + " > webbox.log 2>&1\"");
                 for (int i = 0; i < 60 && string.IsNullOrEmpty(Request(null)); i++)
                     Thread.Sleep(1000);
-                Post("login", "Password=renmeno");
+                Post("login", "Password=service");
             }
 
             public void StartStandIn()
@@ -258,7 +260,8 @@ namespace Tests.Portal
             }
 
             /// <summary>
-            /// Posts a form to a page of the WebBox as the logged-in installer.
+            /// Posts a form to a page of the WebBox as the logged-in service user, whose info page holds
+            /// the profile and language updates.
             /// </summary>
             public string Post(string page, string form)
             {
