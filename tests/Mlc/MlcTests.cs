@@ -27,6 +27,8 @@ namespace Tests.Mlc
                 page = MlcPlant.Get("/culture/plant.dml?__deviceKey=0080:77359402&5800_00821E00=South+roof&__saveButton=Save");
                 Assert.Contains("value=\"South roof\"", page);
                 Assert.Contains("value=\"Inverter 1\"", page);
+                page = MlcPlant.Get("/culture/plant.dml?__deviceKey=0080:77359402&5800_00821E00=Roof+50%off&__saveButton=Save");
+                Assert.Contains("value=\"Roof 50%off\"", page);
 
                 Assert.Contains("Logged out", MlcPlant.Get("/logout"));
                 Assert.Contains("<title>Login</title>", MlcPlant.Get("/culture/plant.dml"));
