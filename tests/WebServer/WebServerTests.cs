@@ -14,7 +14,8 @@ namespace Tests.WebServer
         /// login with the user password of the configuration (sid cookie, level raised: an installer
         /// page is served), a page above the level gives the home frameset, logout; after a wrong
         /// password, a reload and a login every page of the menu opens; an unknown page gives the
-        /// error page with 404; four wrong passwords lock the login (15 minutes).
+        /// error page with 404; a header line given twice is answered; four wrong passwords lock the
+        /// login (15 minutes), also against the right password.
         /// </summary>
         [Fact]
         public void ServesTheHomePagesLoginLogoutLockAndErrors()
@@ -60,12 +61,16 @@ namespace Tests.WebServer
                 string missing = web.Get("/missing.htm");
                 Assert.StartsWith("HTTP/1.1 404 ", missing);
                 Assert.Contains("<h1>404 NotFound</h1>", missing);
+                Assert.Contains("<form method=\"post\" action=\"login\"", plant.Http("GET /home.htm HTTP/1.1\r\nHost: 127.0.0.1:8080\r\n"
+                    + "Accept: text/html\r\nAccept: */*\r\nConnection: close\r\n\r\n"));
 
                 for (int i = 0; i < 4; i++)
                     web.Post("/login", "Password=wrong&ButtonLogin=Login");
                 home = web.Get("/home.htm");
                 Assert.Contains("Try again in 15 minutes.", home);
                 Assert.Contains("Disabled=\"disabled\"", home);
+                web.Post("/login", "Password=" + password + "&ButtonLogin=Login");
+                Assert.Contains("src=\"home_menue.htm\"", web.Get("/wb_system_menue.htm"));
             }
         }
     }
