@@ -21,6 +21,21 @@ namespace Tests.FileManager
             Assert.Equal("config", Program.OnDevice(root, ReadBackup));
         }
 
+        /// <summary>
+        /// A flash.bin longer than the flash (16-byte header, 104 blocks of 128 KiB) is made anew at
+        /// the first start only: the backup saved into it then is restored at the next start.
+        /// </summary>
+        [Fact]
+        public void FlashFileOfWrongLengthIsMadeAnewOnlyOnce()
+        {
+            string root = Program.NewRoot();
+            Directory.CreateDirectory(Path.Combine(root, "SDMMC"));
+            File.WriteAllBytes(Path.Combine(root, "flash.bin"), new byte[16 + 104 * 128 * 1024 + 1]);
+            Program.OnDevice(root, UseEveryDrive);
+            Directory.Delete(Path.Combine(root, "Temp", "BACKUP", "Config"), true);
+            Assert.Equal("config", Program.OnDevice(root, ReadBackup));
+        }
+
         static void UseEveryDrive()
         {
             string result = "";
