@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Threading;
 using nWbLogging;
 using nWebBoxIPC;
@@ -41,6 +42,22 @@ namespace Tests.WbService
             // Stored under the names the types and levels are declared with, not another name of the same value.
             Assert.Contains("<EventType>Warning</EventType>", xml);
             Assert.Contains("<AccessLevel>INSTALLER</AccessLevel>", xml);
+        }
+
+        [Fact]
+        public void EventLogBlockFilledToTheLastByteKeepsItsLinesWhenOpenedAgain()
+        {
+            Assert.True((bool)Program.OnDevice(Program.NewRoot(), FillBlockAndOpenAgain));
+        }
+
+        static void FillBlockAndOpenAgain()
+        {
+            cTextLog log = new cTextLog(0);
+            string line = new string('x', log.FreeMemSize - 1);
+            log.Add(line);
+            ArrayList lines = new ArrayList();
+            new cTextLog(0).Export(ref lines);
+            AppDomain.CurrentDomain.SetData("result", lines.Count == 1 && (string)lines[0] == line);
         }
     }
 }
