@@ -23,6 +23,9 @@ namespace Tests.WbSUSy
             Assert.Contains("Update done.", events);
             File.Delete(ok + "/SDMMC/UPDATE/PACKET.UPD");
             Assert.Contains("PACKET2.zip", File.ReadAllText(Update("<RequiredSW>1.00.0</RequiredSW>", ok, "PACKET2") + "/IPSM/Install.log"));   // J5: a second packet after the first
+            string longer = Update("<RequiredSW>1.00.0</RequiredSW>", null, "PACKET2");
+            File.Delete(longer + "/SDMMC/UPDATE/PACKET2.UPD");
+            Assert.Contains("PACKET.zip", File.ReadAllText(Update("<RequiredSW>1.00.0</RequiredSW>", longer) + "/IPSM/Install.log"));   // a packet whose name is part of an installed one's
 
             Assert.False(File.Exists(unmet + "/IPSM/Install.log") || File.Exists(empty + "/IPSM/Install.log"));   // nothing installed
             Assert.Contains("<MessageCode>10008</MessageCode>", Program.PublicEvents(unmet));
