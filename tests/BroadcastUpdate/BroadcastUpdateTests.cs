@@ -17,8 +17,9 @@ namespace Tests.BroadcastUpdate
         /// J20: a description (*.bu!) with the package (.up2) for SUSy id 129 is put into the SD card's
         /// BU folder; one with the firmware for the inverters' SUSy id 128 is uploaded as a zip
         /// through the page's form. Through the page they are queued and started; the first waits
-        /// for its time, is frozen and resumed, the second is stopped while it sends its firmware.
-        /// The inverters hold the first firmware and nothing of the second.
+        /// for its time, is frozen and resumed, the second is stopped while it sends its firmware;
+        /// a third, queued behind it, stays pending. The inverters hold the first firmware and
+        /// nothing of the second.
         /// </summary>
         [Fact]
         public void QueuedUpdateStartsAtItsTimeAndTheInvertersOfItsSusyIdHoldTheFirmware()
@@ -60,9 +61,13 @@ namespace Tests.BroadcastUpdate
                 Assert.Equal(progress, Rows(Page(null), "RunUpd")[0][7]);
                 Assert.Equal("RUNNING", Rows(Page("BResumeBU=x"), "RunUpd")[0][8]);
                 Wait(r => r[0] == "OTHER" && r[8] == "RUNNING" && r[7] != "0 %");
+                Package(bu, "third.up2", 130, new byte[1000]);
+                File.WriteAllText(Path.Combine(bu, "third.bu!"), "<Updates version=\"2.0\">" + Update("THIRD", 130, "third.up2", "1.4", 3, start) + "</Updates>");
+                Assert.Equal(new[] { "THIRD|1.4|HIGH" }, Rows(Page("BCheckBU=x"), "PendUpds").Select(r => string.Join("|", r.Take(3))));
                 Page("BStopBU=x");
                 Wait(r => r[0] == "---");
                 page = Page(null);
+                Assert.Equal(new[] { "THIRD|1.4|HIGH" }, Rows(page, "PendUpds").Select(r => string.Join("|", r.Take(3))));
                 Assert.Equal(new[] { "OTHER|CANCELED", "SIMINV01|FINISHED" }, Rows(page, "ExecUpds").Select(r => r[0] + "|" + r[7]));
                 Assert.Equal("3/3", Rows(page, "ExecUpds")[1][6]);
 
