@@ -20,8 +20,9 @@ namespace Tests.Rpc
         /// with the installer password's MD5 writes Plimit (a wrong password writes nothing), SetLimit
         /// takes a P limit of type 0, GetBInfo/GetBin read the inverter's event log, SetBin of a
         /// read-only area and an unknown procedure get the code's errors, SetBin writes the inverter's
-        /// memory area and GetBin reads the bytes back; /rpc answers as UDP does. The error and event
-        /// logs requested on the recording page end up in the event log with the devices' own times.
+        /// memory area and GetBin reads the bytes back, a write past the area's end is refused; /rpc
+        /// answers as UDP does (a numeric id comes back as a plain null). The error and event logs
+        /// requested on the recording page end up in the event log with the devices' own times.
         /// </summary>
         [Fact]
         public void AnswersEveryProcedureAndFetchesTheDeviceLogs()
@@ -62,10 +63,13 @@ namespace Tests.Rpc
                 string memory = "{\"device\":\"SIMINV01:2001\",\"index\":4,\"start\":8,\"size\":3";
                 Assert.NotNull(Until(plant, "SetBin", memory + ",\"data\":\"AQID\"}", null, "\"result\":\\{\"SIMINV01:2001\"", 30));
                 Assert.NotNull(Until(plant, "GetBin", memory + "}", null, "\"data\":\"AQID\"", 30));
+                Assert.NotNull(Until(plant, "SetBin", memory.Replace("\"start\":8", "\"start\":62") + ",\"data\":\"AQID\"}", null, "SetBin: size out of range.", 30));
                 Assert.Contains("\"error\":{\"message\":\"Not supported procedure: NoSuchProc\"}", Rpc(plant, "NoSuchProc", null, null));
 
                 string http = new Browser(plant).Post("/rpc", "RPC=" + Uri.EscapeDataString("{\"version\":\"1.0\",\"proc\":\"GetDevices\",\"id\":\"1\",\"format\":\"JSON\"}"));
                 Assert.Equal(devices, Compact(http.Substring(http.IndexOf("\r\n\r\n") + 4)));
+                http = new Browser(plant).Post("/rpc", "RPC=" + Uri.EscapeDataString("{\"version\":\"1.0\",\"proc\":\"GetDevices\",\"id\":7,\"format\":\"JSON\"}"));
+                Assert.Matches("\"id\":null[,}]", Compact(http));
 
                 Assert.NotNull(Until(plant, "GetBinStatus", null, null, "\"status\":\"idle\"", 30));
                 new Browser(plant).Get("/wb_recording.ajax?code=BGetErrorLog");
