@@ -14,7 +14,7 @@ namespace Tests.BroadcastUpdate
     public class BroadcastUpdateTests
     {
         /// <summary>
-        /// J20: a description (*.bu!) with the package (.up2) for SUSy id 129 is put into the SD card's
+        /// A description (*.bu!) with the package (.up2) for SUSy id 129 is put into the SD card's
         /// BU folder; one with the firmware for the inverters' SUSy id 128 is uploaded as a zip
         /// through the page's form. Through the page they are queued and started; the first waits
         /// for its time, is frozen and resumed, the second is stopped while it sends its firmware;

@@ -13,7 +13,7 @@ namespace Tests.Export
     public class ExportTests
     {
         /// <summary>
-        /// J15 and the recording page (J13), one WebBox with two simulated inverters, CSV and XML export
+        /// The export and the recording page, one WebBox with two simulated inverters, CSV and XML export
         /// and the raw recorder on, an SD card (the SDMMC folder), mean interval one minute:
         /// - under SDMMC/&lt;DeviceID&gt;/DATA/&lt;year&gt; (DeviceID: type and serial number, WebBox0) the CSV
         ///   of the day with the configured separator (comma) and column sorting (device, then channel),

@@ -14,7 +14,7 @@ namespace Tests.Ftp
     public class FtpTests
     {
         /// <summary>
-        /// J19, FTP push: Debian's FTP server (pyftpdlib, user wb/secret, loopback of the WebBox's
+        /// FTP push: Debian's FTP server (pyftpdlib, user wb/secret, loopback of the WebBox's
         /// namespace); the daily upload, its window starting in two minutes (after the first mean
         /// values), pushes the Mean/Log files as a zip into the configured path. The FTP test
         /// button of the portal page uploads a zip of Info.xml, removes its local copy and reports
@@ -76,7 +76,7 @@ namespace Tests.Ftp
         }
 
         /// <summary>
-        /// J19, device monitoring with e-mail, SMS and escalation: the inverter has reported the
+        /// Device monitoring with e-mail, SMS and escalation: the inverter has reported the
         /// status Error since 25 hours ago (the newest Mean file, which primes the alarming at the
         /// start) and still does; its first alarm went out before the WebBox's restart (the alarm
         /// log in the flash). At the next mean interval the escalation after 24 hours goes out as

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests.Modbus
 {
     /// <summary>
-    /// J16: the WebBox's Modbus interfaces on a plant of two simulated inverters (Pac = 1000 W + their
+    /// The WebBox's Modbus interfaces on a plant of two simulated inverters (Pac = 1000 W + their
     /// seconds, E-Total = 5000 kWh + 300 Wh a second, Status Mpp, Plimit 5000 W).
     /// </summary>
     public class ModbusTests

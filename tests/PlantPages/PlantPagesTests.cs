@@ -9,7 +9,7 @@ namespace Tests.PlantPages
     public class PlantPagesTests
     {
         /// <summary>
-        /// J14: the plant pages of the running WebBox over HTTP, logged in as installer, with two
+        /// The plant pages of the running WebBox over HTTP, logged in as installer, with two
         /// simulated inverters and a plant of one device: the detection page searches for two, its
         /// frames show the search until both are found and the count is stored; the tree and the
         /// device frames list both with their data; the current values change between two ajax

@@ -19,7 +19,7 @@ namespace Tests.Portal
     public class PortalTests
     {
         /// <summary>
-        /// J6: WbSUSy in update mode WWW asks the portal stand-in (loopback) for a packet newer than
+        /// WbSUSy in update mode WWW asks the portal stand-in (loopback) for a packet newer than
         /// its version, downloads, confirms and installs it; with none on offer it installs nothing.
         /// </summary>
         [Fact]
@@ -51,7 +51,7 @@ namespace Tests.Portal
         }
 
         /// <summary>
-        /// J18, the portal page's actions in the running WebBox: with the stand-in stopped each one
+        /// The portal page's actions in the running WebBox: with the stand-in stopped each one
         /// logs its failure; against the stand-in register, upload, channel list, time, profile and
         /// language update, device locator on and off; then the application update, which hands
         /// over to WbSUSy, which downloads and installs the packet the stand-in offers.
@@ -101,7 +101,7 @@ namespace Tests.Portal
         }
 
         /// <summary>
-        /// J18, the daily upload: with its window starting now, the WebBox uploads its new files at
+        /// The daily upload: with its window starting now, the WebBox uploads its new files at
         /// the next minute on its own.
         /// </summary>
         [Fact]

@@ -15,7 +15,7 @@ namespace Tests.Rpc
         const string EventLog = "{\"device\":\"SIMINV01:2001\",\"index\":2}";
 
         /// <summary>
-        /// J17 and E1's bin data, on one start of the WebBox with the two simulated inverters: every
+        /// JSON-RPC and its bin data, on one start of the WebBox with the two simulated inverters: every
         /// JSON-RPC procedure over UDP answers with the plant's and the inverters' data, SetParameter
         /// with the installer password's MD5 writes Plimit (a wrong password writes nothing), SetLimit
         /// takes a P limit of type 0, GetBInfo/GetBin read the inverter's event log, SetBin of a

@@ -12,7 +12,7 @@ namespace Tests.ServicePages
     public class ServicePagesTests
     {
         /// <summary>
-        /// J13, the modem, service, debugger and developer pages of the running WebBox with the
+        /// The modem, service, debugger and developer pages of the running WebBox with the
         /// modem stand-in, the link test on localhost and the portal stand-in (as proxy, for the
         /// portal time of the modem test); service and developer passwords from the settings. Each
         /// settings page shows the stored values and stores a changed one (Config.xml); the modem

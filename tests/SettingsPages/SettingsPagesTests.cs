@@ -10,7 +10,7 @@ namespace Tests.SettingsPages
     public class SettingsPagesTests
     {
         /// <summary>
-        /// J12: the WebBox settings pages over HTTP, logged in as installer, against the running
+        /// The WebBox settings pages over HTTP, logged in as installer, against the running
         /// WebBox. Each page shows the stored settings; a changed value is shown and, after a
         /// shutdown from the info page and a new start, read back from Config.xml; invalid values
         /// (IP address 300.1.1.1, port 70000, unconfirmed or mismatched password) are refused and

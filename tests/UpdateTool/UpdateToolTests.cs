@@ -20,7 +20,7 @@ namespace Tests.UpdateTool
     public class UpdateToolTests
     {
         /// <summary>
-        /// J21: a wrong password is refused and the WebBox keeps running; the installer password
+        /// A wrong password is refused and the WebBox keeps running; the installer password
         /// opens the secure port of SUSy: the WebBox (started in its terminal, as the README does)
         /// writes WbSUSy.exe.config (mode SUSY), ends, and WbSUSy answers the tool in its place.
         /// </summary>
@@ -48,7 +48,7 @@ namespace Tests.UpdateTool
         }
 
         /// <summary>
-        /// J7: `mono WbSUSy.exe` in mode SUSY takes the packet the tool downloads through its secure
+        /// `mono WbSUSy.exe` in mode SUSY takes the packet the tool downloads through its secure
         /// port, installs it and resets on the tool's reset command.
         /// </summary>
         [Fact]

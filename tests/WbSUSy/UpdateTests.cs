@@ -22,7 +22,7 @@ namespace Tests.WbSUSy
             string events = Program.PublicEvents(ok);
             Assert.Contains("Update done.", events);
             File.Delete(ok + "/SDMMC/UPDATE/PACKET.UPD");
-            Assert.Contains("PACKET2.zip", File.ReadAllText(Update("<RequiredSW>1.00.0</RequiredSW>", ok, "PACKET2") + "/IPSM/Install.log"));   // J5: a second packet after the first
+            Assert.Contains("PACKET2.zip", File.ReadAllText(Update("<RequiredSW>1.00.0</RequiredSW>", ok, "PACKET2") + "/IPSM/Install.log"));   // a second packet after the first
             string longer = Update("<RequiredSW>1.00.0</RequiredSW>", null, "PACKET2");
             File.Delete(longer + "/SDMMC/UPDATE/PACKET2.UPD");
             Assert.Contains("PACKET.zip", File.ReadAllText(Update("<RequiredSW>1.00.0</RequiredSW>", longer) + "/IPSM/Install.log"));   // a packet whose name is part of an installed one's

@@ -12,7 +12,7 @@ namespace Tests.WebBox
         const string Devices = "{\"devices\":[{\"key\":\"SIMINV01:2001\"},{\"key\":\"SIMINV01:2002\"}]}";
 
         /// <summary>
-        /// J9: the WebBox (interface ETHERNET) detects the two simulated inverters, stores the plant
+        /// The WebBox (interface ETHERNET) detects the two simulated inverters, stores the plant
         /// file and their channel list, and polls them: Pac in cDataBase (JSON-RPC GetProcessData)
         /// changes. Inverter 2002 stopped: after the master's offline time (10 minutes) it is offline
         /// in the database (no value) and the event log says so (12006). Inverter 2001 restarted (it
@@ -43,7 +43,7 @@ namespace Tests.WebBox
         }
 
         /// <summary>
-        /// J10: at the mean interval (one minute) cArchives writes the mean values of both inverters
+        /// At the mean interval (one minute) cArchives writes the mean values of both inverters
         /// (\public\Mean zip of the file log; the CSV export follows it), and Daily.xml holds each
         /// inverter's energy of the day.
         /// </summary>

@@ -8,7 +8,7 @@ namespace Tests.WebBox
     public class WebBoxTests
     {
         /// <summary>
-        /// J8: `mono nWebBox.exe` (README) on a fresh device root, in a network namespace of its own
+        /// `mono nWebBox.exe` (README) on a fresh device root, in a network namespace of its own
         /// (Plant); the scheduler's minute event stores the daily energy at the mean interval (one
         /// minute); Ctrl+C shuts it down through MainClass.WebBoxShutDown. Then a changed and a
         /// damaged Config.xml in the import folder.

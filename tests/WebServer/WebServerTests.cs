@@ -9,7 +9,7 @@ namespace Tests.WebServer
     public class WebServerTests
     {
         /// <summary>
-        /// J11: the web server of the running WebBox (two simulated inverters) over HTTP, as a browser
+        /// The web server of the running WebBox (two simulated inverters) over HTTP, as a browser
         /// uses it: the frameset; the home page with the plant's power and energy and the login form;
         /// login with the user password of the configuration (sid cookie, level raised: an installer
         /// page is served), a page above the level gives the home frameset, logout; after a wrong
