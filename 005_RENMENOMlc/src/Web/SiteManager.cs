@@ -240,7 +240,7 @@ namespace RENMENO.Mlc.Web
                 if (CanReplyRequest(httpReq, resourceArgs) == false)
                     return;
 
-                // fixing issue 64526
+                // remember the category a .dml page selects: .pdml requests of another category are ignored
                 if (httpReq.RequestUri.Extension == ".dml")
                 {
                     if (resourceArgs.QueryItems.ContainsKey("__selectedCategory"))
