@@ -39,7 +39,7 @@ namespace Tests.UpdatePackager
         }
 
         [Fact]
-        public void J23_BuildValidateAndExtractPerDevice()
+        public void BuildValidateAndExtractPerDevice()
         {
             byte[] fwA = new byte[256], fwB = new byte[128];
             new Random(1).NextBytes(fwA);
@@ -71,7 +71,7 @@ namespace Tests.UpdatePackager
         [InlineData("XYZ", "blkfirst='0'", true, typeof(UpdatePackage))] // vendor tag that is not the header id
         [InlineData(null, "blkfirst='0'", false, typeof(Firmware))]      // no firmware file named
         [InlineData(null, "", true, typeof(FwChk))]                      // fwchk without blkfirst
-        public void J23_InvalidDescriptionIsRefused(string vendor, string blkFirst, bool firmwareNamed, Type failingElement)
+        public void InvalidDescriptionIsRefused(string vendor, string blkFirst, bool firmwareNamed, Type failingElement)
         {
             UpdatePackagerControl control = new UpdatePackagerControl();
             string firmware = firmwareNamed ? Firmware("a.bin", new byte[128]) : "<firmware />";
