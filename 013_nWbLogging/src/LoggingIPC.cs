@@ -59,7 +59,7 @@ namespace nWbLogging
 			}
 		}
 
-		private const WebBoxService serviceId = (WebBoxService)30500;
+		private const WebBoxService serviceId = WebBoxService.LoggingServ;
 		private static Transceiver _transceiver = null;
 		private static MessageEncoder _messageEncoder = null;
 		private static LoggingIPC _protocolEncoder = null;
