@@ -435,7 +435,7 @@ namespace nWbRas
                         if (mdm.State == ModemState.Idle)
                         {
                             mdm.State = ModemState.ServerInUse;
-                            RasManager.InformationMsg(LOG_MODULE, (evt)99999, "Dial in connected");
+                            RasManager.InformationMsg(LOG_MODULE, evt.Generic_MSG, "Dial in connected");
                             RasLed.ServerConnected();
                         }
                     }
@@ -443,7 +443,7 @@ namespace nWbRas
                     {
                         if (mdm.State == ModemState.ServerInUse)
                         {
-                            RasManager.InformationMsg(LOG_MODULE, (evt)99999, "Dial in disconnected");
+                            RasManager.InformationMsg(LOG_MODULE, evt.Generic_MSG, "Dial in disconnected");
                             mdm.State = ModemState.Idle;
                             RasLed.Restore();
                             // After a disconnect, either a full reinitialisation that was deferred

@@ -60,7 +60,7 @@ namespace nWbSUSy
 									HwVersion requireMinVersion = new HwVersion(value);
 									if (requireMinVersion > hwVersion)
 									{
-										cEventLog.Installer.Warning("WebBox", "SysUpd", "Update", (evt)10008);
+										cEventLog.Installer.Warning("WebBox", "SysUpd", "Update", evt.SYSTEM_Update_missing_requirement);
 										return 1;
 									}
 									break;
@@ -68,7 +68,7 @@ namespace nWbSUSy
 									HwVersion requireMaxVersion = new HwVersion(value);
 									if (requireMaxVersion < hwVersion)
 									{
-										cEventLog.Installer.Warning("WebBox", "SysUpd", "Update", (evt)10008);
+										cEventLog.Installer.Warning("WebBox", "SysUpd", "Update", evt.SYSTEM_Update_missing_requirement);
 										return 1;
 									}
 									break;
@@ -260,7 +260,7 @@ namespace nWbSUSy
 			}
 			catch (Exception e)
 			{
-				cEventLog.Installer.Warning((evt)14007, pktCnt + 1);
+				cEventLog.Installer.Warning(evt.PORTAL_Download_failed_1, pktCnt + 1);
 
 				if (File.Exists(this.downloadFile))
 				{
@@ -361,7 +361,7 @@ namespace nWbSUSy
 			}
 			catch (Exception e)
 			{
-				cEventLog.Installer.Warning("WebBox", "ERROR", "Update", (evt)0, e.Message);
+				cEventLog.Installer.Warning("WebBox", "ERROR", "Update", evt.EXCEPTION, e.Message);
 			}
 		}
 		#endregion

@@ -191,7 +191,7 @@ namespace nWbSUSy {
 			if (null == delay || delay.GetType() != typeof(int)) {
 				delay = 0;
 			}
-			cEventLog.User.Information((evt)10002);
+			cEventLog.User.Information(evt.SYSTEM_Shutdown);
 			cEventLog.Add(cEventLog.EvType.SecurityViolation, cEventLog.AccessLevel.Installer, LogCategory, LogDevice, "Update", 0, "Reset by SUSy");
 			Thread.Sleep((int)delay);
 			cHardware.Reset();
@@ -212,7 +212,7 @@ namespace nWbSUSy {
 			}
 			if (totalPackets < 100 || totalPackets == packetNo || 0 == packetNo % 25) {
 				string num = String.Format("{1}/{0}", totalPackets, packetNo);
-				cEventLog.Installer.Information((evt)14006, num, paketSize, duration, offset);
+				cEventLog.Installer.Information(evt.PORTAL_Download_ok_4, num, paketSize, duration, offset);
 			}
 
 			int progress = (packetNo * 100) / totalPackets;
@@ -306,7 +306,7 @@ namespace nWbSUSy {
 			if (128 == (int)waitInt) {
 				return;
 			} else if (1 == (int)waitInt) {
-				cEventLog.Service.Warning((evt)10005);
+				cEventLog.Service.Warning(evt.SYSTEM_WatchdogShutdown);
 
 				if (System.IO.Directory.Exists(cHardware.RootPath + @"/IPSM/Update")) {
 					try {
@@ -337,7 +337,7 @@ namespace nWbSUSy {
 				case ModemError.NoPIN: cEventLog.Service.Error(LogDevice, "Modem", "PortalExchange", (evt)13012); break;
 				case ModemError.WrongPIN: cEventLog.Service.Error(LogDevice, "Modem", "PortalExchange", (evt)13013); break;
 				case ModemError.ModemBusy: cEventLog.Service.Error(LogDevice, "Modem", "PortalExchange", (evt)13014, gprsApn); break;
-				default: cEventLog.Service.Error(LogDevice, "Modem", "PortalExchange", (evt)99999, modemState.ToString()); break;
+				default: cEventLog.Service.Error(LogDevice, "Modem", "PortalExchange", evt.FREE_MESSAGE, modemState.ToString()); break;
 			}
 		}
 }

@@ -298,13 +298,13 @@ namespace nScheduler
                     // Flags runs that take more than 54 seconds, since they come close to the next
                     // tick.
                     if (DateTime.Now > now.AddMinutes(0.9))
-                        cEventLog.Add(cEventLog.EvType.Error, cEventLog.AccessLevel.AdvancedUser, LogCategory, LogDevice, "Scheduler:TimerCallBack", (evt)99999, "Bad performance!");
+                        cEventLog.Add(cEventLog.EvType.Error, cEventLog.AccessLevel.AdvancedUser, LogCategory, LogDevice, "Scheduler:TimerCallBack", evt.FREE_MESSAGE, "Bad performance!");
 
                     execTimes.Clear();
                 }
                 catch (Exception ex)
                 {
-                    cEventLog.Add(cEventLog.EvType.Error, cEventLog.AccessLevel.AdvancedUser, LogCategory, LogDevice, "Scheduler:TimerCallBack", (evt)99999, ex.Message);
+                    cEventLog.Add(cEventLog.EvType.Error, cEventLog.AccessLevel.AdvancedUser, LogCategory, LogDevice, "Scheduler:TimerCallBack", evt.FREE_MESSAGE, ex.Message);
                 }
                 finally
                 {

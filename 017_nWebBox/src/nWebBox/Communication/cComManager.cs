@@ -202,8 +202,8 @@ namespace nWebBox.Communication
 							// 10:01), and only when the hourly figure is positive.
 							if (now % 60 == 1 && _frameErrLast1H > 0)
 							{
-								// The event id is an explicit cast of 99999 to evt.
-								cEventLog.Service.Warning ((evt)99999, string.Format ("{0} frame errors occured", _frameErrLast1H));
+								// The event id is FREE_MESSAGE (99999): the text is the whole message.
+								cEventLog.Service.Warning (evt.FREE_MESSAGE, string.Format ("{0} frame errors occured", _frameErrLast1H));
 							}
 
 							// A failed adapter state check resets the whole system instead of
