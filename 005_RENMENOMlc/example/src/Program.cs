@@ -4,6 +4,7 @@ using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using RENMENO.Data.Odb.AccessLayer;
+using RENMENO.Data.Odb.Types;
 using RENMENO.Diagnostics;
 using RENMENO.Mlc.Interfaces.Matrix;
 using RENMENO.Mlc.Web;
@@ -51,7 +52,7 @@ namespace RENMENO.Mlc.Example
                 {
                     Ipv4Address = "127.0.0.1",
                     Ipv6Address = "::1",
-                    Name = accessHandler.GetParameter(new OdbAddress(0x5800, 0x821E00))[0].ValueString,
+                    Name = accessHandler.GetParameter(new OdbAddress(0x5800, LriDef.NameplateLocation6800))[0].ValueString,
                     SerialNumber = serialNumbers[0].ToString(),
                     SusyId = susyIds[0].ToString()
                 };

@@ -25,27 +25,27 @@ namespace OdbServer
 
         public Plant()
         {
-            Text(0, 0x5800, 0x821E00, "Plant logger");
-            Text(0, 0x6800, 0x841E00, "0000");
-            Text(0, 0x6802, 0x841F00, "1111");
-            Text(0, 0x6804, 0x842000, "2222");
-            State(0, 0x5180, 0x214800, 307, 35, 455);
+            Text(0, 0x5800, LriDef.NameplateLocation6800, "Plant logger");
+            Text(0, 0x6800, LriDef.AcsPwdUsr6800, "0000");
+            Text(0, 0x6802, LriDef.AcsPwdIstl6802, "1111");
+            Text(0, 0x6804, LriDef.AcsPwdSvc6804, "2222");
+            State(0, 0x5180, LriDef.OperationHealth6180, 307, 35, 455);
             Tag(307, "Ok");
             Tag(35, "Alm");
             Tag(455, "Wrn");
-            Value(0, 0x5100, 0x2F4B00, 1).Avg.Value = 650;
-            Value(0, 0x5100, 0x2F1E00, 0.1f).Avg.Value = 214;
+            Value(0, 0x5100, LriDef.EnvTotInsol6100, 1).Avg.Value = 650;
+            Value(0, 0x5100, LriDef.EnvTmpVal6100, 0.1f).Avg.Value = 214;
             for (int i = 0; i < 3; i++)
             {
-                _power[i] = Value(i, 0x5100, 0x263F00, 1);
-                _dayYield[i] = Counter(i, 0x5400, 0x262200, 1);
-                _totalYield[i] = Counter(i, 0x5400, 0x260100, 1);
+                _power[i] = Value(i, 0x5100, LriDef.GridMsTotW6100, 1);
+                _dayYield[i] = Counter(i, 0x5400, LriDef.MeteringDyWhOut6400, 1);
+                _totalYield[i] = Counter(i, 0x5400, LriDef.MeteringTotWhOut6400, 1);
                 if (i == 0)
                     continue;
-                Text(i, 0x5800, 0x821E00, "Inverter " + i);
-                Value(i, 0x5100, 0x465700, 0.01f).Avg.Value = 5000 - i;
-                Value(i, 0x5380, 0x451F00, 0.1f).Avg.Value = 3800 + i;
-                Counter(i, 0x5400, 0x462E00, 1).Sum.Value = 36000000u * (uint)i;
+                Text(i, 0x5800, LriDef.NameplateLocation6800, "Inverter " + i);
+                Value(i, 0x5100, LriDef.GridMsHz6100, 0.01f).Avg.Value = 5000 - i;
+                Value(i, 0x5380, LriDef.DcMsVol6380, 0.1f).Avg.Value = 3800 + i;
+                Counter(i, 0x5400, LriDef.MeteringTotOpTms6400, 1).Sum.Value = 36000000u * (uint)i;
             }
             Update();
         }

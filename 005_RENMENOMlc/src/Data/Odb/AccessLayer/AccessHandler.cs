@@ -59,7 +59,7 @@ namespace RENMENO.Data.Odb.AccessLayer
         /// </summary>
         public bool Login(UserLevel userLevel, string password, bool remote, LoginType loginType)
         {
-            uint lri = 0x841E00 + 0x100 * (uint)userLevel;
+            uint lri = LriDef.AcsPwdUsr6800 + 0x100 * (uint)userLevel;
             ItemCollection items = Read(Logger, (ushort)(0x6800 + 2 * (int)userLevel), lri, lri);
             IsLoggedIn = items.Count == 1 && items[0].ValueString == password;
             return IsLoggedIn;
