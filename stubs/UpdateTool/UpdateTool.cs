@@ -33,7 +33,7 @@ static class UpdateTool
 
     static int Main(string[] args)
     {
-        UdpSock adapter = new UdpSock("UpdateTool", 24272);
+        UdpSock adapter = new UdpSock("UpdateTool", SUSyUpdate.UDP_PORT);
         master = new Master(new RenmenoNetStack(adapter).StartMaster().SubLayer(), Own());
         adapter.Open();
         int result = Run(IPAddress.Parse(args[0]), args[1], args.Length > 2 ? args[2] : null);
@@ -211,7 +211,7 @@ static class UpdateTool
                 protocol = protocolId;
                 match = replyMatch;
                 reply = null;
-                CommArgs args = new CommArgs(ip, 24272);
+                CommArgs args = new CommArgs(ip, SUSyUpdate.UDP_PORT);
                 args.ProtocolID = protocolId;
                 args.ProtocolAppearance = CommArgs.Appearance.MASTER;
                 TxDataToSubLayer(request, args);
