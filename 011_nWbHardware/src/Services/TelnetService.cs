@@ -26,16 +26,16 @@ namespace nWbHardware.Services
 				{
 					// The registry values are written before base.Start, so that the service reads
 					// them when it activates.
-					redirKey.SetValue("AllowedAuthMethods", (int) 2, RegistryValueKind.DWord);
+					redirKey.SetValue("AllowedAuthMethods", 2, RegistryValueKind.DWord);
 				}
 
 				RegistryKey key 
 					= Registry.LocalMachine.CreateSubKey("Comm\\" + Name);
 				if (key != null)
 				{
-					key.SetValue("IsEnabled", (int)1, RegistryValueKind.DWord);
-					key.SetValue("UseAuthentication", (int)1, RegistryValueKind.DWord);
-					key.SetValue("AllowAnonymous", (int) 0, RegistryValueKind.DWord);
+					key.SetValue("IsEnabled", 1, RegistryValueKind.DWord);
+					key.SetValue("UseAuthentication", 1, RegistryValueKind.DWord);
+					key.SetValue("AllowAnonymous", 0, RegistryValueKind.DWord);
 				}
 				
 				// then start the service
@@ -55,7 +55,7 @@ namespace nWbHardware.Services
 				if (key != null)
 				{
 					// enable
-					key.SetValue("IsEnabled", (int) 1, RegistryValueKind.DWord);
+					key.SetValue("IsEnabled", 1, RegistryValueKind.DWord);
 					
 					// now add the user to the accepted user list
 					string userList = key.GetValue("UserList") as string;
