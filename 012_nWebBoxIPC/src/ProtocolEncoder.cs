@@ -16,7 +16,6 @@ namespace nWebBoxIPC
 		/// </summary>
 		public virtual IPCParameter Send(WebBoxService service, byte messageId, IPCParameter messageParameter)
 		{
-			int tick = Environment.TickCount;
 			IPCParameter parameter = me.Send(service, this.ProtocolId, messageId, messageParameter);
 			return parameter;
 		}
