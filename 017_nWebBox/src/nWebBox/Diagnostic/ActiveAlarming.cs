@@ -104,7 +104,7 @@ namespace nWebBox.Diagnostic
 		private const char DATSEPERATOR = '|';
 		/// <summary>
 		/// Kept out of the range of a real index so a missing disturbance or error state name never
-		/// matches a mode value in CalcFenralor.
+		/// matches a mode value in CalcDeviceState.
 		/// </summary>
 		private const uint STATE_NOT_FOUND = 99999;
 
@@ -381,7 +381,7 @@ namespace nWebBox.Diagnostic
 				}
 
 				_devList[device].cdatStateOld = _devList[device].cdatStateAct;
-				_devList[device].cdatStateAct = CalcFenralor(device);
+				_devList[device].cdatStateAct = CalcDeviceState(device);
 			}
 		}// ReadValues
 
@@ -522,7 +522,7 @@ namespace nWebBox.Diagnostic
 		/// Priority: a mode equal to the error state gives ERROR, then disturbance, then any error
 		/// value other than "no error" gives WARNING, otherwise OK.
 		/// </summary>
-		private static DEVICESTATE CalcFenralor( string strDevice)
+		private static DEVICESTATE CalcDeviceState( string strDevice)
 		{
 			DEVICESTATE ret = DEVICESTATE.STATE_UNKNOWN;
 
@@ -546,7 +546,7 @@ namespace nWebBox.Diagnostic
 			}
 
 			return ret;
-		} // CalcFenralor
+		} // CalcDeviceState
 
 		
 		/// <summary>
