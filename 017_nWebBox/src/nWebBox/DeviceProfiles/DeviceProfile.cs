@@ -145,16 +145,16 @@ namespace nWebBox.DeviceProfiles
 
 		private void InheritHashtable(Hashtable own, Hashtable parent)
 		{
-			StringList parentList;
+			StringList ownList;
 			foreach (DictionaryEntry item in parent)
 			{
-				// Despite the name, this holds the child's own list; a key the child lacks takes
+				// This holds the child's own list; a key the child lacks takes
 				// the parent's list object itself, which is shared, not copied.
-				parentList = (StringList)own[item.Key];
-				if (parentList == null)
+				ownList = (StringList)own[item.Key];
+				if (ownList == null)
 					own[item.Key] = item.Value;
 				else
-					parentList.Combine((StringList)item.Value);
+					ownList.Combine((StringList)item.Value);
 			}
 		}
 
