@@ -272,7 +272,7 @@ namespace RENMENO.Mlc.Interfaces.Matrix
                             {
                                 // Clearing the low byte maps any address within a range onto that
                                 // range's base, which is what the switch below matches on.
-                                uint decolorized = ((XmlItem)(object)item).OdbAddress.LRI.Value & 0xffffff00;
+                                uint rangeBase = ((XmlItem)(object)item).OdbAddress.LRI.Value & 0xffffff00;
                                 XmlItem parsedValue = ((XmlItem)(object)item).GetSubValueBySubValueType(SubValueType.Value);
                                 XmlItem parsedStatus = ((XmlItem)(object)item).GetSubValueBySubValueType(SubValueType.Status);
 
@@ -284,7 +284,7 @@ namespace RENMENO.Mlc.Interfaces.Matrix
                                 if (parsedStatus == null)
                                     parsedStatus = (XmlItem)(object)item;
 
-                                switch (decolorized)
+                                switch (rangeBase)
                                 {
                                     case 0x263f00: matrixData.CurrentPower = (int)parsedValue.BaseValue; break;
                                     case 0x262200: matrixData.DailyYield = (UInt32)parsedValue.BaseValue; break;
