@@ -272,17 +272,17 @@ namespace RENMENO.Mlc.Interfaces.Matrix
                             {
                                 // Clearing the low byte maps any address within a range onto that
                                 // range's base, which is what the switch below matches on.
-                                uint rangeBase = ((XmlItem)(object)item).OdbAddress.LRI.Value & 0xffffff00;
-                                XmlItem parsedValue = ((XmlItem)(object)item).GetSubValueBySubValueType(SubValueType.Value);
-                                XmlItem parsedStatus = ((XmlItem)(object)item).GetSubValueBySubValueType(SubValueType.Status);
+                                uint rangeBase = ((XmlItem)item).OdbAddress.LRI.Value & 0xffffff00;
+                                XmlItem parsedValue = ((XmlItem)item).GetSubValueBySubValueType(SubValueType.Value);
+                                XmlItem parsedStatus = ((XmlItem)item).GetSubValueBySubValueType(SubValueType.Status);
 
                                 // Items with no Value or Status sub-value fall back to the item
                                 // itself, so plain values are still read.
                                 if (parsedValue == null)
-                                    parsedValue = (XmlItem)(object)item;
+                                    parsedValue = (XmlItem)item;
 
                                 if (parsedStatus == null)
-                                    parsedStatus = (XmlItem)(object)item;
+                                    parsedStatus = (XmlItem)item;
 
                                 switch (rangeBase)
                                 {
