@@ -100,12 +100,12 @@ namespace RENMENO.Mlc.Interfaces.Matrix
                 switch (consumer)
                 {
                     case Consumer.Public:
-                        _port = 34266;
+                        _port = (int)UdpPort.Public;
                         _socket.Bind(new IPEndPoint(IPAddress.Any, _port));
                         WaitForReceive(OnPublicReceive);
                         break;
                     case Consumer.RENMENO:
-                        _port = 502;
+                        _port = (int)UdpPort.RENMENO;
                         _socket.Bind(new IPEndPoint(IPAddress.Any, _port));
                         WaitForReceive(OnRenmenoReceive);
                         break;
