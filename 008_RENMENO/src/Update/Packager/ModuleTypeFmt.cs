@@ -11,7 +11,7 @@ namespace RENMENO.Update.Packager
     public class TextModule : UpdatePackageModule
     {
         /// \brief size of language string
-        private const ushort _langSize = (ushort)4;
+        private const ushort _langSize = 4;
 
         /// \brief Constructor
         /// \param[in] susyId - Id of update package 
