@@ -24,14 +24,7 @@ namespace RENMENO.Data.Odb.Types
                 index++;
             }
 
-            if (!this._records.ContainsKey(index))
-            {
-                this._records.Add(index, record);
-            }
-            else
-            {
-                this._records[index] = record;
-            }
+            this._records.Add(index, record);
         }
 
         /// <summary>
