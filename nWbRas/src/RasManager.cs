@@ -76,7 +76,7 @@ namespace nWbRas
 				if (FakeModem)
 					return true;
 
-				return (Modem != null);
+				return (cHardware.GetModem() != null);
 			}
 		}
 
@@ -90,7 +90,7 @@ namespace nWbRas
 				if (FakeModem)
 					return true;
 
-				IModem M = Modem;
+				IModem M = cHardware.GetModem();
 				// Only the modem's UserInfo text tells GSM and dial-in modems apart, so a GSM
 				// modem is assumed whenever it contains "GSM".
 				if ((M != null) && (M.UserInfo.IndexOf("GSM") != -1))
@@ -146,7 +146,8 @@ namespace nWbRas
 			get
 			{
 				// Re-applies the current timeout to a running timer on every modem lookup; with no
-				// timer this does nothing.
+				// timer this does nothing. The status queries look the modem up without it, so
+				// polling them does not hold the modem.
 				TimeOut = _timeOut;  
 				return cHardware.GetModem();
 			}
@@ -168,7 +169,7 @@ namespace nWbRas
 						return ModemState.InSession;
 				}
 
-				IModem M = Modem;
+				IModem M = cHardware.GetModem();
 				if (M != null)
 				{
 					// While GPRS always-on is active the link counts as in session, whatever the

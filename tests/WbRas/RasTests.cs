@@ -64,6 +64,14 @@ namespace Tests.WbRas
                 Assert.Equal("Stand-in GSM", service.GetOperatorName());
                 service.StopSignalTest();
 
+                // A signal test that is only polled for the modem state is released at its time-out.
+                Assert.True(service.StartSignalTest());
+                service.SetTimeOut(2);
+                for (int i = 0; i < 20 && service.GetCurrentModemState() == ModemState.SignalTest; i++)
+                    Thread.Sleep(300);
+                Assert.NotEqual(ModemState.SignalTest, service.GetCurrentModemState());
+                service.SetTimeOut(20);
+
                 service.StartTest();
                 for (int i = 0; i < 100 && service.GetCurrentTestStatus() == RasTest.Status.OK; i++)
                     Thread.Sleep(300);
