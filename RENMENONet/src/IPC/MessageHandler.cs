@@ -26,6 +26,7 @@ namespace RENMENO.Net.IPC
 
         const int HeaderSize = 8;
         const byte ResponseBit = 0x80;
+        const uint MaxDataSize = 0x1000000;  // 16 MB: a larger length is taken for a corrupted header
         #endregion
         #region private fields
         protected int _runningThreads;
@@ -48,6 +49,7 @@ namespace RENMENO.Net.IPC
         protected int _corruptedHeader;
         protected Hashtable _protocolRegister = new Hashtable();
         protected AuthenticationHandler _authentication;
+        protected ArrayList _unauthenticated = new ArrayList();   // accepted sockets whose authentication has not succeeded
         #endregion
         #region Constructor
         /// <summary>
@@ -396,6 +398,8 @@ namespace RENMENO.Net.IPC
                         // skip authentication for loopback connections
                         if (!endpoint.Address.Equals(IPAddress.Loopback))
                         {
+                            lock (_unauthenticated) _unauthenticated.Add(clientSocket);
+
                             // create artifical authentication request
                             Message msg = new Message();
                             msg.ProtocolId = InternalProtocolId;
@@ -502,6 +506,14 @@ namespace RENMENO.Net.IPC
                 pos = 0;
             }
 
+            // a length past MaxDataSize ends the connection like a closed one, before anything is allocated
+            if (pos == preamble.Length && ((uint)preamble[Message.ParamLengthOffset] << 24 | (uint)preamble[Message.ParamLengthOffset + 1] << 16
+                                           | (uint)preamble[Message.ParamLengthOffset + 2] << 8 | preamble[Message.ParamLengthOffset + 3]) > MaxDataSize)
+            {
+                InfoMsg("ERROR: Message too large!\n");
+                pos = 0;
+            }
+
             if (pos == preamble.Length)
             {
                 _corruptedHeader = 0;
@@ -575,8 +587,17 @@ namespace RENMENO.Net.IPC
                     {
                         Message message = _queue.Pop();
 
+                        bool unauthenticated;
+                        lock (_unauthenticated) unauthenticated = _unauthenticated.Contains(message.Sender);
+
                         // who is responsible?
-                        if (_protocolRegister.Contains(message.ProtocolId))
+                        if (unauthenticated && message.ProtocolId != InternalProtocolId)
+                        {
+                            // the sender's authentication failed: its requests are dropped
+                            InfoMsg("ERROR: Request of unauthenticated socket {0} dropped!\n", message.Sender.Handle);
+                            Statistics.OnRequestHandleFailed();
+                        }
+                        else if (_protocolRegister.Contains(message.ProtocolId))
                         {
                             // handle message
                             Statistics.OnRequestHandled();
@@ -605,6 +626,7 @@ namespace RENMENO.Net.IPC
 
                                         if (_authentication.Authenticate(message.Sender))
                                         {
+                                            lock (_unauthenticated) _unauthenticated.Remove(message.Sender);
                                             Statistics.OnAuthentication();
                                         }
                                         else
@@ -625,6 +647,11 @@ namespace RENMENO.Net.IPC
                             }
                         }
                     }
+
+                    // the queue holds no more requests of the sockets that were closed
+                    lock (_unauthenticated) lock (_readSockets)
+                        for (int i = _unauthenticated.Count - 1; i >= 0; i--)
+                            if (!_readSockets.Contains(_unauthenticated[i])) _unauthenticated.RemoveAt(i);
 
                     // wait for more messages
                     _messageReceived.WaitOne();
