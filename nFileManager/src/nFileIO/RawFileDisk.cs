@@ -78,7 +78,7 @@ namespace nFileIO
 			{
 				// A label mismatch or read failure erases the block and writes a fresh label, so
 				// all entries on it are lost.
-				if (DiskID != _Label)
+				if (DiskID.TrimEnd((char)0) != _Label)
 				{
 					allok = false;
 				}
@@ -250,7 +250,7 @@ namespace nFileIO
 		{
 			int ret = 0;
 			// Labels longer than 12 bytes are refused with -2; shorter ones are padded with zero
-			// bytes, which the ID compare in InitFileDisk then sees as part of the label.
+			// bytes, which the ID compare in InitFileDisk drops again.
 			if (DiskID.Length > DISK_ID_LEN) ret = -2;
 			if (ret == 0)
 			{
