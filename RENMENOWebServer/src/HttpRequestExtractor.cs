@@ -222,6 +222,9 @@ namespace RENMENO.Web.Server
                         urlLocation.Append(ex.GetType().FullName + " in " + ex.StackTrace.Substring(internalErrorIndex, j2) + " "
                                             + ex.Message);
                 }
+                System.Diagnostics.Trace.WriteLine("HttpRequestExtractor.ProcessRequest: " + urlLocation);
+                // the request is given up: the connection is closed, so the client does not wait for an answer
+                socketManager.WorkingSocket.Close();
             }
         }
 
