@@ -403,10 +403,9 @@ namespace RENMENO.Mlc.Interfaces.Rpc
 				LastGetProcessDataChannelsRequestTimes.Remove(device);
 				LastGetProcessDataChannelsResponses.Remove(device);
 			}
-			// The time is stored before the ODB reads, so a read that throws leaves a timestamp
-			// with no response, and the next call for this device fails on Add until that entry is
-			// gone.
-			LastGetProcessDataChannelsRequestTimes.Add(device, DateTime.Now);
+			// The time is stored before the ODB reads; a read that throws leaves a timestamp with no
+			// response, which the next call for this device overwrites.
+			LastGetProcessDataChannelsRequestTimes[device] = DateTime.Now;
 
 			string[] deviceArr = device.Split(':');
 			ushort susiId = ushort.Parse(deviceArr[0], NumberStyles.AllowHexSpecifier);
