@@ -44,9 +44,9 @@ namespace nWbHardware.Led
         {
             // Bits 0 to 7 of the field drive the eight data lines at 0x378.
             Out32(0x378, (int)LedBitField & 0xff);
-            // Bits 8 and 9 go to the two low bits of 0x37A and are inverted before writing, so a
+            // Bits 8 to 11 go to the four low bits of 0x37A and are inverted before writing, so a
             // set bit is written as 0.
-            Out32(0x37A, ~((int)LedBitField >> 8) & 0x3);
+            Out32(0x37A, ~((int)LedBitField >> 8) & 0xf);
         }
 
         private void SetLedOff(LptLed Led)
