@@ -103,15 +103,15 @@ namespace nWbHardware.Led
 						Set(state2);
 					}
 
-					// Tested before count is advanced, so one cycle lasts
-					// period1+period2+LOOP_TIME ms. For example, 200+200 gives 500 ms.
+					// Tested after count is advanced, so one cycle lasts period1+period2 ms. For
+					// example, 200+200 gives 400 ms.
+					count += LOOP_TIME;
+
 					if (count >= (period1 + period2))
 					{
 						count = 0;
 						cycleCnt++;
 					}
-
-					count += LOOP_TIME;
 				}
 				else 
 				{
