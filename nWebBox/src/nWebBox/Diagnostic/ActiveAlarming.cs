@@ -340,6 +340,7 @@ namespace nWebBox.Diagnostic
 				_devList[devKey].devIsOnline = false;
 			}
 			catch (System.ArgumentException) { }
+			catch (KeyNotFoundException) { }
 		} // devOffline
 
 	  
