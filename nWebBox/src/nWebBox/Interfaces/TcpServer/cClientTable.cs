@@ -44,8 +44,9 @@ namespace nWebBox.Interfaces.TcpServer
             // The lock is on the type, so every cClientTable instance shares this one lock.
             lock (typeof(cClientTable))
             {
-                // An already existing key is silently ignored.
-                if (!clientTable.ContainsKey(cs.HashCode))
+                // An already existing key is silently ignored, and so is a client that closed
+                // before it was added (Close clears its socket before it removes it).
+                if (!clientTable.ContainsKey(cs.HashCode) && cs.ClntSocket != null)
                     clientTable.Add(cs.HashCode, cs);
             }
         }
