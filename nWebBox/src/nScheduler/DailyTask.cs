@@ -334,9 +334,8 @@ namespace nScheduler
             {
                 cEventLog.Add(cEventLog.EvType.Error, cEventLog.AccessLevel.Debug, LogCategory, LogDevice, LogModule, evt.Undefined,
                     "Exception in task {0}! Message: {1}", Name, e.Message);
-                // Rethrows on the worker thread. The finally block still releases the watchdog,
-                // the counter and the list entry first.
-                throw e;
+                // Counts as a failed turn; the finally block releases the watchdog, the counter and
+                // the list entry.
             }
             finally
             {                
