@@ -96,7 +96,7 @@ namespace nWebBox.DeviceProfiles
 
     /// <summary>
     /// Unpacks the archive with the highest name into targetPath, which is cleared first, then
-    /// reloads all profiles. When no file matches, the empty name is passed to UnzipFiles.
+    /// reloads all profiles. When no file matches, the installed profiles stay as they are.
     /// </summary>
     public static void UpdateProfiles(Drive sourceDrive, string sourcePath, Drive targetDrive, string targetPath)
     {
@@ -115,6 +115,9 @@ namespace nWebBox.DeviceProfiles
             latestVersion = entry;
           }
         }
+
+        if (latestVersion == String.Empty)
+          return;
 
         _currentProfileZip = latestVersion;
 
