@@ -651,9 +651,15 @@ namespace RENMENO.Data.Odb.Types
 				if (this._sibling.ContainsKey(i))
 				{
 					OdbRecord[] records = this._sibling[i].Get();
-					// Assumes every record in a sibling has the size of its first. An index with
-					// no entry adds nothing.
+					// Assumes every record in a sibling has the size of its first.
 					len = len + (UInt32)(records.Length * records[0].Size());
+				}
+				else
+				{
+					// The records go to one contiguous span, so an index with no entry would move
+					// the later records onto wrong indices: nothing is written.
+					this._EndOperation();
+					return -1;
 				}
 				if (i == endIndex) break;
 			}
@@ -670,8 +676,6 @@ namespace RENMENO.Data.Odb.Types
 					{
 						record.Serialize(recbuff, ref pos);
 					}
-					// Counts only the indices that have data, so gaps in the range shorten the
-					// written span.
 					asubIdx = asubIdx + 1;
 				}
 				if (i == endIndex) break;
