@@ -343,6 +343,8 @@ namespace nScheduler
             // it waits 50 s.
             int countDown = (90 - System.DateTime.Now.Second) % 60;
 
+            // Started again here after an Abort stopped it.
+            _outerWatchdog.StartTask(OuterWatchdogInterval);
             _systemIntervalTimer = new System.Threading.Timer(tcb, null, countDown * 1000, SystemInterval);
         }
         /// <summary>
@@ -350,9 +352,10 @@ namespace nScheduler
         /// </summary>
         public void Abort()
         {
-            // Only the timer is released; the outer watchdog keeps running.
+            // The timer that triggers the outer watchdog is released, so the watchdog is stopped too.
             if (_systemIntervalTimer != null)
                 _systemIntervalTimer.Dispose();
+            _outerWatchdog.StopTask();
         }
         #endregion
         #endregion
