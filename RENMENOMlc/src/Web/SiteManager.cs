@@ -218,7 +218,8 @@ namespace RENMENO.Mlc.Web
             if (_enabled == false)
                 return;
 
-            if (_configuration.AllowExternalAccess == false && IPAddress.IsLoopback(_webserver.Session.PeerManager.RequestingPeer.Address) == false)
+            // The request's own peer: the session's RequestingPeer holds the latest caller of any thread.
+            if (_configuration.AllowExternalAccess == false && IPAddress.IsLoopback(((IPEndPoint)httpReq.WorkingSocketManager.WorkingSocket.RemoteEndPoint).Address) == false)
                 return;
 
             if (httpReq.RequestUri.Extension == ".dml")
