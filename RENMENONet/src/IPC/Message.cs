@@ -64,13 +64,21 @@ namespace RENMENO.Net.IPC
 		public Message(Socket sender, byte[] header)
 		{
 			_sender = sender;
-			uint dataSize = (uint)( header[ParamLengthOffset] << 24 ) |
-                            (uint)( header[ParamLengthOffset+1] << 16 ) |
-                            (uint)( header[ParamLengthOffset+2] << 8) |
-                            header[ParamLengthOffset+3];
+			uint dataSize = DataSizeOf( header );
 			
 			_data = new byte[HeaderLength + dataSize]; 
 			Array.Copy( header, 0, _data, ProtocolOffset, HeaderLength ); 
+		}
+
+		/// <summary>
+		/// The size of the attached data that a received header declares
+		/// </summary>
+		public static uint DataSizeOf( byte[] header )
+		{
+			return (uint)( header[ParamLengthOffset] << 24 ) |
+                   (uint)( header[ParamLengthOffset+1] << 16 ) |
+                   (uint)( header[ParamLengthOffset+2] << 8) |
+                   header[ParamLengthOffset+3];
 		}
 
 		/// <summary>

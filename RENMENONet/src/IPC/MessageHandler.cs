@@ -507,8 +507,7 @@ namespace RENMENO.Net.IPC
             }
 
             // a length past MaxDataSize ends the connection like a closed one, before anything is allocated
-            if (pos == preamble.Length && ((uint)preamble[Message.ParamLengthOffset] << 24 | (uint)preamble[Message.ParamLengthOffset + 1] << 16
-                                           | (uint)preamble[Message.ParamLengthOffset + 2] << 8 | preamble[Message.ParamLengthOffset + 3]) > MaxDataSize)
+            if (pos == preamble.Length && Message.DataSizeOf(preamble) > MaxDataSize)
             {
                 InfoMsg("ERROR: Message too large!\n");
                 pos = 0;
