@@ -34,7 +34,11 @@ namespace Tests.Modbus
                 int unit2001 = list[2] == 2001 ? list[3] : list[7], unit2002 = list[2] == 2001 ? list[7] : list[3];
                 Assert.Equal(new[] { 2001, 2002, 3, 4 }, new[] { Math.Min(list[2], list[6]), Math.Max(list[2], list[6]), Math.Min(unit2001, unit2002), Math.Max(unit2001, unit2002) });
 
-                int[] pac = Read(plant, (byte)unit2001, 30775, 2), power = Read(plant, 2, 30775, 2), pac2 = Read(plant, (byte)unit2002, 30775, 2);
+                // The list can be complete before the first poll of both inverters.
+                int[] pac = null, power = null, pac2 = null;
+                for (int i = 0; i < 30 && (pac == null || pac[1] == 0 || pac2[1] == 0 || power[1] == 0); i++, Thread.Sleep(2000)) {
+                    pac = Read(plant, (byte)unit2001, 30775, 2); power = Read(plant, 2, 30775, 2); pac2 = Read(plant, (byte)unit2002, 30775, 2);
+                }
                 int[] time = Read(plant, 2, 30193, 2), energy = Read(plant, 2, 30517, 4);
                 int seconds = (int)(DateTime.Now - started).TotalSeconds;
                 Assert.InRange(pac[1], 1000, 1000 + seconds);

@@ -56,6 +56,11 @@ namespace Tests.WebBox
                 string csv = Path.Combine(plant.Root, "Temp", "FTP", "public", "DATA", DateTime.Now.ToString("yyyy"), DateTime.Now.ToString("yyyy-MM-dd") + ".csv");
                 for (int i = 0; i < 240 && !(File.Exists(csv) && File.ReadAllText(csv).Contains(";2001;2001;2001;2002;")); i++)
                     Thread.Sleep(1000);
+                // An inverter found late can have been read once only: wait for a second reading of each.
+                foreach (string serial in new[] { "2001", "2002" }) {
+                    string first = Pac(plant, serial, pac => pac != "", 60);
+                    Assert.NotNull(Pac(plant, serial, pac => pac != "" && pac != first, 60));
+                }
                 Assert.True(plant.StopWebBox(), plant.Output);
 
                 string mean = plant.Archives("Mean");
