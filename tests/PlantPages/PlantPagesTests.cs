@@ -73,6 +73,9 @@ namespace Tests.PlantPages
                     second = web.Get("/current_values.ajax");
                 Assert.Matches("\\{\"Name\":\"Pac\",\"Value\":\"[1-9]", second);
                 Assert.NotEqual(Regex.Match(first, "\"Pac\",\"Value\":\"[^\"]*").Value, Regex.Match(second, "\"Pac\",\"Value\":\"[^\"]*").Value);
+                // a device's test channels are sent even when their timestamp is the one just served for another device
+                foreach (string serial in new[] { "2001", "2002" })
+                    Assert.Contains("SIMINV01:" + serial + "&nbsp;", web.Get("/test_channels.ajax?DevKey=SIMINV01:" + serial));
 
                 // parameters
                 Assert.Matches("value=\"5000\"[^>]*name=\"Plimit\"", web.Get("/plant_parameter.htm?DevKey=" + key1 + "&DevClass=SIMINV01"));

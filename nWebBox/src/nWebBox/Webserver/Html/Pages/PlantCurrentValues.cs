@@ -13,7 +13,8 @@ namespace nWebBox.Webserver.Html.Pages
   public class PlantCurrentValues : WebPage
   {
     #region private members
-    private static string _lastTimeStamp;
+    // the timestamp last served, per peer IP and device key
+    private static Hashtable _lastTimeStamps = new Hashtable();
 
     private static object _thisLock = new object();
     #endregion private members
@@ -126,11 +127,12 @@ namespace nWebBox.Webserver.Html.Pages
 
         // do Ajax call
         timestamp = nWebExchange.PlantControl.GetSpotValues(cSession.CurrentDeviceKey, ref _channelList);
-        if(timestamp.Equals(_lastTimeStamp)) {
+        string client = cSession.PeerManager.RequestingPeerIP + " " + cSession.CurrentDeviceKey;
+        if(timestamp.Equals(_lastTimeStamps[client])) {
           template.Append("NOT_MODIFIED");
           return;
         } else {
-          _lastTimeStamp = timestamp;
+          _lastTimeStamps[client] = timestamp;
         }
         json.Add(new JsonNumber("totalResultsReturned", _channelList.Count.ToString()));
         json.Add(new JsonString("TimeStamp", String.Format("{0}&nbsp;&nbsp;&nbsp;{1}", cSession.CurrentDeviceKey, timestamp)));

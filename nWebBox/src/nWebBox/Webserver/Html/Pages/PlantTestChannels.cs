@@ -13,13 +13,14 @@ using nWebBox.Webserver.Json;
 namespace nWebBox.Webserver.Html.Pages {
 
 	/// <summary>
-	/// Renders the live test-channel page and its JSON update feed. The channel list and last
-	/// timestamp are static, so every request shares them; both entry points take _thisLock before
+	/// Renders the live test-channel page and its JSON update feed. The channel list and the last
+	/// timestamps are static, so every request shares them; both entry points take _thisLock before
 	/// touching them.
 	/// </summary>
 	public class PlantTestChannels : WebPage {
 		private static ArrayList _channelList = new ArrayList();
-		private static string _lastTimeStamp;
+		// the timestamp last served, per peer IP and device key
+		private static Hashtable _lastTimeStamps = new Hashtable();
 		private static object _thisLock = new object();
 
 		/// <summary>
@@ -119,8 +120,7 @@ namespace nWebBox.Webserver.Html.Pages {
 
 		/// <summary>
 		/// Writes the channel values as JSON, or the bare text NOT_MODIFIED when the timestamp
-		/// equals the last one served. The last timestamp is shared by all clients, so one client's
-		/// poll can make another client receive NOT_MODIFIED.
+		/// equals the last one served to this peer for this device.
 		/// </summary>
 		public static void GetAjax(ref HttpProcessorWebRequest httpReq, ref StringBuilder template) {
 			lock (_thisLock) {
@@ -129,12 +129,13 @@ namespace nWebBox.Webserver.Html.Pages {
 				string ts = PlantControl.GetTestValues(cSession.CurrentDeviceKey, ref _channelList);
 				// ts is dereferenced here, so a null timestamp from GetTestValues would throw. On
 				// the NOT_MODIFIED path the list is left filled and not cleared.
-				if (ts.Equals(_lastTimeStamp)) {
+				string client = cSession.PeerManager.RequestingPeerIP + " " + cSession.CurrentDeviceKey;
+				if (ts.Equals(_lastTimeStamps[client])) {
 					template.Append("NOT_MODIFIED");
 					return;
 				}
 
-				_lastTimeStamp = ts;
+				_lastTimeStamps[client] = ts;
 
 				returnJson.Add(new JsonNumber("totalResultsReturned", _channelList.Count.ToString()));
 				returnJson.Add(new JsonString("TimeStamp", string.Format("{0}&nbsp;&nbsp;&nbsp;{1}", cSession.CurrentDeviceKey, ts)));
