@@ -117,10 +117,8 @@ namespace nWebBoxIPC
 					int Cnt = s.Available;
 					if (Cnt != 0)
 					{
-						buffer = new byte[Cnt];
-						// Reads only what is available now, so one message split across TCP
-						// segments is delivered as separate buffers.
-						s.Receive(buffer);
+						// Reads one whole message, also when it arrives in several TCP segments.
+						buffer = Transceiver.ReceiveFrame(s);
 					}
 					else
 					{

@@ -203,7 +203,7 @@ namespace nWebBoxIPC
 					Socket s = connectionDir[service] as Socket;
 					try
 					{
-						s.Send(sendBuffer);
+						s.Send(Frame(sendBuffer));
 					}
 					catch (Exception)
 					{
@@ -329,14 +329,46 @@ namespace nWebBoxIPC
 					{
 						if (socket.Available != 0)
 						{
-							buffer = new Byte[socket.Available];
-							socket.Receive(buffer);
+							buffer = ReceiveFrame(socket);
 						}
 						else
 							buffer = null;
 					}
 
 				}
+			}
+			return buffer;
+		}
+
+		/// <summary>
+		/// A message goes over TCP behind its length (4 bytes), so that the receiver reads it whole
+		/// when it arrives in pieces.
+		/// </summary>
+		internal static byte[] Frame(byte[] message)
+		{
+			byte[] frame = new byte[4 + message.Length];
+			Array.Copy(BitConverter.GetBytes(message.Length), 0, frame, 0, 4);
+			Array.Copy(message, 0, frame, 4, message.Length);
+			return frame;
+		}
+
+		/// <summary>
+		/// Reads one message sent with Frame; null when the peer closes before it is complete.
+		/// </summary>
+		internal static byte[] ReceiveFrame(Socket socket)
+		{
+			byte[] length = ReceiveAll(socket, new byte[4]);
+			return length == null ? null : ReceiveAll(socket, new byte[BitConverter.ToInt32(length, 0)]);
+		}
+
+		private static byte[] ReceiveAll(Socket socket, byte[] buffer)
+		{
+			for (int read = 0; read < buffer.Length; )
+			{
+				int count = socket.Receive(buffer, read, buffer.Length - read, SocketFlags.None);
+				if (count == 0)
+					return null;
+				read += count;
 			}
 			return buffer;
 		}
@@ -355,7 +387,7 @@ namespace nWebBoxIPC
 			// result is returned in data and send back to the client
 			messageEncoder.Receive(ref data);
 			if (data != null && data.Length != 0)
-				s.Send(data);
+				s.Send(Frame(data));
 		}
 
 		/// <summary>
