@@ -49,7 +49,7 @@ namespace Tests.WbSUSy
                 cFileZip.PutFilesToZip(new[] { dir + "Update.exe" }, dir + "APP_test.zip");
                 cFileZip.PutFilesToZip(new[] { dir + "Requirements.xml", dir + "OS_2.00.0.zip", dir + "APP_test.zip" }, dir + "packet.zip");
                 // .upd: header, length of the (empty) packet name, the zip
-                File.WriteAllBytes(root + "/SDMMC/UPDATE/" + name + ".UPD", new UpdateFileHeader(10000000).ToByteArray().Concat(new byte[2]).Concat(File.ReadAllBytes(dir + "packet.zip")).ToArray());
+                File.WriteAllBytes(root + "/SDMMC/UPDATE/" + name + ".UPD", new UpdateFileHeader(1000).ToByteArray().Concat(new byte[2]).Concat(File.ReadAllBytes(dir + "packet.zip")).ToArray());
             }
             Program.Run(root, "WbSUSy.exe", "");
             return root;

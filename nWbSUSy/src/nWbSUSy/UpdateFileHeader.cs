@@ -151,7 +151,9 @@ namespace nWbSUSy
 
       data.AddRange(e.GetBytes(UpdateFileHeader.Id.PadRight(UpdateFileHeader.IdLen, '\0'))); // the id field is IdLen bytes
       data.Add(UpdateFileHeader.Version);
-      data.AddRange(BCDConverter.ToBCD((ulong)this.firmwareVersion));
+      byte[] firmware = BCDConverter.ToBCD((ulong)this.firmwareVersion);
+      data.AddRange(new byte[4 - firmware.Length]); // the field is four BCD bytes, a shorter number gets leading zeros
+      data.AddRange(firmware);
       if(this.devices != null)
       {
         data.Add((byte)this.devices.Count);
@@ -166,6 +168,7 @@ namespace nWbSUSy
         data.Add((byte)0);
       }
 
+      this.crc = 0xFFFF; // each serialization starts the CRC afresh
       foreach(byte temp in data)
       {
         this.crc = cCrc.Update(this.crc, temp);
